@@ -1,0 +1,66 @@
+namespace LANTAVIA.Application.Entity
+
+{
+    /// <summary>
+    /// Every property is a string, so the limits and the enabled flag are never parsed or
+    /// range-checked here.
+    /// </summary>
+    public class LANTAVIAInspectionList
+    {
+        //检验项ID
+        public string ID
+        {
+            get;
+            set;
+        }
+
+        //检验项目代码
+        public string ListCode
+        {
+            get;
+            set;
+        }
+        //检验项名称
+        public string ListName
+        {
+            get;
+            set;
+        }
+
+        //检验单位
+        public string Unit
+        {
+            get;
+            set;
+        }
+
+        //检验规格上限
+        public string SetValueMax
+        {
+            get;
+            set;
+        }
+
+        //检验规格下限
+        public string SetValueMin
+        {
+            get;
+            set;
+        }
+        //是否启用
+        public string Enable
+        {
+            get;
+            set;
+        }
+
+        public string arrayShellFabricItem
+        {
+            get;
+            set;
+        }
+
+
+
+    }
+}
