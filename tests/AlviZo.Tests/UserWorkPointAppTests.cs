@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace AlviZo.Tests
+{
+    public class UserWorkPointAppTests
+    {
+        [Fact]
+        public void Work_points_of_the_user_reach_the_database()
+        {
+            Web.ReachesDatabase("UserWorkPointApp/GetWorkPoint", "queryJson={\"WorkPointCode\":\"10\"}");
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AlviZo.Tests
+{
+    /// <summary>
+    /// Calls the started program (test.sh starts it) over HTTP, signed in through the sign-in stand-in.
+    /// </summary>
+    public static class Web
+    {
+        public static readonly string Url = Environment.GetEnvironmentVariable("ALVIZO_URL") ?? "http://127.0.0.1:8080/";
+
+        public static HttpClient SignedIn(string roleEnCode = "admin")
+        {
+            HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
+            HttpResponseMessage reply = client.PostAsync("Login", Form("UserId=U1&UserCode=admin&UserName=Admin&Location=1001,&VenCode=V001&RoleFullName=Admin&RoleEnCode=" + roleEnCode)).Result;
+            Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+            return client;
+        }
+
+        /// <summary>the form of "a=1&amp;b=2"</summary>
+        public static FormUrlEncodedContent Form(string fields)
+        {
+            return new FormUrlEncodedContent(fields.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(f => f.Split(new[] { '=' }, 2)).Select(f => new KeyValuePair<string, string>(f[0], f.Length > 1 ? f[1] : "")));
+        }
+
+        public static JToken Post(HttpClient client, string path, string fields, HttpStatusCode status)
+        {
+            HttpResponseMessage reply = client.PostAsync(path, Form(fields)).Result;
+            string body = reply.Content.ReadAsStringAsync().Result;
+            Assert.True(status == reply.StatusCode, path + " answered " + (int)reply.StatusCode + ": " + body);
+            return JToken.Parse(body);
+        }
+
+        /// <summary>asserts that the job ran as far as its first database call: the reply is SqlClient's connection failure</summary>
+        public static void ReachesDatabase(string path, string fields = "", string roleEnCode = "admin")
+        {
+            JToken reply = Post(SignedIn(roleEnCode), path, fields, HttpStatusCode.InternalServerError);
+            Assert.Equal("System.Data.SqlClient.SqlException", (string)reply["error"]);
+        }
+    }
+}
