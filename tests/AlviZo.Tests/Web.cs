@@ -38,11 +38,15 @@ namespace AlviZo.Tests
             return JToken.Parse(body);
         }
 
-        /// <summary>asserts that the job ran as far as its first database call: the reply is SqlClient's connection failure</summary>
+        /// <summary>
+        /// asserts that the job ran as far as its first database call: the reply, an error or the text the job makes of
+        /// its own error, is SqlClient's failure to connect to SQL Server (which cannot run here)
+        /// </summary>
         public static void ReachesDatabase(string path, string fields = "", string roleEnCode = "admin")
         {
-            JToken reply = Post(SignedIn(roleEnCode), path, fields, HttpStatusCode.InternalServerError);
-            Assert.Equal("System.Data.SqlClient.SqlException", (string)reply["error"]);
+            HttpResponseMessage reply = SignedIn(roleEnCode).PostAsync(path, Form(fields)).Result;
+            string body = reply.Content.ReadAsStringAsync().Result;
+            Assert.True(body.Contains("Snix_Connect"), path + " answered " + (int)reply.StatusCode + ": " + body);
         }
     }
 }
