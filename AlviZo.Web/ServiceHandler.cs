@@ -52,7 +52,8 @@ namespace AlviZo.Web
                 return;
             }
             MethodInfo method = methods.Where(m => m.GetParameters().All(p => Supplied(context, p)))
-                .OrderByDescending(m => m.GetParameters().Length).FirstOrDefault();
+                .OrderByDescending(m => m.GetParameters().Count(p => Sent(context, p)))
+                .ThenByDescending(m => m.GetParameters().Length).FirstOrDefault();
             if (method == null)
             {
                 string missing = string.Join(", ", methods[0].GetParameters().Where(p => !Supplied(context, p)).Select(p => p.Name));
@@ -64,7 +65,7 @@ namespace AlviZo.Web
                 ParameterInfo[] parameters = method.GetParameters();
                 object[] args = parameters.Select(p => Bind(context, p)).ToArray();
                 object result = method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), args);
-                int paged = Array.FindIndex(parameters, p => p.ParameterType.GetElementType() == typeof(Pagination));
+                int paged = Array.FindIndex(parameters, p => (p.ParameterType.GetElementType() ?? p.ParameterType) == typeof(Pagination));
                 if (paged >= 0)
                 {
                     Pagination pagination = (Pagination)args[paged];
@@ -81,15 +82,21 @@ namespace AlviZo.Web
 
         private static bool Supplied(HttpContext context, ParameterInfo p)
         {
-            if (p.ParameterType.GetElementType() == typeof(Pagination))
+            return Sent(context, p) || p.HasDefaultValue || (p.ParameterType.GetElementType() ?? p.ParameterType) == typeof(Pagination);
+        }
+
+        /// <summary>whether the request carries the parameter's value</summary>
+        private static bool Sent(HttpContext context, ParameterInfo p)
+        {
+            if ((p.ParameterType.GetElementType() ?? p.ParameterType) == typeof(Pagination))
             {
-                return true;
+                return context.Request["rows"] != null || context.Request["page"] != null;
             }
             if (p.Name.Equals("savePath", StringComparison.OrdinalIgnoreCase))
             {
                 return context.Request.Files.Count > 0;
             }
-            return context.Request[p.Name] != null || p.HasDefaultValue;
+            return context.Request[p.Name] != null;
         }
 
         private static object Bind(HttpContext context, ParameterInfo p)

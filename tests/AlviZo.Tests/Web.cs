@@ -15,10 +15,16 @@ namespace AlviZo.Tests
     {
         public static readonly string Url = Environment.GetEnvironmentVariable("ALVIZO_URL") ?? "http://127.0.0.1:8080/";
 
-        public static HttpClient SignedIn(string roleEnCode = "admin")
+        /// <summary>a client signed in as admin of work point 1001; signIn ("Location=SH&amp;...") changes those fields</summary>
+        public static HttpClient SignedIn(string signIn = "")
         {
             HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
-            HttpResponseMessage reply = client.PostAsync("Login", Form("UserId=U1&UserCode=admin&UserName=Admin&Location=1001,&VenCode=V001&RoleFullName=Admin&RoleEnCode=" + roleEnCode)).Result;
+            Dictionary<string, string> fields = Fields("UserId=U1&UserCode=admin&UserName=Admin&Location=1001,&VenCode=V001&RoleFullName=Admin&RoleEnCode=admin");
+            foreach (KeyValuePair<string, string> field in Fields(signIn))
+            {
+                fields[field.Key] = field.Value;
+            }
+            HttpResponseMessage reply = client.PostAsync("Login", new FormUrlEncodedContent(fields)).Result;
             Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
             return client;
         }
@@ -26,8 +32,13 @@ namespace AlviZo.Tests
         /// <summary>the form of "a=1&amp;b=2"</summary>
         public static FormUrlEncodedContent Form(string fields)
         {
-            return new FormUrlEncodedContent(fields.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(f => f.Split(new[] { '=' }, 2)).Select(f => new KeyValuePair<string, string>(f[0], f.Length > 1 ? f[1] : "")));
+            return new FormUrlEncodedContent(Fields(fields));
+        }
+
+        private static Dictionary<string, string> Fields(string fields)
+        {
+            return fields.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(f => f.Split(new[] { '=' }, 2)).ToDictionary(f => f[0], f => f.Length > 1 ? f[1] : "");
         }
 
         public static JToken Post(HttpClient client, string path, string fields, HttpStatusCode status)
@@ -42,9 +53,9 @@ namespace AlviZo.Tests
         /// asserts that the job ran as far as its first database call: the reply, an error or the text the job makes of
         /// its own error, is SqlClient's failure to connect to SQL Server (which cannot run here)
         /// </summary>
-        public static void ReachesDatabase(string path, string fields = "", string roleEnCode = "admin")
+        public static void ReachesDatabase(string path, string fields = "", string signIn = "")
         {
-            HttpResponseMessage reply = SignedIn(roleEnCode).PostAsync(path, Form(fields)).Result;
+            HttpResponseMessage reply = SignedIn(signIn).PostAsync(path, Form(fields)).Result;
             string body = reply.Content.ReadAsStringAsync().Result;
             Assert.True(body.Contains("Snix_Connect"), path + " answered " + (int)reply.StatusCode + ": " + body);
         }

@@ -1,0 +1,9 @@
+using AlviZo.Domain.Entity.ProductManage;
+using AlviZo.Domain.IRepository.ProductManage;
+
+namespace AlviZo.Repository.ProductManage
+{
+    public class PreSellRepository : EFRepository<LANTAVIAProductPreSellEntity>, IICSProductPreSellRepository
+    {
+    }
+}
