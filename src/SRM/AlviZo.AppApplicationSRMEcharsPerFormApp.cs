@@ -456,20 +456,6 @@ left join icspo_pomain b on a.POCode=b.POCode and dd.DayFrom>=b.PreArriveDate
             }
         }
 
-        private static string ToCodeList(string value)
-        {
-            var items = new List<string>();
-            foreach (var item in value.Split(','))
-            {
-                var code = item.Trim().Trim('\'').Trim();
-                if (code.Length > 0)
-                {
-                    items.Add(code);
-                }
-            }
-            return string.Join(",", items);
-        }
-
         private int GetMaxWeek(string Year)
         {
             string Sql = "";

@@ -29,7 +29,7 @@ namespace AlviZo.Application.SRM
             return DateTime.Parse(text).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
-        private static string SqlText(string value)
+        private static string SqlQueryText(string value)
         {
             // The order of the replacements does not matter here, since neither replacement
             // produces a character that the other one handles.
@@ -42,7 +42,7 @@ namespace AlviZo.Application.SRM
         /// surrounding quotes typed by the caller are stripped before escaping. If every entry is
         /// blank, the result is an empty string.
         /// </summary>
-        private static string SqlInList(string value)
+        private static string SqlQueryInList(string value)
         {
             var items = new List<string>();
             foreach (string item in value.Split(','))
@@ -54,7 +54,7 @@ namespace AlviZo.Application.SRM
                 {
                     // Two quotes on each side because the list sits inside the @query literal,
                     // where each pair becomes the single quote that delimits the code.
-                    items.Add("''" + SqlText(code) + "''");
+                    items.Add("''" + SqlQueryText(code) + "''");
                 }
             }
             return string.Join(",", items);
@@ -121,15 +121,15 @@ namespace AlviZo.Application.SRM
                                 FROM #AllDates dr    
                                 LEFT JOIN LANTAVIADeliveryNotice p ON CONVERT(NVARCHAR(20),p.mtime,23)= dr.WeekNumber   WHERE 1=1";
                 // Filters are appended inside the still-open @query literal, so their values must
-                // use the doubled-quote escaping from SqlInList or SqlText.
+                // use the doubled-quote escaping from SqlQueryInList or SqlQueryText.
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    strSql += " and VenCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and VenCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode in (" + SqlInList(queryParam["InvName"].ToString()) + ") ";
+                    strSql += " and InvCode in (" + SqlQueryInList(queryParam["InvName"].ToString()) + ") ";
                 }
                 // This closes the @query literal. PIVOT columns come from @cols, which lists every
                 // period, so periods with no data still get a column. LEFT JOIN rows with no match
@@ -194,15 +194,15 @@ namespace AlviZo.Application.SRM
                                 LEFT JOIN LANTAVIADeliveryNotice p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd   WHERE 1=1";
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    strSql += " and VenCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and VenCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
                     // In this mode the item filter is a substring LIKE match, not an exact IN
-                    // list. Its text goes through SqlText, so quotes and braces are escaped for
+                    // list. Its text goes through SqlQueryText, so quotes and braces are escaped for
                     // the nested literal.
-                    strSql += " and InvCode like ''%" + SqlText(queryParam["InvName"].ToString()) + "%''";
+                    strSql += " and InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
                 }
                 strSql += @"  ) x  
                             PIVOT (    
@@ -262,12 +262,12 @@ namespace AlviZo.Application.SRM
                                 LEFT JOIN LANTAVIADeliveryNotice p ON p.mtime BETWEEN dr.MonthStart AND dr.MonthEnd WHERE 1=1";
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    strSql += " and VenCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and VenCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode like ''%" + SqlText(queryParam["InvName"].ToString()) + "%''";
+                    strSql += " and InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
                 }
                 strSql += @") x  
                             PIVOT (    
@@ -347,12 +347,12 @@ namespace AlviZo.Application.SRM
 								LEFT JOIN LANTAVIAInvoiceNewDetail detail ON p.DocNo=detail.DocNo  WHERE 1=1";
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    strSql += " and p.SupplierCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and p.SupplierCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and p.InvCode in (" + SqlInList(queryParam["InvName"].ToString()) + ") ";
+                    strSql += " and p.InvCode in (" + SqlQueryInList(queryParam["InvName"].ToString()) + ") ";
                 }
                 // The inner GROUP BY already totals per period and supplier, so the PIVOT SUM sees
                 // at most one value per cell.
@@ -418,12 +418,12 @@ namespace AlviZo.Application.SRM
                     // These filters use unqualified VenCode/InvCode, unlike the p.-qualified
                     // columns in the day and month branches, so they resolve to whichever joined
                     // table has that column.
-                    strSql += " and VenCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and VenCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode like ''%" + SqlText(queryParam["InvName"].ToString()) + "%''";
+                    strSql += " and InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
                 }
                 strSql += @"  group by dr.WeekNumber,p.SupplierCode) x  
                             PIVOT (    
@@ -483,14 +483,14 @@ namespace AlviZo.Application.SRM
 								LEFT JOIN LANTAVIAInvoiceNewDetail detail ON p.DocNo=detail.DocNo  WHERE 1=1";
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    strSql += " and p.SupplierCode in (" + SqlInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and p.SupplierCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
                     // Here the item filter matches detail.InvCode as a substring, so it selects
                     // individual invoice lines rather than whole invoices.
-                    strSql += " and detail.InvCode like ''%" + SqlText(queryParam["InvName"].ToString()) + "%''";
+                    strSql += " and detail.InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
                 }
                 strSql += @" group by dr.WeekNumber,p.SupplierCode) x  
                             PIVOT (    
@@ -572,7 +572,7 @@ namespace AlviZo.Application.SRM
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode in (" + SqlInList(queryParam["InvName"].ToString()) + ") ";
+                    strSql += " and InvCode in (" + SqlQueryInList(queryParam["InvName"].ToString()) + ") ";
                 }
                 strSql += @"  ) x  
                             PIVOT (    
@@ -632,7 +632,7 @@ namespace AlviZo.Application.SRM
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode in (" + SqlInList(queryParam["InvName"].ToString()) + ") ";
+                    strSql += " and InvCode in (" + SqlQueryInList(queryParam["InvName"].ToString()) + ") ";
                 }
                 strSql += @"  ) x  
                             PIVOT (    
@@ -692,7 +692,7 @@ namespace AlviZo.Application.SRM
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode in (" + SqlInList(queryParam["InvName"].ToString()) + ") ";
+                    strSql += " and InvCode in (" + SqlQueryInList(queryParam["InvName"].ToString()) + ") ";
                 }
                 strSql += @") x  
                             PIVOT (    

@@ -14,7 +14,7 @@ using AlviZo.Repository;
 
 namespace AlviZo.Application.SRM
 {
-    public class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
+    public partial class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
     {
         /// <summary>
         /// Returns one page of order-line tracking rows for the grid and writes the paging totals

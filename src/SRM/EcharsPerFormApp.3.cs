@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace AlviZo.Application.SRM
 {
-    public class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
+    public partial class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
     {
 
         public DataTable GetPoPriceSumSearcs(string VenName, string InvName, string BegionDate, string EndDate, string DETP, string selectedValue,string radios)
@@ -690,22 +690,6 @@ namespace AlviZo.Application.SRM
         private static string SqlSafe(string value)
         {
             return value == null ? null : value.Replace("'", "''");
-        }
-
-        /// <summary>
-        /// Turns a comma-separated list into a quoted SQL IN list. Each item is trimmed of spaces
-        /// and outer single quotes, empty items are dropped, and inner quotes are doubled. For
-        /// example "A1, 'B2',,C'3" gives 'A1','B2','C''3'. If every item is empty the result is an
-        /// empty string, and "in ()" then fails in SQL Server; the catch turns that into null. A
-        /// null list throws on Split before any query runs.
-        /// </summary>
-        private static string SqlInList(string list)
-        {
-            var items = list.Split(',')
-                .Select(x => x.Trim().Trim('\''))
-                .Where(x => x.Length > 0)
-                .Select(x => "'" + x.Replace("'", "''") + "'");
-            return string.Join(",", items);
         }
     }
 }

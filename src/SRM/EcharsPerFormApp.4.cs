@@ -17,19 +17,6 @@ namespace AlviZo.Application.SRM
             return value == null ? value : value.Replace("'", "''");
         }
 
-        private static string SqlInList(string values)
-        {
-            // A trailing comma is dropped, so "A,B," yields two items. Each item is trimmed and
-            // stripped of surrounding quotes before re-quoting, so "A, 'B',C" becomes 'A','B','C'.
-            // A null argument throws, so callers test IsNullOrWhiteSpace first.
-            string[] items = values.TrimEnd(',').Split(',');
-            for (int i = 0; i < items.Length; i++)
-            {
-                items[i] = "'" + SqlText(items[i].Trim().Trim('\'')) + "'";
-            }
-            return string.Join(",", items);
-        }
-
         public DataTable GetDeliveryNoticeType2Searcs(string VenName, string InvName, string BegionDate, string EndDate, string DETP, string selectedValue, string radios)
         {
             try

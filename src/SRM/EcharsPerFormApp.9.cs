@@ -14,7 +14,7 @@ using System.Linq.Expressions;
 
 namespace AlviZo.Application.SRM
 {
-    public class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
+    public partial class EcharsPerFormApp : RepositoryFactory<LANTAVIAVendor>
     {
         /// <summary>
         /// Returns one row per supplier and one column per period. Each value is the quantity of
