@@ -312,13 +312,13 @@ namespace AlviZo.Application.SRM
             HttpPostedFile file = HttpContext.Current.Request.Files["txt_file"];
             //文件名
             string FileName = Path.GetFileNameWithoutExtension(file.FileName) + Path.GetExtension(file.FileName);
-            string filePath = HttpContext.Current.Server.MapPath("~\\File\\GGFile\\");
+            string filePath = HttpContext.Current.Server.MapPath("~/File/GGFile/");
            
             if (!Directory.Exists(filePath)) {
                 Directory.CreateDirectory(filePath);
             }
 
-            string saveUrl = HttpContext.Current.Server.MapPath("~\\File\\GGFile\\" + FileName);
+            string saveUrl = HttpContext.Current.Server.MapPath("~/File/GGFile/" + FileName);
 
 
             //获取文件大小

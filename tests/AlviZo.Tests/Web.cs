@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace AlviZo.Tests
@@ -58,6 +61,42 @@ namespace AlviZo.Tests
             HttpResponseMessage reply = SignedIn(signIn).PostAsync(path, Form(fields)).Result;
             string body = reply.Content.ReadAsStringAsync().Result;
             Assert.True(body.Contains("Snix_Connect"), path + " answered " + (int)reply.StatusCode + ": " + body);
+        }
+
+        /// <summary>as ReachesDatabase for an Excel import: the fields go with a posted workbook of the header row and one row</summary>
+        public static void ImportReachesDatabase(string path, string fields, string[] header, string[] values)
+        {
+            HttpResponseMessage reply = PostFile(SignedIn(), path, fields, "file", path.Replace('/', '_') + ".xlsx", Workbook(header, values));
+            string body = reply.Content.ReadAsStringAsync().Result;
+            Assert.True(body.Contains("Snix_Connect"), path + " answered " + (int)reply.StatusCode + ": " + body);
+        }
+
+        /// <summary>posts the fields and a file as multipart form data</summary>
+        public static HttpResponseMessage PostFile(HttpClient client, string path, string fields, string fileField, string fileName, byte[] file)
+        {
+            MultipartFormDataContent content = new MultipartFormDataContent();
+            foreach (KeyValuePair<string, string> field in Fields(fields))
+            {
+                content.Add(new StringContent(field.Value), field.Key);
+            }
+            content.Add(new ByteArrayContent(file), fileField, fileName);
+            return client.PostAsync(path, content).Result;
+        }
+
+        /// <summary>an .xlsx workbook of the header row and one row of values</summary>
+        public static byte[] Workbook(string[] header, string[] values)
+        {
+            XSSFWorkbook workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("Sheet1");
+            IRow headerRow = sheet.CreateRow(0), valueRow = sheet.CreateRow(1);
+            for (int c = 0; c < header.Length; c++)
+            {
+                headerRow.CreateCell(c).SetCellValue(header[c]);
+                valueRow.CreateCell(c).SetCellValue(values[c]);
+            }
+            MemoryStream stream = new MemoryStream();
+            workbook.Write(stream);
+            return stream.ToArray();
         }
     }
 }

@@ -1,0 +1,27 @@
+using Xunit;
+
+namespace AlviZo.Tests.SRM
+{
+    public class RFQManagerAppTests
+    {
+        [Theory]
+        [InlineData("SRM/RFQManagerApp/GetGridJson", "Json={\"PruOrganize\":\"\",\"PruTeam\":\"\",\"RFQCode\":\"XJD001\",\"RFQName\":\"\",\"SupplierCode\":\"\",\"SupplierName\":\"\",\"InvCode\":\"\",\"InvName\":\"\",\"InvStd\":\"\",\"TimeFrom\":\"\",\"TimeTo\":\"\",\"ReleaseState\":\"'New',\"}&rows=20&page=1&sidx=RFQCODE&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/Getinv", "invcode=A001&workpoint=1001&InvName=&rows=20&page=1&sidx=invcode&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/GetSup", "queryJson={\"supcode\":\"V001\",\"suppliername\":\"\",\"WorkPoint\":\"1001\"}&rows=20&page=1&sidx=cvencode&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/AddRFQ", "details={\"arrayBidDocBD\":\"[]\",\"arrayBidDocGYS\":\"[]\",\"RFQstatus\":\"1\",\"RFQCODE\":\"XJD001\",\"RFQNAME\":\"N\",\"WorkPoint\":\"1001\",\"BEGINDATE\":\"2024-01-01\"}")]
+        [InlineData("SRM/RFQManagerApp/Publish", "json=XJD001,XJD002")]
+        [InlineData("SRM/RFQManagerApp/Close", "json=XJD001")]
+        [InlineData("SRM/RFQManagerApp/GetRfqSup", "rfqno=XJD001&invcode=&workpoint=1001&queryJson={\"InvCode\":\"\",\"InvName\":\"\",\"ItemCode\":\"A001\",\"ItemName\":\"\"}&rows=20&page=1&sidx=ITEMCODE&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/GetPOListExport", "rfqcode=XJD001&workpoint=1001&rows=20&page=1&sidx=物料编码&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/GetItemDocByPO", "queryJson={\"status\":\"2\",\"cPOID\":\"\",\"BegiondDate\":\"\",\"EnddDate\":\"\",\"cInvCode\":\"\",\"cInvName\":\"\"}&WorkPoint=1001&rows=20&page=1&sidx=POCode&sord=asc")]
+        [InlineData("SRM/RFQManagerApp/SaveSCprice", "json=[{\"协商价格\":\"1.5\",\"最新报价单号\":\"Q001\",\"Invcode\":\"A001\"}]")]
+        [InlineData("SRM/RFQManagerApp/AgreeCS", "json=[{\"ZBVendorCode\":[\"Vendor A\"],\"rfqno\":\"XJD001\",\"ITEMCODE\":\"A001\",\"Remark\":\"\"}]")]
+        [InlineData("SRM/RFQManagerApp/AgreeByOA", "json=[{\"ZBVendorCode\":[\"Vendor A\"],\"rfqno\":\"XJD001\",\"ITEMCODE\":\"A001\",\"Remark\":\"\"}]")]
+        [InlineData("SRM/RFQManagerApp/WatchBJByDJBack", "rfqno=XJD001&Vendor=V001&workpoint=1001")]
+        [InlineData("SRM/RFQManagerApp/GetVersionList", "queryJson={\"rfqno\":\"XJD001\"}&rows=20&page=1&sidx=Version&sord=asc")]
+        public void Job_reaches_its_database_call(string path, string fields)
+        {
+            Web.ReachesDatabase(path, fields);
+        }
+    }
+}
