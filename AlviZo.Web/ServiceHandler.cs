@@ -10,6 +10,9 @@ using System.Web.SessionState;
 using AlviZo.Code;
 using Newtonsoft.Json;
 
+// log4net reads its settings (the <log4net> section of Web.config) when the first logger is made.
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace AlviZo.Web
 {
     /// <summary>
