@@ -2,9 +2,14 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using System.Linq.Expressions;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using AlviZo.Code;
 using AlviZo.Data.Extensions;
+using LANTAVIASoft.SendMail;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -85,6 +90,41 @@ namespace AlviZo.Tests
             Assert.True(keep(3));
             Assert.False(keep(1));
             Assert.False(keep(5));
+        }
+
+        [Fact]
+        public void SendEmail_sends_one_mail_to_each_address_of_the_list()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            List<string> recipients = new List<string>();
+            Task server = Task.Run(() =>
+            {
+                while (recipients.Count < 2)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    using (StreamReader reader = new StreamReader(client.GetStream()))
+                    using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                    {
+                        writer.WriteLine("220 test");
+                        string rcpt = null;
+                        for (string line = reader.ReadLine(); line != null && line != "QUIT"; line = reader.ReadLine())
+                        {
+                            if (line.StartsWith("RCPT TO:")) { rcpt = rcpt == null ? line.Substring(8) : rcpt + "," + line.Substring(8); }
+                            if (line == "DATA") { writer.WriteLine("354 go on"); while (reader.ReadLine() != ".") { } recipients.Add(rcpt); rcpt = null; }
+                            writer.WriteLine("250 ok");
+                        }
+                        writer.WriteLine("221 bye");
+                    }
+                }
+            });
+
+            LANTAVIASendMail.SendEmail("", "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "SRM", "srm@localhost", "",
+                "a@localhost;b@localhost;", "", "Subject", false, "Body");
+            server.Wait(5000);
+            listener.Stop();
+
+            Assert.Equal(new[] { "<a@localhost>", "<b@localhost>" }, recipients);
         }
     }
 }
