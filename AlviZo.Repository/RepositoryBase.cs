@@ -1,6 +1,7 @@
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Linq;
 using System.Text;
 using AlviZo.Code;
 using AlviZo.Data.Extensions;
@@ -30,8 +31,7 @@ namespace AlviZo.Repository
 
         public DataTable FindTableBySql(string strSql, DbParameter[] parameters)
         {
-            DataSet ds = FindDataSetBySql(strSql, parameters);
-            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+            return SqlHelper.GetDataTableBySql(strSql, ToSqlParameters(parameters));
         }
 
         public DataSet FindDataSetBySql(string strSql)
@@ -41,14 +41,7 @@ namespace AlviZo.Repository
 
         public DataSet FindDataSetBySql(string strSql, DbParameter[] parameters)
         {
-            using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
-            using (SqlCommand cmd = Command(strSql, parameters, conn))
-            {
-                DataSet ds = new DataSet();
-                new SqlDataAdapter(cmd).Fill(ds);
-                cmd.Parameters.Clear();
-                return ds;
-            }
+            return SqlHelper.GetDataSetBySql(strSql, ToSqlParameters(parameters));
         }
 
         public int ExecuteBySql(StringBuilder strSql)
@@ -100,6 +93,11 @@ namespace AlviZo.Repository
                 jqgridparam.records = System.Convert.ToInt32(ds.Tables[0].Rows[0][0]);
                 return ds.Tables[1];
             }
+        }
+
+        private static SqlParameter[] ToSqlParameters(DbParameter[] parameters)
+        {
+            return parameters == null ? null : parameters.Cast<SqlParameter>().ToArray();
         }
 
         private static SqlCommand Command(string sql, DbParameter[] parameters, SqlConnection conn)
