@@ -1,14 +1,17 @@
-# Stand-in for the ERP and WMS REST APIs (whole host programs, not rebuilt here).
-# Web.config points ERPAPIURL at http://127.0.0.1:8091/ERP/, XBJURL at .../XBJ/ and APIURL at .../WMS/.
+# Stand-in for the ERP and WMS REST APIs and the OA server's REST API (whole host programs, not rebuilt here).
+# Web.config points ERPAPIURL at http://127.0.0.1:8091/ERP/, XBJURL at .../XBJ/, APIURL at .../WMS/ and
+# OAURL at http://127.0.0.1:8091/ (the OA paths under seeyon/rest/, which answer in the OA's own shapes, below).
 # Start: python3 stubs/erp_wms_standin.py [port]   (default 8091, listens on 127.0.0.1 only)
 # Every path answers {"Success": bool, "Message": str, "Data": ...} with HTTP 200 (the callers read
 # Success/Message from the body); a body that is not the JSON the path expects answers Success false.
 # Nothing is stored and there is no ERP/WMS database: what the real host would look up is taken
 # from the request itself, as noted at each path. Unknown path: HTTP 404 with Success false.
 import json
+import re
 import sys
 from decimal import Decimal, InvalidOperation
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import parse_qs, urlsplit
 
 
 class BadRequest(Exception):
@@ -135,20 +138,78 @@ ROUTES = {
 }
 
 
+def oa_token(login_name):
+    # The OA's token for a login name with the OA account it is bound to. The real OA checks the REST user and
+    # password and looks the account up; the stand-in builds both from the login name.
+    if not login_name:
+        return None
+    return {"id": "token-%s" % login_name,
+            "bindingUser": {"id": "member-%s" % login_name, "departmentId": "department-%s" % login_name,
+                            "postId": "post-%s" % login_name}}
+
+
+def oa_attachment(token, raw):
+    # BicDoc_/PNBicDoc_ apps post one multipart file; they read atts[].fileUrl. The URL is the file's name.
+    found = re.search(rb'filename="([^"]*)"', raw)
+    if not token or not found:
+        return None
+    name = re.split(r"[\\/]", found.group(1).decode("utf-8", "replace"))[-1]
+    return {"atts": [{"fileUrl": "seeyon/rest/attachment/%s" % name}]}
+
+
+def oa_process_start(token, body):
+    # A form flow {appName, data: {templateCode, data: {...}}}: code 0 starts it, any other code is a refusal.
+    # RFQManagerApp.AgreeByOA keeps affairId and summaryId of data.app_bussiness_data (a JSON text) to cancel it.
+    form = body.get("data") if isinstance(body, dict) else None
+    template = form.get("templateCode") if isinstance(form, dict) else None
+    if not token or not template:
+        return {"code": 1, "message": "no token or no form template"}
+    started = {"affairId": "%s-%s" % (template, token), "summaryId": "%s-%s-summary" % (template, token)}
+    return {"code": 0, "data": {"app_bussiness_data": json.dumps(started)}}
+
+
+def oa_affair_cancel(token, body):
+    # RFQManagerApp.CleanAgreeByOA: {affairId, summaryId, loginName}; the caller takes the text true as done.
+    return bool(token) and isinstance(body, dict) and all(body.get(k) for k in ("affairId", "summaryId", "loginName"))
+
+
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"  # answers "Expect: 100-continue", which HttpWebRequest sends
 
     def reply(self, status, success, message, data=None):
-        raw = json.dumps({"Success": success, "Message": message, "Data": data}, ensure_ascii=False).encode("utf-8")
+        self.answer(status, {"Success": success, "Message": message, "Data": data})
+
+    def answer(self, status, value):
+        raw = json.dumps(value, ensure_ascii=False).encode("utf-8")
         self.send_response(status)
         self.send_header("Content-Type", "application/json; charset=utf-8")
         self.send_header("Content-Length", str(len(raw)))
         self.end_headers()
         self.wfile.write(raw)
 
+    def oa_post(self, path, token, raw):
+        if path == "/seeyon/rest/attachment":
+            value = oa_attachment(token, raw)
+            return self.answer(200, value) if value else self.answer(400, {"message": "no token or no file"})
+        try:
+            body = json.loads(raw.decode("utf-8-sig"))
+        except ValueError:
+            return self.answer(400, {"message": "the body is not JSON"})
+        if path == "/seeyon/rest/token":
+            value = oa_token(body.get("loginName") if isinstance(body, dict) else None)
+            return self.answer(200, value) if value else self.answer(401, {"message": "no loginName"})
+        if path == "/seeyon/rest/bpm/process/start":
+            return self.answer(200, oa_process_start(token, body))
+        if path == "/seeyon/rest/affair/cancel":
+            return self.answer(200, oa_affair_cancel(token, body))
+        self.answer(404, {"message": "unknown path %s" % path})
+
     def do_POST(self):
         raw = self.rfile.read(int(self.headers.get("Content-Length") or 0))
-        route = ROUTES.get(self.path.split("?")[0])
+        path, query = urlsplit(self.path).path, parse_qs(urlsplit(self.path).query)
+        if path.startswith("/seeyon/"):
+            return self.oa_post(path, query.get("token", [""])[0], raw)
+        route = ROUTES.get(path)
         if route is None:
             return self.reply(404, False, "unknown path %s" % self.path)
         try:
@@ -162,6 +223,11 @@ class Handler(BaseHTTPRequestHandler):
         self.reply(200, True, message, data)
 
     def do_GET(self):
+        # OA: GET seeyon/rest/token/{user}/{password}?loginName=
+        url = urlsplit(self.path)
+        if url.path.startswith("/seeyon/rest/token/"):
+            value = oa_token(parse_qs(url.query).get("loginName", [""])[0])
+            return self.answer(200, value) if value else self.answer(401, {"message": "no loginName"})
         self.reply(404, False, "unknown path %s (the API takes POST)" % self.path)
 
 

@@ -1172,7 +1172,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
             string UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
             string result = "";
             DataTable dt = new DataTable();
-            string url = "http://203.0.113.10/seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + UserCode;
+            string url = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + UserCode;
             string json = httpGet(url);
             try
             {
@@ -1206,7 +1206,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                         foreach (string sArrays in sArray)
                         {
                             string PostUrl = System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode + @"\" + sArrays.ToString());
-                            string ippath = "http://203.0.113.10/seeyon/rest/attachment?token=" + Token;
+                            string ippath = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/attachment?token=" + Token;
                             string upload = UploadLog(PostUrl, ippath);
                             JObject job2 = (JObject)JsonConvert.DeserializeObject(upload);
                             JArray results = (JArray)JsonConvert.DeserializeObject(job2["atts"].ToString());
@@ -1299,7 +1299,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                     datadetail.data = datass;
                     BidDocOA.data = datadetail;
                     string jsonStr = JsonConvert.SerializeObject(BidDocOA);
-                    string ippath0 = "http://203.0.113.10/seeyon/rest/bpm/process/start?token=" + Token;
+                    string ippath0 = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/bpm/process/start?token=" + Token;
                     string returns = HttpPost(ippath0, jsonStr);
                     JObject returnjson = (JObject)JsonConvert.DeserializeObject(returns);
                     string returniData = returnjson["code"].ToString();

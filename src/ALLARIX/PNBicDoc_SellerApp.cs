@@ -38,7 +38,7 @@ namespace AlviZo.Application.ALLARIX
             //供应商编码
             string result = "";
             //获取OA系统Token
-            string url = "http://203.0.113.10/seeyon/rest/token/" + "REST_USER" + "/" + "REST_PASSWORD" + "?loginName=" + venCode;
+            string url = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token/" + "REST_USER" + "/" + "REST_PASSWORD" + "?loginName=" + venCode;
             string returns = httpGet(url);
             try
             {
@@ -74,7 +74,7 @@ namespace AlviZo.Application.ALLARIX
                         foreach (string FName in SplitFileName)//开始通过文件名遍历文件列表
                         {
                             string GetPath = HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode + "\\" + FName.ToString());//将文件地址进行转换
-                            string OAimgUploadURL = "http://203.0.113.10/seeyon/rest/attachment" + "?token=" + aaa;
+                            string OAimgUploadURL = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/attachment" + "?token=" + aaa;
                             string OAimgUploadMeg = UploadLog(GetPath, OAimgUploadURL);
                             JObject OAimgUploadMegInfo = (JObject)JsonConvert.DeserializeObject(OAimgUploadMeg);
                             JArray MegInfo = (JArray)JsonConvert.DeserializeObject(OAimgUploadMegInfo["atts"].ToString());
@@ -162,7 +162,7 @@ namespace AlviZo.Application.ALLARIX
                     Parameter.data = data;
                     //实例化入参实体对象结束
                     string pp = JsonConvert.SerializeObject(Parameter);
-                    string request = "http://203.0.113.10/seeyon/rest/bpm/process/start" + "?token=" + aaa;
+                    string request = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/bpm/process/start" + "?token=" + aaa;
                     string b = HttpPost(request, pp);
                     JObject c = (JObject)JsonConvert.DeserializeObject(b);
                     string CodeString = c["code"].ToString();

@@ -1149,7 +1149,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
             DataTable dt = new DataTable();
 
             //获取Token
-            string _webUrl = "http://oa.example/seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + Formcode;
+            string _webUrl = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + Formcode;
             string resultd = httpGet(_webUrl);
 
             try
@@ -1191,7 +1191,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
                         foreach (string id in DocaIds)
                         {
                             string tmpFilePathdA = System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode + "\\" + id.ToString());
-                            string URLLDd = "http://oa.example/seeyon/rest/attachment?token=" + token;
+                            string URLLDd = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/attachment?token=" + token;
                             string resultdA = UploadLog(tmpFilePathdA, URLLDd);
                             JObject aaDd = (JObject)JsonConvert.DeserializeObject(resultdA);
                             JArray aaQqDd = (JArray)JsonConvert.DeserializeObject(aaDd["atts"].ToString());
@@ -1287,7 +1287,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
 
                     string json1 = JsonConvert.SerializeObject(ic0021);
 
-                    string _webUrl1 = "http://oa.example/seeyon/rest/bpm/process/start?token=" + token;
+                    string _webUrl1 = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/bpm/process/start?token=" + token;
                     string result0021 = HttpPost(_webUrl1, json1);
                     JObject j = (JObject)JsonConvert.DeserializeObject(result0021);
                     //OA返回的值 0为成功，1为失败

@@ -32,7 +32,7 @@ namespace AlviZo.Application.SRM
             string loginName = OperatorProvider.Provider.GetCurrent().UserCode;
             string sreflow = "";
             DataTable dtForm = new DataTable();
-            string url1 = "http://203.0.113.10/seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + loginName + "";
+            string url1 = System.Configuration.ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token/REST_USER/REST_PASSWORD?loginName=" + loginName + "";
             string result = httpGet(url1);
 
             try
@@ -70,7 +70,7 @@ namespace AlviZo.Application.SRM
                         foreach (var item in filename)
                         {
                             string fileip = HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode + "\\" + item.ToString());
-                            string fileUrlpath = "http://203.0.113.10/seeyon/rest/attachment?token=" + Token + "";
+                            string fileUrlpath = System.Configuration.ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/attachment?token=" + Token + "";
                             string returnuplog = UploadLog(fileip, fileUrlpath);
                             JObject idss = (JObject)JsonConvert.DeserializeObject(returnuplog);
 
@@ -185,7 +185,7 @@ namespace AlviZo.Application.SRM
                     _LANTAVIABicDocSellerOA.data = _datadetail;
                     //字符串化和URL
                     string a1 = JsonConvert.SerializeObject(_LANTAVIABicDocSellerOA);
-                    string sendformPath = "http://203.0.113.10/seeyon/rest/bpm/process/start?token=" + Token + "";
+                    string sendformPath = System.Configuration.ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/bpm/process/start?token=" + Token + "";
                     string return1 = HttpPost(sendformPath, a1);
                     JObject aa = (JObject)JsonConvert.DeserializeObject(return1);
                     string return2 = aa["code"].ToString();

@@ -225,7 +225,7 @@ namespace AlviZo.Application.SRM
                
                 string authJson = JsonConvert.SerializeObject(jsonAuth, Formatting.Indented);
                 log.Info("获取Tocken传入参数：" + ErpUserCode);        
-                string url = @"https://oa.example:6443/seeyon/rest/token";
+                string url = ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token";
                 string response = CertifiCationApp.HttpPost(url, authJson);              
                 try
                 {
@@ -342,7 +342,7 @@ namespace AlviZo.Application.SRM
                         ossORRFQOA.data = datadetail;
                         string requestData = JsonConvert.SerializeObject(ossORRFQOA);
                         log.Info("传入参数" + requestData);
-                        string BPMUrl= @"https://oa.example:6443/seeyon/rest/bpm/process/start?token=" + token;
+                        string BPMUrl= ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/bpm/process/start?token=" + token;
                         string XManageData = CertifiCationApp.HttpPost(BPMUrl, requestData);
                         JObject objA = JsonConvert.DeserializeObject(XManageData) as JObject;
                         log.Info("输出参数" + objA );

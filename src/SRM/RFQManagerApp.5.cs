@@ -54,7 +54,7 @@ namespace AlviZo.Application.SRM
                 };
                 var jsonParam = JsonConvert.SerializeObject(para, Newtonsoft.Json.Formatting.Indented);
                 log.Info("获取Tocken传入参数：loginName=" + userCode);
-                var url = "https://oa.example:6443/seeyon/rest/token";
+                var url = System.Configuration.ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/token";
                 // This first requests an OA token for the current user, then uses that token to
                 // cancel the OA affair.
                 var responsesMag = CertifiCationApp.HttpPost(url, jsonParam);
@@ -82,7 +82,7 @@ namespace AlviZo.Application.SRM
                         };
                         var jsonParamCancel = JsonConvert.SerializeObject(paraCancel, Newtonsoft.Json.Formatting.Indented);
                         log.Info("传入参数" + jsonParamCancel);
-                        var urlCancel = "https://oa.example:6443/seeyon/rest/affair/cancel" + "?token=" + token;
+                        var urlCancel = System.Configuration.ConfigurationManager.ConnectionStrings["OAURL"].ConnectionString + "seeyon/rest/affair/cancel" + "?token=" + token;
                         var responseCancel = CertifiCationApp.HttpPost(urlCancel, jsonParamCancel);
                         log.Info("输出参数" + responseCancel);
                         // The local status is reset only when OA replies with the literal text

@@ -12,6 +12,8 @@ namespace AlviZo.Tests.ALLARIX
         [InlineData("ALLARIX/PNBicDoc_SellerApp/SaveForm", "details={\"arrayShellFabricDetail\":\"[]\",\"IsDid\":false,\"WorkPoint\":\"1001\"}")]
         [InlineData("ALLARIX/PNBicDoc_SellerApp/SaveFormZB", "details={\"arrayShellFabricDetail\":\"[]\"}")]
         [InlineData("ALLARIX/PNBicDoc_SellerApp/UpLoadFile", "FilePath=a.pdf;&FileName=a.pdf&BidCode=B1")]
+        // asks the OA stand-in for a token before its database call
+        [InlineData("ALLARIX/PNBicDoc_SellerApp/SellerSubmitOARejict", "BidCode=B1&WorkPoint=1001")]
         public void Job_reaches_its_database_call(string path, string fields)
         {
             Web.ReachesDatabase(path, fields);

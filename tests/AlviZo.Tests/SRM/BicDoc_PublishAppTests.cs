@@ -13,6 +13,8 @@ namespace AlviZo.Tests.SRM
         [InlineData("SRM/BicDoc_PublishApp/UpDateByDocNo", "ID=\"T1,T2,\"&BidCode=\"B1,B2,\"&WorkPoint=1001")]
         [InlineData("SRM/BicDoc_PublishApp/DeleteBidDoc", "BidCode=\"B1,B2,\"&WorkPoint=1001")]
         [InlineData("SRM/BicDoc_PublishApp/UpLoadFile", "FilePath=a.pdf;&FileName=a.pdf&BidCode=B1&ID=T1")]
+        // asks the OA stand-in for a token before its database call
+        [InlineData("SRM/BicDoc_PublishApp/SubmitOARejict", "BidCode=B1&WorkPoint=1001")]
         public void Job_reaches_its_database_call(string path, string fields)
         {
             Web.ReachesDatabase(path, fields);

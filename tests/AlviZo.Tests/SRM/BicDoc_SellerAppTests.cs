@@ -12,6 +12,8 @@ namespace AlviZo.Tests.SRM
         [InlineData("SRM/BicDoc_SellerApp/SaveForm", "details={\"arrayShellFabricDetail\":\"[]\",\"IsDid\":false,\"WorkPoint\":\"1001\"}")]
         [InlineData("SRM/BicDoc_SellerApp/SaveFormZB", "details={\"arrayShellFabricDetail\":\"[]\"}")]
         [InlineData("SRM/BicDoc_SellerApp/UpLoadFile", "FilePath=a.pdf;&FileName=a.pdf&BidCode=B1")]
+        // asks the OA stand-in for a token before its database call
+        [InlineData("SRM/BicDoc_SellerApp/SellerSubmitOARejict", "BidCode=B1&WorkPoint=1001")]
         public void Job_reaches_its_database_call(string path, string fields)
         {
             Web.ReachesDatabase(path, fields);
