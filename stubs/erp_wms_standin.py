@@ -206,10 +206,10 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_POST(self):
         raw = self.rfile.read(int(self.headers.get("Content-Length") or 0))
-        path, query = urlsplit(self.path).path, parse_qs(urlsplit(self.path).query)
-        if path.startswith("/seeyon/"):
-            return self.oa_post(path, query.get("token", [""])[0], raw)
-        route = ROUTES.get(path)
+        url = urlsplit(self.path)
+        if url.path.startswith("/seeyon/"):
+            return self.oa_post(url.path, parse_qs(url.query).get("token", [""])[0], raw)
+        route = ROUTES.get(url.path)
         if route is None:
             return self.reply(404, False, "unknown path %s" % self.path)
         try:
