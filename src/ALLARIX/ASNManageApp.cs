@@ -77,12 +77,12 @@ namespace AlviZo.Application.ALLARIX
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["InvCode"].ToString()))
                 {
-                    sqlAll += " and g.InvCode like '%'+@InvCode+'%' ";
+                    sqlAll += " and exists (select 1 from ICSASNDetailDocuments g where g.ASNCode=a.ASNCode and g.WorkPoint=a.WorkPoint and g.InvCode like '%'+@InvCode+'%') ";
                     parameter.Add(new SqlParameter("@InvCode", queryParam["InvCode"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["PoCode"].ToString()))
                 {
-                    sqlAll += " and g.POCode like '%'+@PoCode+'%' ";
+                    sqlAll += " and exists (select 1 from ICSASNDetailDocuments g where g.ASNCode=a.ASNCode and g.WorkPoint=a.WorkPoint and g.SourceCode like '%'+@PoCode+'%') ";
                     parameter.Add(new SqlParameter("@PoCode", queryParam["PoCode"].ToString()));
                 }
 
@@ -1688,9 +1688,9 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
             {
                 JObject jo = (JObject)item;
                 JArray jobuomArray2 = (JArray)JsonConvert.DeserializeObject(jo["Detail"].ToString());
+                ASNCodeMaster = jo["ASNCode"].ToString();
                 foreach (JToken item2 in jobuomArray2)
                 {
-                    ASNCodeMaster = jo["ASNCode"].ToString();
                     JObject jo2 = (JObject)item2;
                     if (string.IsNullOrWhiteSpace(jo2["ID"].ToString()))
                     {
@@ -1721,7 +1721,9 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
                 }
             }
 
-            sql += string.Format(@"DELETE  ICSASNDetailDocuments  where ASNCode =@ASNCodeMaster and id not in ({0})", newSTNO.Substring(0, newSTNO.Length - 1));
+            sql += newSTNO.Length > 0
+                ? string.Format(@"DELETE  ICSASNDetailDocuments  where ASNCode =@ASNCodeMaster and id not in ({0})", newSTNO.Substring(0, newSTNO.Length - 1))
+                : @"DELETE  ICSASNDetailDocuments  where ASNCode =@ASNCodeMaster";
             parameters.Add(new SqlParameter("@ASNCodeMaster", ASNCodeMaster));
 
             try
