@@ -37,6 +37,7 @@ namespace AlviZo.Application.ALLARIX
                             LEFT JOIN dbo.LANTAVIAVendor b ON a.VenCode=b.VenCode and a.WOrkPoint=b.WorkPoint
                             LEFT JOIN ICSODeliveryNotice c ON a.OASNCode = c.OASNCode and a.WorkPoint=c.WorkPoint
                             LEFT JOIN Sys_WorkPoint w on a.WorkPoint=w.WorkPointCode 
+                            LEFT JOIN ICSOASNDetailDocuments g ON a.OASNCode=g.OASNCode and a.WorkPoint=g.WorkPoint
                              WHERE 1=1");
             if (!string.IsNullOrWhiteSpace(queryJson))
             {
@@ -72,7 +73,7 @@ namespace AlviZo.Application.ALLARIX
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["PoCode"].ToString()))
                 {
-                    strSql.Append(" and g.POCode like '%'+@PoCode+'%' ");
+                    strSql.Append(" and g.SourceCode like '%'+@PoCode+'%' ");
                     dbParameter.Add(new SqlParameter("@PoCode", queryParam["PoCode"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["ReleaseState"].ToString()))
@@ -304,7 +305,7 @@ WHERE 1=1
             decimal thisCreateQty = Convert.ToDecimal(jsonData["thisCreateQty"].ToString());//本次生成数量
 
             decimal SubQty = minPackQty;//最后一行的数量
-            string WorkPoint = OperatorProvider.Provider.GetCurrent().Location;
+            string WorkPoint = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
             string VenderCode = GetVendorCode(POCode, PORow, WorkPoint);
             string Pre = VenderCode + DateTime.Now.ToString("yyMMdd");
             string sqlstr = string.Empty;
@@ -543,7 +544,7 @@ WHERE b.ID IN ({0}) AND a.WorkPoint=@WorkPoint)
 
         public string ChangeStatusBySTNO(string keyValue)
         {
-            string WorkPoint = OperatorProvider.Provider.GetCurrent().Location;
+            string WorkPoint = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
             //删除主单,明细单
             string result = "";
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
@@ -1491,9 +1492,9 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
             {
                 JObject json2 = (JObject)json;
                 JArray jsonData2 = (JArray)JsonConvert.DeserializeObject(json2["Detail"].ToString());
+                ASNCode = json2["ASNCode"].ToString();
                 foreach (JToken json3 in jsonData2)
                 {
-                    ASNCode = json2["ASNCode"].ToString();
                     JObject json4 = (JObject)json3;
                     string keepName = "@KeepID" + index;
                     if (string.IsNullOrWhiteSpace(json4["ID"].ToString()))
@@ -1522,7 +1523,9 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
                     index++;
                 }
             }
-            sqlStr += string.Format(@"DELETE  ICSOASNDetailDocuments  where OASNCode =@DeleteASNCode and id not in ({0})", oldID.Substring(0, oldID.Length - 1));
+            sqlStr += oldID.Length > 0
+                ? string.Format(@"DELETE  ICSOASNDetailDocuments  where OASNCode =@DeleteASNCode and id not in ({0})", oldID.Substring(0, oldID.Length - 1))
+                : @"DELETE  ICSOASNDetailDocuments  where OASNCode =@DeleteASNCode";
             parameters.Add(new SqlParameter("@DeleteASNCode", ASNCode));
             try
             {
