@@ -218,7 +218,7 @@ LEFT JOIN dbo.ICSPO_PoMain e ON b.TransNO=e.POCode AND b.TransLine=e.PORow AND a
             }
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                strSql += " and b.F_Account in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName AND WorkPoint=a.WorkPoint)";
+                strSql += " and a.BidCode in (SELECT i.BidCode FROM LANTAVIABidInfo i inner join LANTAVIAVendor v on i.SupplierCode=v.VenCode and i.WorkPoint=v.WorkPoint where v.VenName =@UserName AND i.WorkPoint=a.WorkPoint)";
                 parameter.Add(new SqlParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName ?? ""));
 
             }
@@ -425,7 +425,7 @@ f.SupplierCode
             }
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                strSql += " and b.F_Account in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName AND WorkPoint=a.WorkPoint)";
+                strSql += " and a.BidCode in (SELECT i.BidCode FROM LANTAVIABidInfo i inner join LANTAVIAVendor v on i.SupplierCode=v.VenCode and i.WorkPoint=v.WorkPoint where v.VenName =@UserName AND i.WorkPoint=a.WorkPoint)";
                 parameter.Add(new SqlParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName ?? ""));
 
             }
