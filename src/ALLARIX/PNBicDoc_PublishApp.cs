@@ -123,7 +123,7 @@ WHERE 1=1 and a.Status<>'0' ";
             ID = ID.TrimStart('"').TrimEnd('"');
             string strSql = @"		 SELECT b.ID	,b.InvCode INVCODE,b.Quantity,b.DeliveryTime,b.RowNO 
 		,c.INVNAME , c.InvUnit  ,case when isnull(b.cCode,'')='' then 'ERP' else '请购单' end as Source,b.Remark,c.InvStd,b.cCode FROM  LANTAVIABidDoc a 
-                            LEFT JOIN  LANTAVIABidDocBD  b ON a.BidCode = b.BidCode and b.WorkPoint=b.WorkPoint
+                            LEFT JOIN  LANTAVIABidDocBD  b ON a.BidCode = b.BidCode and a.WorkPoint=b.WorkPoint
                             left JOIN ICSINVENTORY c on b.InvCode = c.INVCODE and b.WorkPoint=c.WorkPoint
                             WHERE a.ID= @ID and a.WorkPoint in ({0})and b.BidCode !='' ";
 
@@ -390,7 +390,8 @@ WHERE 1=1 and a.Status<>'0' ";
                     {
                         if (bd.Source == "手工")
                         {
-                            strSql = @"INSERT INTO dbo.ICSINVENTORY
+                            strSql = @"IF NOT EXISTS(SELECT * FROM dbo.ICSINVENTORY WHERE ID=@ID OR (INVCODE=@INVCODE and WorkPoint=@WorkPoint))
+                                INSERT INTO dbo.ICSINVENTORY
                                 ( 
                                     ID
                                   ,INVCODE
@@ -664,7 +665,7 @@ delete FROM LANTAVIABidInfo where BidCode in ({0})
 delete FROM LANTAVIABidDocBD where BidCode in ({0})
 delete FROM LANTAVIABidDocGYS where BidCode in ({0})
 delete FROM LANTAVIABidDoc where BidCode in ({0})
-delete FROM ICSPU_AppVouch where BidCode in ({0})";
+update ICSPU_AppVouch set BidCode=null where BidCode in ({0})";
             List<SqlParameter> parameters = new List<SqlParameter>();
             str = string.Format(str, AddInParameters(BidCode, "BidCode", parameters));
             parameters.Add(new SqlParameter("@UserCode", (object)userCode ?? string.Empty));
@@ -847,7 +848,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                 if (BidCode != "")
                 {
                     string strSql = "Delete LANTAVIABidDocBD Where BidCode=@BidCode";
-                    int results = SqlHelper.ExecuteNonQuery(strSql, new SqlParameter[] { new SqlParameter("@BidCode", (object)BidCode ?? DBNull.Value) });
+                    SqlCommandHelper.CmdExecuteNonQuery(strSql, new SqlParameter[] { new SqlParameter("@BidCode", (object)BidCode ?? DBNull.Value) }, comm);
                 }
                 string userCode = OperatorProvider.Provider.GetCurrent().UserCode;
                 string userName = OperatorProvider.Provider.GetCurrent().UserName;
@@ -938,7 +939,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                                 + @"( ID,	BidCode, BidName, BidUser, StarTime, EndTime, BidStatus, BidType, Remark, 
                                      LogTime, LogUser, WorkPoint, MUSER, MUSERName, MTIME,Status )"
                                 + "VALUES  ( @ID, '', '' ,'','' , '' ,  '' ,  '', ''  , getdate() ,   '' ,  "
-                                + WorkPoint.Trim(',') + ", @UserCode ,  @UserName,  getdate(),0)";
+                                + WorkPoint.Trim(',').Split(',')[0] + ", @UserCode ,  @UserName,  getdate(),0)";
             int UPresultB = SqlHelper.ExecuteNonQuery(insert, new SqlParameter[] {
                 new SqlParameter("@ID", (object)ID ?? string.Empty),
                 new SqlParameter("@UserCode", (object)UserCode ?? string.Empty),
@@ -1215,13 +1216,17 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                                 JObject Subjob = (JObject)SubObj;
                                 fileUrlS = Subjob["fileUrl"].ToString();
                             }
+                            Attachments = new LANTAVIABidDocOA.thirdAttachments();
                             Attachments.subReference = number;
                             Attachments.fileUrl = fileUrlS;
                             Attachments.sort = i;
                             thirdAttachment.Add(Attachments);
                             i++;
                         }
-                        datass.thirdAttachments.Add(Attachments);
+                        foreach (LANTAVIABidDocOA.thirdAttachments att in thirdAttachment)
+                        {
+                            datass.thirdAttachments.Add(att);
+                        }
                     }
                     #endregion
                     #region 招标单表头
