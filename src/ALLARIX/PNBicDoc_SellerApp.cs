@@ -84,6 +84,7 @@ namespace AlviZo.Application.ALLARIX
                                 fileUrlString = aa["fileUrl"].ToString();
 
                             }
+                            third = new LANTAVIABicDocSellerOA.thirdAttachments();
                             third.subReference = fileIDInt;
                             third.fileUrl = fileUrlString;
                             third.sort = sorting;
@@ -91,7 +92,10 @@ namespace AlviZo.Application.ALLARIX
                             thirdList.Add(third);
                             sorting++;
                         }
-                        datas.thirdAttachments.Add(third);
+                        foreach (LANTAVIABicDocSellerOA.thirdAttachments thirdItem in thirdList)
+                        {
+                            datas.thirdAttachments.Add(thirdItem);
+                        }
                     }
                     //实例化入参实体对象the instance parameter 
                     LANTAVIABicDocSellerOA Parameter = new LANTAVIABicDocSellerOA();
@@ -471,6 +475,7 @@ exec(@sql)
             foreach (DataRow dtssSupp in dtss.Rows)
             {
                 decimal Cast = decimal.MaxValue;
+                Caption = "";
                 foreach (DataColumn dtssColRow in dtss.Columns)
                 {
                     if (dtssColRow.Caption == "InvCode" || dtssColRow.Caption == "ZBVendor" || dtssColRow.Caption == "INVNAME" || dtssColRow.Caption == "BDID" || dtssColRow.Caption == "VendorFileName" || dtssColRow.Caption == "BidCode" || dtssColRow.Caption == "isCast")
@@ -1786,7 +1791,8 @@ drop table #TempOO drop table #TempZZ
 
             string tsql_01 = "";
             tsql_01 = @"update LANTAVIABidDoc set VendorFileName=isnull(VendorFileName,'')+@FilePath
-                                   where BidCode=@BidCode";
+                                   where BidCode=@BidCode;
+";
             tsql_01 += @"update LANTAVIABidInfo set VendorFileName=isnull(VendorFileName,'')+@FilePath
                                    where BidCode=@BidCode and SupplierCode=@VenCode";
             string connectionString = ConfigurationManager.ConnectionStrings["connstr"].ConnectionString;
