@@ -718,10 +718,16 @@ SELECT distinct  (b.WorkPointCode),b.WorkPointName FROM Sys_SRM_User a
                     status = "0";
                 }
                 sql = @"INSERT INTO dbo.ICSASN( ID ,MTIME,MUSER,MUSERNAME ,ASNCode ,VenCode ,WorkPoint,Status)
-                    VALUES  (NEWID(),GETDATE(),'" + VendorCode + "','" + crCode + "','" + STNO + "','" + VendorCode + "'," + WorkPoint + ",'" + status + "')";
+                    VALUES  (NEWID(),GETDATE(),@VenCode,@MUserName,@STNO,@VenCode," + WorkPoint + ",@Status)";
+                SqlParameter[] insertParameters = {
+                    new SqlParameter("@VenCode", VendorCode ?? ""),
+                    new SqlParameter("@MUserName", crCode ?? ""),
+                    new SqlParameter("@STNO", STNO),
+                    new SqlParameter("@Status", status)
+                };
                 try
                 {
-                    SqlHelper.ExecuteNonQuery(sql);
+                    SqlHelper.ExecuteNonQuery(sql, insertParameters);
                 }
                 catch (Exception ex)
                 {
@@ -903,25 +909,26 @@ SELECT NEWID(),@STNO,ROW_NUMBER()over( order by b.LotNO desc),@MUser,
             {
                 if (!string.IsNullOrWhiteSpace(jparam["CartonNo"].ToString()))
                 {
-                    sql += " and a.ContainerCode like '%'+@CartonNo+'%' ";
+                    sqlwhere += " and a.ContainerCode like '%'+@CartonNo+'%' ";
                     parameter.Add(new SqlParameter("@CartonNo", jparam["CartonNo"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(jparam["VenCode"].ToString()))
                 {
-                    sql += " and a.EATTRIBUTE8 = @VenCode ";
+                    sqlwhere += " and a.EATTRIBUTE8 = @VenCode ";
                     parameter.Add(new SqlParameter("@VenCode", jparam["VenCode"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(jparam["Type"].ToString()))
                 {
-                    sql += " and a.ContainerType = @Type ";
+                    sqlwhere += " and a.ContainerType = @Type ";
                     parameter.Add(new SqlParameter("@Type", jparam["Type"].ToString()));
                 }
             }
 
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode != "admin")
             {
-                sql += " and a.WorkPoint=@WorkPoint";
+                sqlwhere += " and a.WorkPoint=@WorkPoint";
             }
+            sql = jparam["Type"].ToString() == "ContainerType01" ? sql.Replace(") tablea", sqlwhere + ") tablea") : sql + sqlwhere;
             return Repository().FindTablePageBySql(sql.ToString(), parameter.ToArray(), ref jqgridparam);
         }
 
@@ -946,7 +953,7 @@ SELECT NEWID(),@STNO,ROW_NUMBER()over( order by b.LotNO desc),@MUser,
 						left join dbo.LANTAVIAInventory inv on lot.InvCode=inv.InvCode and lot.WorkPoint=inv.WorkPoint 
 						left join dbo.LANTAVIAExtension ext on lot.ExtensionID=ext.ID  and lot.WorkPoint=ext.WorkPoint
 						left join LANTAVIAPurchaseOrder f on lotD.TransCode=f.POCode and lotD.TransSequence=f.Sequence and lotD.WorkPoint=f.WorkPoint
-                            WHERE a.CartonNO=@CartonNo and a.WorkPoint='" + WorkPoint + "'";
+                            WHERE a.CartonNO=@CartonNo and a.WorkPoint in (" + WorkPoint.TrimEnd(',') + ")";
             parameter.Add(new SqlParameter("@CartonNo", CartonNo ?? ""));
             return Repository().FindTablePageBySql(sql.ToString(), parameter.ToArray(), ref jqgridparam);
         }
@@ -1492,10 +1499,10 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
             JArray jar = (JArray)JsonConvert.DeserializeObject(ICSASN);
             foreach (JObject hsh in jar)
             {
+                nowASNCode = ((string)hsh["ASNCode"]).ToString();
                 JArray jard = (JArray)JsonConvert.DeserializeObject(((string)hsh["Detail"]).ToString());
                 foreach (JObject hash in jard)
                 {
-                    nowASNCode = ((string)hsh["ASNCode"]).ToString();
                     JObject jaro = (JObject)hash;
                     string idName = "@ID" + detailIndex;
                     if (string.IsNullOrWhiteSpace(((string)jaro["ZJID"]).ToString()))
@@ -1524,7 +1531,7 @@ LEFT JOIN LANTAVIABomALL bom ON bom.ID=conlot.ContainerID
                 }
             }
 
-            sql += string.Format(@"DELETE  ICSASNDetail  where ASNCode =@NowASNCode and id not in ({0})", sqlWhere.Substring(0, sqlWhere.Length - 1));
+            sql += string.Format(@"DELETE  ICSASNDetail  where ASNCode =@NowASNCode{0}", sqlWhere.Length > 0 ? " and id not in (" + sqlWhere.Substring(0, sqlWhere.Length - 1) + ")" : "");
 
             parameters.Add(new SqlParameter("@NowASNCode", nowASNCode));
 
