@@ -272,9 +272,7 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
             string Result = "";
             string strSql = string.Empty;
             String MODManager = "";
-            string cartonguid = System.Guid.NewGuid().ToString();
             List<SqlParameter> parameters = new List<SqlParameter>();
-            parameters.Add(new SqlParameter("@ID", cartonguid));
             parameters.Add(new SqlParameter("@MUSER", UserCode ?? ""));
             parameters.Add(new SqlParameter("@MUSERName", UserName ?? ""));
             int index = 0;
@@ -286,7 +284,8 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
                 strSql += string.Format(@" INSERT INTO dbo.LANTAVIAContainer
                             ( ID  ,ContainerCode  ,ContainerName,InventoryMixed,ProjectMixed,BatchMixed,Multiplex,
                               MUSER ,MUSERName ,MTIME,WorkPoint,EATTRIBUTE8,EATTRIBUTE3,ContainerType,ContainerID,EATTRIBUTE1)
-                    VALUES  ( @ID,@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@MUSER,@MUSERName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType04','',@Type{0})", index);
+                    VALUES  ( @ID{0},@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@MUSER,@MUSERName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType04','',@Type{0})", index);
+                parameters.Add(new SqlParameter("@ID" + index, System.Guid.NewGuid().ToString()));
                 parameters.Add(new SqlParameter("@ContainerCode" + index, _object["ContainerCode"].ToString()));
                 parameters.Add(new SqlParameter("@WorkPoint" + index, _object["WorkPoint"].ToString()));
                 parameters.Add(new SqlParameter("@VenCode" + index, _object["VenCode"].ToString()));
@@ -296,7 +295,7 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
                 foreach (JToken detailjToken in detailattry)
                 {
                     JObject detail_object = (JObject)detailjToken;
-                    strSql += string.Format("update LANTAVIAContainer set ContainerID=@ID where ContainerCode=@CartonNo{0} and EATTRIBUTE3='SRM' and ContainerType='ContainerType01'", detailIndex);
+                    strSql += string.Format("update LANTAVIAContainer set ContainerID=@ID{1} where ContainerCode=@CartonNo{0} and EATTRIBUTE3='SRM' and ContainerType='ContainerType01'", detailIndex, index - 1);
                     parameters.Add(new SqlParameter("@CartonNo" + detailIndex, detail_object["CartonNo"].ToString()));
                     detailIndex++;
                 }
@@ -329,9 +328,7 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
             string Result = "";
             string strSql = string.Empty;            
             String MODManager = "";
-            string cartonguid = System.Guid.NewGuid().ToString();
             List<SqlParameter> parameters = new List<SqlParameter>();
-            parameters.Add(new SqlParameter("@ID", cartonguid));
             parameters.Add(new SqlParameter("@MUSER", UserCode ?? ""));
             parameters.Add(new SqlParameter("@MUSERName", UserName ?? ""));
             int index = 0;
@@ -343,7 +340,8 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
                 strSql += string.Format(@" INSERT INTO dbo.LANTAVIAContainer
                             ( ID  ,ContainerCode  ,ContainerName,InventoryMixed,ProjectMixed,BatchMixed,Multiplex,
                               MUSER ,MUSERName ,MTIME,WorkPoint,EATTRIBUTE8,EATTRIBUTE3,ContainerType,ContainerID,EATTRIBUTE1)
-                    VALUES  ( @ID,@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@MUSER,@MUSERName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType04','',@Type{0})", index);
+                    VALUES  ( @ID{0},@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@MUSER,@MUSERName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType04','',@Type{0})", index);
+                parameters.Add(new SqlParameter("@ID" + index, System.Guid.NewGuid().ToString()));
                 parameters.Add(new SqlParameter("@ContainerCode" + index, _object["ContainerCode"].ToString()));
                 parameters.Add(new SqlParameter("@WorkPoint" + index, _object["WorkPoint"].ToString()));
                 parameters.Add(new SqlParameter("@VenCode" + index, _object["VenCode"].ToString()));
@@ -353,7 +351,7 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
                 foreach (JToken detailjToken in detailattry)
                 {
                     JObject detail_object = (JObject)detailjToken;
-                    strSql += string.Format("update LANTAVIAContainer set ContainerID=@ID where ContainerCode=@CartonNo{0} and EATTRIBUTE3='SRM' and ContainerType='ContainerType01'", detailIndex);
+                    strSql += string.Format("update LANTAVIAContainer set ContainerID=@ID{1} where ContainerCode=@CartonNo{0} and EATTRIBUTE3='SRM' and ContainerType='ContainerType01'", detailIndex, index - 1);
                     parameters.Add(new SqlParameter("@CartonNo" + detailIndex, detail_object["CartonNo"].ToString()));
                     detailIndex++;
                 }
@@ -467,7 +465,7 @@ and a.WorkPoint = @WorkPoint and a.EATTRIBUTE8 = @VenCode and a.EATTRIBUTE1=@Typ
             string selSql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL 
                              WHERE LOTNO IN (
                             SELECT LotNO FROM dbo.LANTAVIAContainer a
-							LEFT JOIN  LANTAVIAContainerLot b ON a.ContainerID=b.ContainerID WHERE a.ContainerID in ({0}) and a.WorkPoint in ({1}))", selIdList, selWorkPointList);
+							LEFT JOIN  LANTAVIAContainerLot b ON a.ID=b.ContainerID WHERE a.ContainerID in ({0}) and a.WorkPoint in ({1}))", selIdList, selWorkPointList);
 
             DataTable dt = SqlHelper.GetDataTableBySql(selSql, selParameters.ToArray());
 
