@@ -903,7 +903,7 @@ namespace AlviZo.Application.BELBENEX
             LEFT JOIN [{ip}].{name}.dbo.pm_poshipline C ON B.ID=C.poline and a.Org=c.CurrentOrg
             left join [{ip}].{name}.dbo.Base_Organization d with (nolock) on a.org=d.id 
             left join [{ip}].{name}.dbo.Base_Organization_trl e with (nolock) on d.id=e.ID
-            WHERE d.code='"+OperatorProvider.Provider.GetCurrent().Location  +"'"+
+            WHERE d.code in ("+SqlTextList(OperatorProvider.Provider.GetCurrent().Location)+") "+
           "and  a.docno=@POCode and b.doclineno=@PORow";
             DataTable dt = SqlHelper.GetDataTableBySql(sql, new SqlParameter("@POCode", POCode ?? ""), new SqlParameter("@PORow", PORow ?? ""));
 
@@ -1048,7 +1048,7 @@ namespace AlviZo.Application.BELBENEX
                         }
                         if ((i + 1) == PageNUM)
                         {
-                            if (minPackQty * containerNum * containerNum > thisCreateQty)
+                            if (thisCreateQty - num < minPackQty)
                             {
                                 thisQTY = thisCreateQty - num;
                             }
@@ -1316,7 +1316,7 @@ namespace AlviZo.Application.BELBENEX
                         }
                         if ((i + 1) == PageNUM)
                         {
-                            if (minPackQty * containerNum * containerNum > thisCreateQty)
+                            if (thisCreateQty - num < minPackQty)
 
                             {
                                 thisQTY = thisCreateQty - num;
@@ -1433,10 +1433,10 @@ namespace AlviZo.Application.BELBENEX
 
             if (string.IsNullOrEmpty(message))
             {
-                strSql = $@"DELETE FROM dbo.LANTAVIAInventoryLot WHERE ID IN ({ids}) and WorkPoint in  ('{WorkPoint}')";
-                strSql += $@"delete b from
+                strSql = $@"delete b from
 LANTAVIAInventoryLot a
 inner join dbo.LANTAVIAInventoryLotDetail b on a.LotNo = b.LotNo WHERE a.ID IN({ids}) and a.WorkPoint in  ('{WorkPoint}')";
+                strSql += $@" DELETE FROM dbo.LANTAVIAInventoryLot WHERE ID IN ({ids}) and WorkPoint in  ('{WorkPoint}')";
                 SqlHelper.ExecuteNonQuery(strSql);
             }
 
