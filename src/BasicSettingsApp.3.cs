@@ -94,7 +94,7 @@ namespace AlviZo.Application
 								c.Enable
                         FROM 
 	dbo.LANTAVIAInventoryLot a left join LANTAVIAInventory b on a.InvCode=b.InvCode AND a.WorkPoint=b.WorkPoint
-	left join LANTAVIAInspection c on a.LotNo=c.LotNo AND a.WorkPoint=b.WorkPoint and c.Enable='1'
+	left join LANTAVIAInspection c on a.LotNo=c.LotNo AND a.WorkPoint=c.WorkPoint and c.Enable='1'
 	WHERE a.ID=@ID";
             strSql = strSql + " and a.WorkPoint=@WorkPoint";
 
@@ -359,6 +359,7 @@ namespace AlviZo.Application
             sql = @"					IF EXISTS(SELECT * FROM Sys_Language WHERE Code=@Code )
 begin
                                           RAISERROR('代码重复请重新输入！',16,1)
+                                          RETURN
 end
 INSERT INTO Sys_Language
                             ( ID ,Code ,CnValue ,TwValue,EnValue  ) 
