@@ -643,10 +643,11 @@ SELECT Code AS Type,Name as TypeName  FROM [LANTAVIAType] WITH (NOLOCK) WHERE  T
             var location = OperatorProvider.Provider.GetCurrent().Location;
             string info = "";
             //查询仓库ID
-            string sql = @"select * from LANTAVIAWarehouse where WarehouseCode=@WarehouseCode";
+            string sql = @"select * from LANTAVIAWarehouse where WarehouseCode=@WarehouseCode and WorkPoint=@WorkPoint";
             SqlParameter[] warehouseParameters = new SqlParameter[]
             {
-                TextParameter("@WarehouseCode", jsonObject["Warehouse"].ToString())
+                TextParameter("@WarehouseCode", jsonObject["Warehouse"].ToString()),
+                TextParameter("@WorkPoint", location)
             };
             var Data = SqlHelper.GetDataTableBySql(sql, warehouseParameters);
 
