@@ -210,7 +210,7 @@ namespace AlviZo.Application
                             LEFT JOIN LANTAVIAContainerLot e ON d.LotNo=e.LotNo AND d.WorkPoint=e.WorkPoint
                             LEFT JOIN dbo.LANTAVIADeliveryNotice f ON a.ASNCode=f.ASNCode AND a.WorkPoint=f.WorkPoint AND f.DNType='2'
 							inner JOIN dbo.LANTAVIAPurchaseOrder g ON d.TransCode=g.POCode AND d.TransSequence=g.Sequence AND d.WorkPoint=g.WorkPoint
-							LEFT JOIN dbo.LANTAVIAInventory h ON g.InvCode=h.InvCode AND g.WorkPoint=g.WorkPoint
+							LEFT JOIN dbo.LANTAVIAInventory h ON g.InvCode=h.InvCode AND g.WorkPoint=h.WorkPoint
                             WHERE a.ASNCode=@ASNCode and a.WorkPoint=@WorkPoint AND e.LotNo IS NULL AND f.ASNCode IS NULL";
             parameter.Add(new SqlParameter("@ASNCode", queryParam["ASNCode"].ToString()));
             parameter.Add(new SqlParameter("@WorkPoint", WorkPoint));
@@ -270,7 +270,7 @@ namespace AlviZo.Application
                         SELECT a.ID,a.ItemCODE,b.INVNAME,a.VenderLotNO,a.LOTQTY,a.TYPE 
                         FROM   dbo.ICSITEMLot a 
                         LEFT JOIN dbo.ICSINVENTORY b ON a.ItemCODE=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                        WHERE a.ID IN (" + queryJson.TrimEnd(',') + ") and a.WorkPoint in (" + WorkPoint + ")";
+                        WHERE a.ID IN (" + AddInParameters(queryJson.TrimEnd(','), "ID", parameter) + ") and a.WorkPoint in (" + WorkPoint + ")";
             }
 
 
@@ -300,7 +300,7 @@ FROM dbo.ICSITEMLot x
 LEFT JOIN dbo.LANTAVIAWareHouseLotInfo y ON x.LotNO=y.LotNO AND x.WorkPoint=y.WorkPoint
 GROUP BY TransNO,TransLine,x.WorkPoint) c ON a.POCode=c.TransNO AND a.PORow=c.TransLine AND a.WorkPoint=c.WorkPoint
 WHERE 1=1
-                            and a.POCode='" + POCode + "' and a.PORow='" + PORow + "' and a.WorkPoint in (" + WorkPoint + ")";
+                            and a.POCode='" + (POCode ?? "").Replace("'", "''") + "' and a.PORow='" + (PORow ?? "").Replace("'", "''") + "' and a.WorkPoint in (" + WorkPoint + ")";
 
 
             return this.Repository().FindTableBySql(strSql.ToString());
@@ -311,7 +311,7 @@ WHERE 1=1
             DataTable dt = new DataTable();
             List<DbParameter> parameter = new System.Collections.Generic.List<DbParameter>();
             string Pre = System.DateTime.Now.ToString("yyyyMMdd");
-            var strSql = "EXEC Addins_GetSerialCode '" + WorkPoint + "','ICSITEMLotNo','VendorLotNo','" + VenCode + Pre + "',2";
+            var strSql = "EXEC Addins_GetSerialCode '" + (WorkPoint ?? "").Replace("'", "''") + "','ICSITEMLotNo','VendorLotNo','" + (VenCode + Pre).Replace("'", "''") + "',2";
             return this.Repository().FindTableBySql(strSql.ToString());
         }
 
@@ -392,7 +392,7 @@ WHERE 1=1
         public string GetSerialCode(string workPointCode, string tbName, string colName, string Pre,int numLen)
         {
             string serialCode = "EXEC Addins_GetSerialCode '{0}','{1}','{2}','{3}',{4}";
-            serialCode = string.Format(serialCode, workPointCode, tbName, colName, Pre,numLen);
+            serialCode = string.Format(serialCode, (workPointCode ?? "").Replace("'", "''"), (tbName ?? "").Replace("'", "''"), (colName ?? "").Replace("'", "''"), (Pre ?? "").Replace("'", "''"), numLen);
 
             return DbHelper.ExecuteScalar(CommandType.Text, serialCode).ToString();
         }
@@ -432,17 +432,19 @@ WHERE 1=1
             string WorkPoint = OperatorProvider.Provider.GetCurrent().Location;
             string res = "";
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
+            List<SqlParameter> parameter = new List<SqlParameter>();
+            string keys = AddInParameters(keyValue.TrimEnd(','), "Key", parameter);
             string strCheckSql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL
 WHERE LOTNO IN (
 SELECT LotNo FROM dbo.ICSITEMLot2Carton WHERE LotNo_ID IN ({0})
 ) OR LOTNO IN (
 SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
-) and WorkPoint='{1}'", keyValue.TrimEnd(','), WorkPoint);
-            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql);
+) and WorkPoint='{1}'", keys, WorkPoint);
+            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql, parameter.ToArray());
             if (dt == null || dt.Rows.Count <= 0)
             {
-                strCheckSql = string.Format(@"DELETE FROM dbo.ICSITEMLot2Carton WHERE LotNo_ID IN ({0}) and WorkPoint='{1}'; ", keyValue.TrimEnd(','), WorkPoint);
-                DbHelper.ExecuteNonQuery(CommandType.Text, strCheckSql);
+                strCheckSql = string.Format(@"DELETE FROM dbo.ICSITEMLot2Carton WHERE LotNo_ID IN ({0}) and WorkPoint='{1}'; ", keys, WorkPoint);
+                SqlHelper.ExecuteNonQuery(strCheckSql, parameter.ConvertAll(p => new SqlParameter(p.ParameterName, p.Value)).ToArray());
             }
             else
             {
@@ -461,18 +463,21 @@ SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
         {
             string res = "";
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
-            string strCheckSql = string.Format(@"SELECT * FROM dbo.LANTAVIAInventoryLot 
+            List<SqlParameter> parameter = new List<SqlParameter>();
+            string keys = AddInParameters(keyValue.TrimEnd(','), "Key", parameter);
+            parameter.Add(new SqlParameter("@WorkPoint", WorkPoint.TrimEnd(',')));
+            string strCheckSql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL 
                             WHERE LOTNO IN (
-                            SELECT LotNO FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0}) and WorkPoint in ('{1}'))"
-                            , keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
-            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql);
+                            SELECT LotNO FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0}) and WorkPoint in (@WorkPoint))"
+                            , keys);
+            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql, parameter.ToArray());
             if (dt == null || dt.Rows.Count <= 0)
             {
-                strCheckSql = string.Format(@"DELETE FROM dbo.LANTAVIAContainer WHERE ContainerCode in ({0})  and WorkPoint in ('{1}')
-                                         DELETE FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0})  and WorkPoint in ('{1}') "
-                    , keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
+                strCheckSql = string.Format(@"DELETE FROM dbo.LANTAVIAContainer WHERE ID in ({0})  and WorkPoint in (@WorkPoint)
+                                         DELETE FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0})  and WorkPoint in (@WorkPoint) "
+                    , keys);
 
-                DbHelper.ExecuteNonQuery(CommandType.Text, strCheckSql);
+                SqlHelper.ExecuteNonQuery(strCheckSql, parameter.ConvertAll(p => new SqlParameter(p.ParameterName, p.Value)).ToArray());
             }
             else
             {
@@ -487,12 +492,15 @@ SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
             WorkPoint = WorkPoint.Substring(1, WorkPoint.Length - 2);
             string res = "";
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
+            List<SqlParameter> parameter = new List<SqlParameter>();
+            keyValue = AddInParameters(keyValue.TrimEnd(','), "Key", parameter);
+            WorkPoint = AddInParameters(WorkPoint.TrimEnd(','), "WorkPoint", parameter);
             string strCheckSql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL 
                              WHERE LOTNO IN (
                             SELECT LotNO FROM dbo.LANTAVIAContainer a
 							LEFT JOIN  LANTAVIAContainerLot b ON a.ID=b.ContainerID WHERE a.ContainerCode in ({0}) and a.WorkPoint in ({1}))"
                             , keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
-            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql);
+            DataTable dt = SqlHelper.GetDataTableBySql(strCheckSql, parameter.ToArray());
             if (dt == null || dt.Rows.Count <= 0)
             {
               
@@ -502,7 +510,7 @@ SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
                                        DELETE FROM dbo.LANTAVIAContainer WHERE ContainerCode in ({0})  and WorkPoint in ({1})
                                          		", keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
 
-                DbHelper.ExecuteNonQuery(CommandType.Text, strCheckSql);
+                SqlHelper.ExecuteNonQuery(strCheckSql, parameter.ConvertAll(p => new SqlParameter(p.ParameterName, p.Value)).ToArray());
             }
             else
             {
@@ -744,23 +752,23 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
             sql = @"SELECT ID FROM LANTAVIAContainer WHERE ContainerCode=@CartonNo ";
             DataTable dt = SqlHelper.GetDataTableBySql(sql, new SqlParameter[] { new SqlParameter("@CartonNo", CartonNo ?? "") });
             string ContainerID = dt.Rows[0]["ID"].ToString();
+            List<SqlParameter> parameter = new List<SqlParameter>();
             sql = @"INSERT INTO dbo.LANTAVIAContainerLot
                                 ( ID ,ContainerID ,LotNo ,
                                   MUSER ,MUSERName ,MTIME ,WorkPoint )
                         SELECT NEWID(), @ContainerID,a.LotNO,
-                        @UserCode,@UserName,getdate()," + WorkPoint + @"
+                        @UserCode,@UserName,getdate(),@WorkPoint
                         FROM dbo.LANTAVIAInventoryLot a
 						left join LANTAVIAInventoryLotDetail b on a.LOTNO=b.LotNO
-                        WHERE ID IN(" + JsonData.TrimEnd(',') + ") and a.WorkPoint=" + WorkPoint;
+                        WHERE ID IN(" + AddInParameters(JsonData.TrimEnd(','), "ID", parameter) + ") and a.WorkPoint=@WorkPoint";
 
             try
             {
-                SqlHelper.ExecuteNonQuery(sql, new SqlParameter[]
-                {
-                    new SqlParameter("@ContainerID", ContainerID),
-                    new SqlParameter("@UserCode", userCode ?? ""),
-                    new SqlParameter("@UserName", userName ?? "")
-                });
+                parameter.Add(new SqlParameter("@ContainerID", ContainerID));
+                parameter.Add(new SqlParameter("@UserCode", userCode ?? ""));
+                parameter.Add(new SqlParameter("@UserName", userName ?? ""));
+                parameter.Add(new SqlParameter("@WorkPoint", (WorkPoint ?? "").Trim().Trim('\'')));
+                SqlHelper.ExecuteNonQuery(sql, parameter.ToArray());
             }
             catch (Exception ex)
             {
@@ -778,10 +786,12 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
         public string DeleteInfo(string keyValue, string WorkPoint)
         {
             string res = "";
-            string strCheckSql = string.Format(@"DELETE FROM dbo.LANTAVIAContainerLot WHERE ID in ({0})  and WorkPoint in ('{1}') ", keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
+            List<SqlParameter> parameter = new List<SqlParameter>();
+            string strCheckSql = string.Format(@"DELETE FROM dbo.LANTAVIAContainerLot WHERE ID in ({0})  and WorkPoint in (@WorkPoint) ", AddInParameters(keyValue.TrimEnd(','), "Key", parameter));
+            parameter.Add(new SqlParameter("@WorkPoint", WorkPoint.TrimEnd(',')));
             try
             {
-                SqlHelper.ExecuteNonQuery(strCheckSql, new SqlParameter[0]);
+                SqlHelper.ExecuteNonQuery(strCheckSql, parameter.ToArray());
             }
             catch (Exception ex)
             {
@@ -789,6 +799,21 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
             }
 
             return res;
+        }
+
+        private static string AddInParameters(string list, string prefix, System.Collections.IList parameters)
+        {
+            string names = "";
+            int k = 0;
+            foreach (string part in list.Split(','))
+            {
+                if (string.IsNullOrWhiteSpace(part))
+                    continue;
+                string name = "@" + prefix + k++;
+                parameters.Add(new SqlParameter(name, part.Trim().Trim('\'')));
+                names += name + ",";
+            }
+            return names.TrimEnd(',');
         }
         #region 修改
         /// <summary>
@@ -846,8 +871,10 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                 LANTAVIAContainersql += @" INSERT INTO dbo.LANTAVIAContainer
                             ( ID  ,ContainerCode  ,ContainerName,InventoryMixed,ProjectMixed,BatchMixed,Multiplex,
                               MUSER ,MUSERName ,MTIME,WorkPoint,EATTRIBUTE8,EATTRIBUTE3,ContainerType,ContainerID,EATTRIBUTE1)
-                    VALUES  ( @ID,@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@UserCode,@UserName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType01','',@Type{0})";
+                    VALUES  ( @ID{0},@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@UserCode,@UserName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType01','',@Type{0})";
                 LANTAVIAContainersql = string.Format(LANTAVIAContainersql, i);
+                has = System.Guid.NewGuid().ToString();
+                parameter.Add(new SqlParameter("@ID" + i, has));
                 parameter.Add(new SqlParameter("@ContainerCode" + i, item["ContainerCode"].ToString()));
                 parameter.Add(new SqlParameter("@WorkPoint" + i, item["WorkPoint"].ToString()));
                 parameter.Add(new SqlParameter("@VenCode" + i, item["VenCode"].ToString()));
@@ -858,7 +885,7 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                     LANTAVIAContainersql += @" INSERT INTO dbo.LANTAVIAContainerLot
                             ( ID  ,ContainerID  ,LotNo,
                               MUSER ,MUSERName ,MTIME,WorkPoint,EATTRIBUTE1)
-                    VALUES  ( newid(),@ID,@LotNo{0},@UserCode,@UserName,getdate(),@WorkPoint{1},@ContainerCode{1})";
+                    VALUES  ( newid(),@ID{1},@LotNo{0},@UserCode,@UserName,getdate(),@WorkPoint{1},@ContainerCode{1})";
                     LANTAVIAContainersql = string.Format(LANTAVIAContainersql, j, i);
                     parameter.Add(new SqlParameter("@LotNo" + j, items["LotNo"].ToString()));
                     j++;
@@ -906,8 +933,10 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                 LANTAVIAContainersql += @" INSERT INTO dbo.LANTAVIAContainer
                             ( ID  ,ContainerCode  ,ContainerName,InventoryMixed,ProjectMixed,BatchMixed,Multiplex,
                               MUSER ,MUSERName ,MTIME,WorkPoint,EATTRIBUTE8,EATTRIBUTE3,ContainerType,ContainerID,EATTRIBUTE1)
-                    VALUES  ( @ID,@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@UserCode,@UserName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType01','',@Type{0})";
+                    VALUES  ( @ID{0},@ContainerCode{0},@ContainerCode{0},'1','1','1','1',@UserCode,@UserName,getdate(),@WorkPoint{0},@VenCode{0},'SRM','ContainerType01','',@Type{0})";
                 LANTAVIAContainersql = string.Format(LANTAVIAContainersql, i);
+                has = System.Guid.NewGuid().ToString();
+                parameter.Add(new SqlParameter("@ID" + i, has));
                 parameter.Add(new SqlParameter("@ContainerCode" + i, item["ContainerCode"].ToString()));
                 parameter.Add(new SqlParameter("@WorkPoint" + i, item["WorkPoint"].ToString()));
                 parameter.Add(new SqlParameter("@VenCode" + i, item["VenCode"].ToString()));
@@ -918,7 +947,7 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                     LANTAVIAContainersql += @" INSERT INTO dbo.LANTAVIAContainerLot
                             ( ID  ,ContainerID  ,LotNo,
                               MUSER ,MUSERName ,MTIME,WorkPoint)
-                    VALUES  ( newid(),@ID,@LotNo{0},@UserCode,@UserName,getdate(),@WorkPoint{1})";
+                    VALUES  ( newid(),@ID{1},@LotNo{0},@UserCode,@UserName,getdate(),@WorkPoint{1})";
                     LANTAVIAContainersql = string.Format(LANTAVIAContainersql, j, i);
                     parameter.Add(new SqlParameter("@LotNo" + j, items["LotNo"].ToString()));
                     j++;
@@ -986,10 +1015,10 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                     }
                     j++;
                 }
+                strSql1 += " DELETE  LANTAVIAContainerLot  where ContainerID =@ContainerID" + i + (SSql.Length > 0 ? " and id not in (" + SSql.TrimEnd(',') + ")" : "") + " ";
+                SSql = "";
                 i++;
             }
-            strSql1 += "DELETE  LANTAVIAContainerLot  where ContainerID =@ID and id not in ({0})";
-            strSql1 = string.Format(strSql1, SSql.Substring(0, SSql.Length - 1));
             parameter.Add(new SqlParameter("@ID", ID));
             try
             {
