@@ -182,7 +182,7 @@ namespace AlviZo.Application
                         SELECT a.ID,a.ItemCODE,b.INVNAME,a.VenderLotNO,a.LOTQTY,a.TYPE 
                         FROM   dbo.ICSITEMLot a 
                         LEFT JOIN dbo.ICSINVENTORY b ON a.ItemCODE=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                        WHERE a.ID IN (" + queryJson.TrimEnd(',') + ") and a.WorkPoint in (" + WorkPoint + ")";
+                        WHERE a.ID IN (" + ToSqlInList(queryJson) + ") and a.WorkPoint in (" + WorkPoint + ")";
             }
 
             return this.Repository().FindTablePageBySql(sqlString.ToString(), parameter.ToArray(), ref jqgridparam);
@@ -331,7 +331,7 @@ WHERE 1=1
         {
             string WorkPoint = OperatorProvider.Provider.GetCurrent().Location;
             string ret = "";
-            keyValue = keyValue.Substring(1, keyValue.Length - 2);
+            keyValue = ToSqlInList(keyValue.Substring(1, keyValue.Length - 2));
             string sql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL
 WHERE LOTNO IN (
 SELECT LotNo FROM dbo.ICSITEMLot2Carton WHERE LotNo_ID IN ({0})
@@ -360,15 +360,15 @@ SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
         public string DeleteCartonNos(string keyValue, string WorkPoint)   //如果箱号在送货单中，不能删除
         {
             string result = "";
-            keyValue = keyValue.Substring(1, keyValue.Length - 2);
-            string sql = string.Format(@"SELECT * FROM dbo.LANTAVIAInventoryLot 
+            keyValue = ToSqlInList(keyValue.Substring(1, keyValue.Length - 2));
+            string sql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL 
                             WHERE LOTNO IN (
-                            SELECT LotNO FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0}) and WorkPoint in ('{1}'))", keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
+                            SELECT LotNO FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0}) and WorkPoint in ('{1}'))", keyValue.TrimEnd(','), EscapeSql(WorkPoint.TrimEnd(',')));
             DataTable dt = SqlHelper.GetDataTableBySql(sql);
             if (dt == null || dt.Rows.Count <= 0)
             {
-                sql = string.Format(@"DELETE FROM dbo.LANTAVIAContainer WHERE ContainerCode in ({0})  and WorkPoint in ('{1}')
-                                         DELETE FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0})  and WorkPoint in ('{1}') ", keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
+                sql = string.Format(@"DELETE FROM dbo.LANTAVIAContainer WHERE ContainerID in ({0})  and WorkPoint in ('{1}')
+                                         DELETE FROM dbo.LANTAVIAContainerLot WHERE ContainerID in ({0})  and WorkPoint in ('{1}') ", keyValue.TrimEnd(','), EscapeSql(WorkPoint.TrimEnd(',')));
                 DbHelper.ExecuteNonQuery(CommandType.Text, sql);
             }
             else
@@ -381,9 +381,9 @@ SELECT LotNO  FROM dbo.ICSITEMLot WHERE ID IN ({0})
 
         public string DeleteCartonNo(string keyValue, string WorkPoint)   //如果箱号在送货单中，不能删除
         {
-            WorkPoint = WorkPoint.Substring(1, WorkPoint.Length - 2);
+            WorkPoint = ToSqlInList(WorkPoint.Substring(1, WorkPoint.Length - 2));
             string result = "";
-            keyValue = keyValue.Substring(1, keyValue.Length - 2);
+            keyValue = ToSqlInList(keyValue.Substring(1, keyValue.Length - 2));
             string sql = string.Format(@"SELECT * FROM dbo.ICSASNDETAIL 
                              WHERE LOTNO IN (
                             SELECT LotNO FROM dbo.LANTAVIAContainer a
@@ -561,10 +561,10 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
                                 ( ID ,ContainerID ,LotNo ,
                                   MUSER ,MUSERName ,MTIME ,WorkPoint )
                         SELECT NEWID(), '" + ContainerID + @"',a.LotNO,
-                        '" + UserCode + @"','" + UserName + @"',getdate()," + WorkPoint + @"
+                        '" + UserCode + @"','" + UserName + @"',getdate()," + ToSqlInList(WorkPoint) + @"
                         FROM dbo.LANTAVIAInventoryLot a
 						left join LANTAVIAInventoryLotDetail b on a.LOTNO=b.LotNO
-                        WHERE ID IN(" + JsonData.TrimEnd(',') + ") and a.WorkPoint=" + WorkPoint + "";
+                        WHERE ID IN(" + ToSqlInList(JsonData) + ") and a.WorkPoint=" + ToSqlInList(WorkPoint) + "";
 
             try
             {
@@ -580,7 +580,7 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
         public string DeleteInfo(string keyValue, string WorkPoint)
         {
             string res = "";
-            string sqlstr = string.Format(@"DELETE FROM dbo.LANTAVIAContainerLot WHERE ID in ({0})  and WorkPoint in ('{1}') ", keyValue.TrimEnd(','), WorkPoint.TrimEnd(','));
+            string sqlstr = string.Format(@"DELETE FROM dbo.LANTAVIAContainerLot WHERE ID in ({0})  and WorkPoint in ('{1}') ", ToSqlInList(keyValue), EscapeSql(WorkPoint.TrimEnd(',')));
             try
             {
                 SqlHelper.ExecuteNonQuery(sqlstr);
@@ -616,6 +616,12 @@ WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>'' ";
         private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string ToSqlInList(string value)
+        {
+            return string.Join(",", (value ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(s => "'" + EscapeSql(s.Trim().Trim('\'', '"')) + "'"));
         }
     }
 }
