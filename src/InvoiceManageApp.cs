@@ -90,8 +90,8 @@ namespace AlviZo.Application
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode != "admin")
                 str_sql += " and a.WorkPoint in (" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + ")";
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
-                str_sql += " and a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + OperatorProvider.Provider.GetCurrent().UserName + "'AND WorkPoint=b.WorkPoint)" +
-                    "AND a.SupplierName='" +OperatorProvider.Provider.GetCurrent().UserName +"'";
+                str_sql += " and a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'AND WorkPoint=b.WorkPoint)" +
+                    "AND a.SupplierName='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'";
             return this.Repository().FindTablePageBySql(str_sql.ToString(), parameter.ToArray(), ref jqgridparam);
         }
         //选择的数据中是都全部已生成明细
@@ -197,8 +197,8 @@ namespace AlviZo.Application
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode != "admin")
                 str_sql += " and a.WorkPoint in (" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + ")";
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
-                str_sql += " and a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + OperatorProvider.Provider.GetCurrent().UserName + "'AND WorkPoint=a.WorkPoint)" +
-                    "AND a.SupplierName='" + OperatorProvider.Provider.GetCurrent().UserName + "'";
+                str_sql += " and a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'AND WorkPoint=a.WorkPoint)" +
+                    "AND a.SupplierName='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'";
             if (OperatorProvider.Provider.GetCurrent().UserCode != "admin")
             {
                 str_sql = SqlHelper.OrganizeByVendor_F_ParentIdBYDZ(str_sql, OperatorProvider.Provider.GetCurrent().UserCode);
@@ -801,7 +801,8 @@ b.iTaxRate,
                             LEFT JOIN dbo.exch z ON a.cExch_Name =z.cexch_name AND z.itype='2'  AND z.iYear='{7}' AND z.iperiod='{8}'
                             Where cCode =@cCode and irowno=@irowno";
 
-                            synch += @"update b set iSumBillQuantity=isnull(c.iPBVQuantity,0)
+                            synch += @" 
+                            update b set iSumBillQuantity=isnull(c.iPBVQuantity,0)
                              from RdRecord01 a inner join RdRecords01 b  on a.id=b.ID
                             Left join RdRecord01 d on a.ID =d.ID 
                              left join (
@@ -942,7 +943,7 @@ f.VenAccount cVenAccount,c.DepCode DepCode,
             where a.DocNo in (" + QuoteList(keyValue) + @")
 
 
-select distinct  Costre,WorkPoint,cPBVBillType,PaperNo as cPBVCode,dPBVDate,cVenCode,iPBVTaxRate,'" + venname + "' as cPBVMaker, '" + vencode + "' as cContactCode,'" + vencode + "' as MUSER,SubjectCode,getdate(),cVenBank,cVenAccount,VenPayCond,DepCode,'' as cContactName FROM #TempERP " + @"
+select distinct  Costre,WorkPoint,cPBVBillType,PaperNo as cPBVCode,dPBVDate,cVenCode,iPBVTaxRate,'" + EscapeText(venname) + "' as cPBVMaker, '" + EscapeText(vencode) + "' as cContactCode,'" + EscapeText(vencode) + "' as MUSER,SubjectCode,getdate(),cVenBank,cVenAccount,VenPayCond,DepCode,'' as cContactName FROM #TempERP " + @"
 select  Costre, WorkPoint,cInvCode,iPBVQuantity, ReturnDocID,ReturnDocLineID,Year,Month,DeductionAmount FROM #TempERP
  DROP TABLE #TempERP";
                 //字符串=》dateset=》json
@@ -1133,7 +1134,7 @@ select  Costre, WorkPoint,cInvCode,iPBVQuantity, ReturnDocID,ReturnDocLineID,Yea
             }
 
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
-                strSql += " AND a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName = '" + OperatorProvider.Provider.GetCurrent().UserName + "'AND WorkPoint=a.WorkPoint)";
+                strSql += " AND a.SupplierCode in (SELECT VenCode FROM LANTAVIAVendor where VenName = '" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'AND WorkPoint=a.WorkPoint)";
             else
             {
                 strSql += " AND a.SupplierCode = @VenCode";
@@ -1367,17 +1368,17 @@ AND a.CartonNo not IN
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["OrderNo"].ToString()))
                 {
-                    str_sql += " and b.OrderNO like '%' + @OrderNo + '%' ";
+                    str_sql += " and exists (SELECT 1 FROM dbo.ICSITEMLot2Carton x INNER JOIN dbo.ICSITEMLot y ON x.LotNO=y.LotNO AND x.WorkPoint=y.WorkPoint WHERE x.CartonNO=a.CartonNO AND x.WorkPoint=a.WorkPoint AND y.ORDERNO like '%' + @OrderNo + '%') ";
                     parameter.Add(new SqlParameter("@OrderNo", queryParam["OrderNo"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["TransNo"].ToString()))
                 {
-                    str_sql += " and b.TransNO like '%' + @TransNo + '%' ";
+                    str_sql += " and exists (SELECT 1 FROM dbo.ICSITEMLot2Carton x INNER JOIN dbo.ICSITEMLot y ON x.LotNO=y.LotNO AND x.WorkPoint=y.WorkPoint WHERE x.CartonNO=a.CartonNO AND x.WorkPoint=a.WorkPoint AND y.TransNO like '%' + @TransNo + '%') ";
                     parameter.Add(new SqlParameter("@TransNo", queryParam["TransNo"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["TransLine"].ToString()))
                 {
-                    str_sql += " and b.TransLine like '%' + @TransLine + '%' ";
+                    str_sql += " and exists (SELECT 1 FROM dbo.ICSITEMLot2Carton x INNER JOIN dbo.ICSITEMLot y ON x.LotNO=y.LotNO AND x.WorkPoint=y.WorkPoint WHERE x.CartonNO=a.CartonNO AND x.WorkPoint=a.WorkPoint AND y.TransLine like '%' + @TransLine + '%') ";
                     parameter.Add(new SqlParameter("@TransLine", queryParam["TransLine"].ToString()));
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["VenCode"].ToString()))
@@ -1483,7 +1484,7 @@ LEFT JOIN dbo.ICSPO_PoMain h  ON b.TransNO=h.POCode AND b.TransLine=h.PORow AND 
             }
             strSql += " and a.WorkPoint='" + OperatorProvider.Provider.GetCurrent().Location + "'";
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
-                strSql += " and e.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + OperatorProvider.Provider.GetCurrent().UserName + "'AND WorkPoint=a.WorkPoint)";
+                strSql += " and e.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'AND WorkPoint=a.WorkPoint)";
             return this.Repository().FindTablePageBySql(strSql.ToString(), parameter.ToArray(), ref jqgridparam);
         }
 
@@ -1582,7 +1583,7 @@ LEFT JOIN dbo.ICSPO_PoMain h  ON b.TransNO=h.POCode AND b.TransLine=h.PORow AND 
                 strSql += " and isnull(a.RECEIVEQTY,0)=0";
             }
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
-                strSql += " and e.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + OperatorProvider.Provider.GetCurrent().UserName + "'AND WorkPoint=a.WorkPoint)";
+                strSql += " and e.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName ='" + EscapeText(OperatorProvider.Provider.GetCurrent().UserName) + "'AND WorkPoint=a.WorkPoint)";
             strSql += @" and a.WorkPoint='" + OperatorProvider.Provider.GetCurrent().Location + "'";
             DataTable dt = SqlHelper.GetDataTableBySql(strSql, parameter.ToArray());
             return dt;
@@ -1625,7 +1626,7 @@ LEFT JOIN dbo.ICSPO_PoMain h  ON b.TransNO=h.POCode AND b.TransLine=h.PORow AND 
             string Vendor = OperatorProvider.Provider.GetCurrent().UserName;
             string msg = "";
             string Vencode = "";
-            string sql = @" SELECT VenCode FROM dbo.LANTAVIAVendor WHERE VenName='" + Vendor + "'and WorkPoint=@WorkPoint";
+            string sql = @" SELECT VenCode FROM dbo.LANTAVIAVendor WHERE VenName='" + EscapeText(Vendor) + "'and WorkPoint=@WorkPoint";
             DataTable dt = SqlHelper.GetDataTableBySql(sql, new SqlParameter("@WorkPoint", WorkPoint ?? ""));
             if (dt.Rows.Count > 0)
             {
