@@ -105,7 +105,7 @@ namespace AlviZo.Application.ProductManage
         }
 
         /// <summary>
-        /// When keyValue is set, every item is modified with that same key.
+        /// When keyValue is set, every item is modified with its own key, or with keyValue when it has none.
         /// </summary>
         public void SubmitForm(List<LANTAVIADiscountRateEntity> discountrateListEntity, string keyValue)
         {
@@ -113,7 +113,7 @@ namespace AlviZo.Application.ProductManage
             {
                 if (!string.IsNullOrEmpty(keyValue))
                 {
-                    item.Modify(keyValue); 
+                    item.Modify(string.IsNullOrEmpty(item.F_Id) ? keyValue : item.F_Id); 
                     service.Update(item);
                 }
                 else
