@@ -136,13 +136,16 @@ namespace AlviZo.Application.ProductManage
                         bool isConfirm = bool.Parse(dtCheck.Rows[0][0].ToString());
                         if (isConfirm)
                         {
-                            // Lines earlier in keyValues were already deleted by the time this
-                            // throws, and no product is restored.
+                            // Every line is checked before any is deleted, so nothing has been
+                            // deleted or restored when this throws.
                             throw new Exception("Confirmed order cannot be cancelled.");
                         }
                     }
                 }
                 #endregion
+            }
+            foreach (var keyValue in keyValues)
+            {
                 service.Delete(t => t.F_Id == keyValue);
             }
             // Products are updated only after every requested line has passed the check and been
