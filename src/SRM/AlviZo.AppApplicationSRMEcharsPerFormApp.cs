@@ -67,7 +67,7 @@ namespace AlviZo.Application.SRM
                                     CONVERT(NVARCHAR, p.VENDORCODE) AS VenCode, 
 					                   COUNT(*)  as quantity
                                 FROM #AllDates dr    
-                                LEFT JOIN ICSSORQUOTATION p ON   CONVERT(NVARCHAR(20),p.CREATETIME,23) BETWEEN dr.WeekStart AND dr.WeekEnd
+                                LEFT JOIN ICSSORQUOTATION p ON   CONVERT(NVARCHAR(20),p.CREATETIME,23) = dr.WeekNumber
 								WHERE  1=1";
 
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
@@ -76,7 +76,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    ssql = ssql + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), b.InvCode) + '','', '','' + @InvName + '','') > 0 ";
+                    ssql = ssql + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), p.InvCode) + '','', '','' + @InvName + '','') > 0 ";
                 }
 
                
@@ -99,12 +99,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
                               SELECT     
                                     WeekStart = @StartDate,    
-                                    WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                    WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                     WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                 UNION ALL    
                                 SELECT     
                                     DATEADD(WEEK, 1, WeekStart),    
-                                    DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                    DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                     DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                 FROM DateRanges    
                                 WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -118,7 +118,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                inner JOIN ICSSORQUOTATION p ON p.CREATETIME BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                inner JOIN ICSSORQUOTATION p ON CONVERT(NVARCHAR(20),p.CREATETIME,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                         FOR XML PATH(''), TYPE  
                                     ).value('.', 'NVARCHAR(MAX)')   
                                     ,1,1,'')  
@@ -204,7 +204,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    ssql = ssql + " and detail.InvCode like ''%'' + @InvName + ''%''";
+                    ssql = ssql + " and p.InvCode like ''%'' + @InvName + ''%''";
                 }
 
                 ssql = ssql + @" group by dr.WeekNumber,p.VENDORCODE) x  
@@ -342,14 +342,14 @@ set @YearStrNext =Convert(decimal(18,0),@YearStr) +1
  if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#TempSS'))
 			 drop table #TempSS 
 
-		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..##Days'))
-			 drop table	 ##Days 
+		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#Days'))
+			 drop table	 #Days 
 SELECT    DATEADD(wk,  DATEDIFF(wk,0,dateadd(wk , 1 , @YearStr+'-01-01')),  0) - 7  StartDay into #TempSS
 
 select week,
 case when week=1 and DayFrom<@YearStr+'-01-01' then @YearStr+'-01-01' else DayFrom end DayFrom,
 case when week>=52 and DayTo>=@YearStrNext+'-01-01' then DATEADD(ss,-1,@YearStrNext+'-01-01') else DayTo end DayTo
-into ##Days
+into #Days
 from(
 select vv.NUMBER+1 week, DATEADD(DAY ,vv.NUMBER*7,ss.StartDay)   DayFrom  ,DATEADD(ss ,-1,DATEADD(DAY ,(vv.NUMBER+1)*7,ss.StartDay) )	 DayTo	from master.dbo.spt_values VV
 LEFT JOIN #TempSS SS ON 1=1
@@ -360,12 +360,12 @@ and vv.number<=52
 select gg.weekStr,sum(Num)as PoSum,isnull (SUM(Nums),'')as sumjj,CAST( cast( SUM(Nums)as DECIMAL(20,2))/cast(sum(Num) as DECIMAL(20,2) )AS DECIMAL(20,2)) as ss 
 from (
 select   dd.[week]  weekStr ,case when st.MTime is not null then 1 else 0 end Num,st.LOTNO
- from ##Days  dd  
+ from #Days  dd  
 left join (select a.MTime,b.LOTNO from   ICSPOArrive a left join ICSASNDETAIL b on a.STNO=b.STNO  )st on  dd.DayFrom<=st.MTime and dd.DayTo>=st.MTime 
 ) gg
 Left join 
 (select  a.*, dd.[week]  weekStr ,case when a.MTime is not null then 1 else 0 end Nums
- from ##Days  dd  
+ from #Days  dd  
 left join ICSINSPECTION a on dd.DayFrom<=a.MTime and dd.DayTo>=a.MTime
 ) sss on gg.LOTNO=sss.LotNO
  and gg.weekStr<=" + Weeknum.ToString() + @"
@@ -406,14 +406,14 @@ set @YearStrNext =Convert(decimal(18,0),@YearStr) +1
  if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#TempSS'))
 			 drop table #TempSS 
 
-		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..##Days'))
-			 drop table	 ##Days 
+		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#Days'))
+			 drop table	 #Days 
 SELECT    DATEADD(wk,  DATEDIFF(wk,0,dateadd(wk , 1 , @YearStr+'-01-01')),  0) - 7  StartDay into #TempSS
 
 select week,
 case when week=1 and DayFrom<@YearStr+'-01-01' then @YearStr+'-01-01' else DayFrom end DayFrom,
 case when week>=52 and DayTo>=@YearStrNext+'-01-01' then DATEADD(ss,-1,@YearStrNext+'-01-01') else DayTo end DayTo
-into ##Days
+into #Days
 from(
 select vv.NUMBER+1 week, DATEADD(DAY ,vv.NUMBER*7,ss.StartDay)   DayFrom  ,DATEADD(ss ,-1,DATEADD(DAY ,(vv.NUMBER+1)*7,ss.StartDay) )	 DayTo	from master.dbo.spt_values VV
 LEFT JOIN #TempSS SS ON 1=1
@@ -425,15 +425,15 @@ and vv.number<=52
 select sum(Num)as PoSum,gg.weekStr,isnull(SUM(Nums),0)as prsum, CAST( cast( SUM(Nums)as DECIMAL(20,2))/cast(sum(Num) as DECIMAL(20,2) )AS DECIMAL(20,2)) as SUMLV
 from (
 select   a.*,dd.[week]  weekStr ,case when a.PreArriveDate is not null then 1 else 0 end Num
- from ##Days  dd  
-left join  icspo_pomain a  on  dd.DayFrom<=a.PreArriveDate 
+ from #Days  dd  
+left join  icspo_pomain a  on  dd.DayFrom<=a.PreArriveDate and dd.DayTo>=a.PreArriveDate 
 ) gg
 left join 
 (
 select   a.*,dd.[week]  weekStr ,case when a.MTime is not null then 1 else 0 end Nums
- from ##Days  dd  
+ from #Days  dd  
 left join  ICSPOArrive a  on  dd.DayFrom<=a.MTime and dd.DayTo>=a.MTime 
-left join icspo_pomain b on a.POCode=b.POCode and dd.DayFrom>=b.PreArriveDate
+inner join icspo_pomain b on a.POCode=b.POCode and dd.DayFrom>=b.PreArriveDate
 ) ss on gg.POCode=ss.POCode
  and gg.weekStr<=" + Weeknum.ToString() + @"
  group by gg.weekStr ORDER BY gg.weekStr 
