@@ -291,11 +291,11 @@ LEFT JOIN dbo.ICSPO_PoMain e ON b.TransNO=e.POCode AND b.TransLine=e.PORow AND a
             {
                 StrSql += " and a.WorkPoint in (" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + ")";
             }
-            // The vendor filter compares the tender owner's account (b.F_Account) with vendor
-            // codes named like the login user.
+            // The vendor filter keeps tenders on which a vendor named like the login user has
+            // placed a bid at that plant.
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                StrSql += " and b.F_Account in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName AND WorkPoint=a.WorkPoint)";
+                StrSql += " and a.BidCode in (SELECT i.BidCode FROM LANTAVIABidInfo i inner join LANTAVIAVendor v on i.SupplierCode=v.VenCode and i.WorkPoint=v.WorkPoint where v.VenName =@UserName AND i.WorkPoint=a.WorkPoint)";
                 dbParameter.Add(CreateParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName));
             }
             return this.Repository().FindTablePageBySql(StrSql.ToString(), dbParameter.ToArray(), ref jqgridparam);
@@ -613,7 +613,7 @@ f.SupplierCode
             }
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                StrSqlExcel += " and b.F_Account in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName AND WorkPoint=a.WorkPoint)";
+                StrSqlExcel += " and a.BidCode in (SELECT i.BidCode FROM LANTAVIABidInfo i inner join LANTAVIAVendor v on i.SupplierCode=v.VenCode and i.WorkPoint=v.WorkPoint where v.VenName =@UserName AND i.WorkPoint=a.WorkPoint)";
                 dbParameter.Add(CreateParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName));
             }
             // Runs through the SQL extension helper directly, without paging, so every matching
