@@ -116,7 +116,7 @@ WHERE 1=1 and a.Status<>'0' ";
 		case when isnull(b.cCode,'')='' then '手工' else '请购' end as Source,
 		b.ENTTRIBUTE1 Remark,c.InvStd,b.cCode,b.ManuFacturer AS 制造商,b.ManuFacturerInvCode AS 制造商编码
                             FROM  LANTAVIABidDoc a 
-                            LEFT JOIN  LANTAVIABidDocBD  b ON a.BidCode = b.BidCode and b.WorkPoint=b.WorkPoint
+                            LEFT JOIN  LANTAVIABidDocBD  b ON a.BidCode = b.BidCode and a.WorkPoint=b.WorkPoint
                             left JOIN ICSINVENTORY c on b.InvCode = c.INVCODE and b.WorkPoint=c.WorkPoint
                             WHERE a.ID= @ID and a.WorkPoint in ({0})and b.BidCode !='' ";
             strSql = string.Format(strSql, wp.TrimEnd(','));
@@ -355,7 +355,8 @@ WHERE 1=1 and a.Status<>'0' ";
                     {
                          if(info.Source=="手工")
                         {
-                            sql = @"INSERT INTO dbo.ICSINVENTORY
+                            sql = @"IF NOT EXISTS(SELECT * FROM dbo.ICSINVENTORY WHERE ID=@ID OR (INVCODE=@INVCODE and WorkPoint=@WorkPoint))
+                                INSERT INTO dbo.ICSINVENTORY
                                 ( 
                                     ID
                                   ,INVCODE
@@ -657,7 +658,7 @@ delete FROM LANTAVIABidInfo where BidCode in (" + delCodeIn + @")
 delete FROM LANTAVIABidDocBD where BidCode in (" + delCodeIn + @")
 delete FROM LANTAVIABidDocGYS where BidCode in (" + delCodeIn + @")
 delete FROM LANTAVIABidDoc where BidCode in (" + delCodeIn + @")
-delete FROM ICSPU_AppVouch where BidCode in (" + delCodeIn + @")";
+update ICSPU_AppVouch set BidCode=null where BidCode in (" + delCodeIn + @")";
 
             string msg = "";
             try
@@ -805,7 +806,7 @@ FROM LANTAVIABidLog WHERE BidCode in (" + closeCodeIn + @") and LogDes='招标�
                 if (BidCode != "")
                 {
                     string MasDel33 = @"Delete LANTAVIABidDocBD Where BidCode=@BidCode";
-                    int DNAA = SqlHelper.ExecuteNonQuery(MasDel33, new SqlParameter[] { new SqlParameter("@BidCode", BidCode) });
+                    SqlCommandHelper.CmdExecuteNonQuery(MasDel33, new SqlParameter[] { new SqlParameter("@BidCode", BidCode) }, cmd);
                 }
                 string Formcode = OperatorProvider.Provider.GetCurrent().UserCode;
                 string UserName = OperatorProvider.Provider.GetCurrent().UserName;
@@ -901,7 +902,7 @@ FROM LANTAVIABidLog WHERE BidCode in (" + closeCodeIn + @") and LogDes='招标�
             string sql = @" INSERT INTO dbo.LANTAVIABidDoc
                                     ( ID,	BidCode, BidName, BidUser, StarTime, EndTime, BidStatus, BidType, Remark, 
                                      LogTime, LogUser, WorkPoint, MUSER, MUSERName, MTIME,Status )
-                            VALUES  ( @ID, '', '' ,'','' , '' ,  '' ,  '', ''  , getdate() ,   '' ,  " + Locan.Trim(',') + ", @MUSER ,  @MUSERName,  getdate(),0)";
+                            VALUES  ( @ID, '', '' ,'','' , '' ,  '' ,  '', ''  , getdate() ,   '' ,  " + Locan.Trim(',').Split(',')[0] + ", @MUSER ,  @MUSERName,  getdate(),0)";
             SqlParameter[] param = {
                                        new SqlParameter("@ID", ID ?? ""),
                                        new SqlParameter("@MUSER", UserName ?? ""),
@@ -934,7 +935,7 @@ FROM LANTAVIABidLog WHERE BidCode in (" + closeCodeIn + @") and LogDes='招标�
 
             DataTable dt = new DataTable();
             List<DbParameter> para = new List<DbParameter>();
-            string strSql = @"	SELECT a.ID,b.INVCODE, b.INVNAME AS InvName,b.INVStd AS InvStd,b.INVUOM AS Unit,a.Quantity ,a.DeliveryTime,'ERP'as Source
+            string strSql = @"	SELECT DISTINCT a.ID,b.INVCODE, b.INVNAME AS InvName,b.INVStd AS InvStd,b.INVUOM AS Unit,a.Quantity ,a.DeliveryTime,'ERP'as Source
 							FROM LANTAVIABidDocBD a 
                             LEFT JOIN LANTAVIAInventory b ON a.InvCode = b.INVCODE and a.WorkPoint=b.WorkPoint
 							left join LANTAVIABidDocGYS c on a.BidCode=c.BidCode and b.WorkPoint=c.WorkPoint
@@ -1200,6 +1201,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
                                 JObject aaWwDd = (JObject)ayDd;
                                 filepath = aaWwDd["fileUrl"].ToString();
                             }
+                            thirdAttachme = new LANTAVIABidDocOA.thirdAttachments();
                             thirdAttachme.subReference = ref1;
 
                             thirdAttachme.fileUrl = filepath;
@@ -1207,7 +1209,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
                             thirdAttachmel.Add(thirdAttachme);
                             i++;
                         }
-                        datass.thirdAttachments.Add(thirdAttachme);
+                        foreach (LANTAVIABidDocOA.thirdAttachments att in thirdAttachmel) datass.thirdAttachments.Add(att);
                     }
 
                     //采购信息
