@@ -81,14 +81,12 @@ namespace AlviZo.Application.SRM
                     }
                     if (!string.IsNullOrWhiteSpace(queryParam["Stuts"].ToString()))
                     {
-                        sqlWhere = sqlWhere + (" and a.ppStatus in( @Stuts) ");
                         // A trailing comma is trimmed from the value, so "0,1," is sent as "0,1".
-                        parameter.Add(new SqlParameter("@Stuts", queryParam["Stuts"].ToString().TrimEnd(',')));
+                        sqlWhere = sqlWhere + (" and a.ppStatus in( " + BuildListParameters(queryParam["Stuts"].ToString().TrimEnd(','), "Stuts", parameter) + ") ");
                     }
                     if (!string.IsNullOrWhiteSpace(queryParam["COMPARECODE"].ToString()))
                     {
-                        sqlWhere = sqlWhere + (" and a.COMPARECODE in( @COMPARECODE) ");
-                        parameter.Add(new SqlParameter("@COMPARECODE", queryParam["COMPARECODE"].ToString().TrimEnd(',')));
+                        sqlWhere = sqlWhere + (" and a.COMPARECODE in( " + BuildListParameters(queryParam["COMPARECODE"].ToString().TrimEnd(','), "COMPARECODE", parameter) + ") ");
                     }
                 }
                 // Users without the admin role are limited to the sites in their Location list.
@@ -103,6 +101,28 @@ namespace AlviZo.Application.SRM
                 sqlWhere += @"group by a.CREATEDATE,b.INVCODE,b.INVNAME,b.INVSTD, e.PURCHUGCODE,e.PURCHUGNAME,e.PURCHUGCONECT,a.ppStatus,d.RFQCODE,d.RFQNAME,h.F_ItemName ";
 
                 return this.Repository().FindTablePageBySql(sqlWhere.ToString(), parameter.ToArray(), ref jqgridparam);
+            }
+
+            private static string BuildListParameters(string values, string prefix, List<System.Data.Common.DbParameter> parameter)
+            {
+                var names = new List<string>();
+                foreach (string item in values.Split(','))
+                {
+                    string value = item.Trim();
+                    if (value.Length == 0)
+                    {
+                        continue;
+                    }
+                    string name = "@" + prefix + names.Count;
+                    names.Add(name);
+                    parameter.Add(new SqlParameter(name, value));
+                }
+                if (names.Count == 0)
+                {
+                    names.Add("@" + prefix);
+                    parameter.Add(new SqlParameter("@" + prefix, values));
+                }
+                return string.Join(",", names);
             }
 
 
@@ -173,13 +193,11 @@ namespace AlviZo.Application.SRM
 
                     if (!string.IsNullOrWhiteSpace(queryParam["Vencode"].ToString()))
                     {
-                        sqlWhere = sqlWhere + (" and j.cVenCode in( @Vencode) ");
-                        parameter.Add(new SqlParameter("@Vencode", queryParam["Vencode"].ToString()));
+                        sqlWhere = sqlWhere + (" and j.cVenCode in( " + BuildListParameters(queryParam["Vencode"].ToString(), "Vencode", parameter) + ") ");
                     }
                     if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                     {
-                        sqlWhere = sqlWhere + (" and j.cVenName in( @VenName) ");
-                        parameter.Add(new SqlParameter("@VenName", queryParam["VenName"].ToString()));
+                        sqlWhere = sqlWhere + (" and j.cVenName in( " + BuildListParameters(queryParam["VenName"].ToString(), "VenName", parameter) + ") ");
                     }
 
                 }
@@ -249,8 +267,8 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VENDORCODE and c.RFQCODE=@RFQCODE 
                 }
                 // Setting PPstatus to 1 drops these rows from GetGridJson, which lists only
                 // PPstatus 0 or null.
-                strSql = "UPDATE lantaviaSORQUODETAILNORMAL SET PPstatus = {1},QUOSTATUS='PricingApprove' WHERE CompareCode in ({0}) ";
-                strSql = string.Format(strSql, codeNames, 1);
+                strSql = "UPDATE lantaviaSORQUODETAILNORMAL SET PPstatus = {1},QUOSTATUS='PricingApprove' WHERE CompareCode in ({0}) and WorkPoint in ({2}) ";
+                strSql = string.Format(strSql, codeNames, 1, WorkPoint.TrimEnd(','));
 
                 SqlHelper.ExecuteNonQuery(strSql, parameter.ToArray());
                 // The result is always an empty string, whatever the update affects.
@@ -333,7 +351,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VENDORCODE and c.RFQCODE=@RFQCODE 
                 string strSql = string.Empty;
                 // The WHERE test on b.VENDORCODE discards rows with no matching quotation, so only
                 // lines quoted by this vendor under this compare code change.
-                strSql = "update a set a.QUOSTATUS='PricingApprove' from  lantaviaSORQUODETAILNORMAL a left join lantaviaSORQUOTATION b on a.QUOTATIONCODE=b.QUOTATIONCODE where  a.CompareCode = @COMPARECODE and b.VENDORCODE=@VENDORCODE  ";
+                strSql = "update a set a.QUOSTATUS='PricingApprove' from  lantaviaSORQUODETAILNORMAL a left join lantaviaSORQUOTATION b on a.QUOTATIONCODE=b.QUOTATIONCODE where  a.CompareCode = @COMPARECODE and b.VENDORCODE=@VENDORCODE and a.WorkPoint in (" + WorkPoint.TrimEnd(',') + ")  ";
                 // A null code or vendor becomes an empty string, so only rows whose values are
                 // exactly empty can match.
                 SqlHelper.ExecuteNonQuery(strSql, new SqlParameter("@COMPARECODE", COMPARECODE ?? ""), new SqlParameter("@VENDORCODE", VENDORCODE ?? ""));
