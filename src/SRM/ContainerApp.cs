@@ -396,7 +396,7 @@ SELECT a.F_ItemName,a.F_ItemCode FROM Sys_SRM_ItemsDetail a
             string strSql = string.Format(string.Empty);
             strSql = @"INSERT INTO dbo.LANTAVIAContainerLot
                             ( ID ,ContainerID ,LotNo ,MTIME,MUSER ,MUSERName ,WorkPoint ) 
-							Values(NEWID(),@ContainerID,@LotNo,getdate(),@MUSER,@MUSERName,@WorkPoint)
+							Values(NEWID(),@ContainerID,@LotNo,getdate(),@MUSER,@MUSERName,(SELECT TOP 1 WorkPoint FROM dbo.LANTAVIAContainer WHERE ID=@ContainerID))
 ";
             SqlParameter[] parameters = new SqlParameter[]
             {
