@@ -173,10 +173,9 @@ namespace AlviZo.Application.SRM
                     {
                         sql = sql + " and b.InvCode in (" + SqlInList(InvName) + ") ";
                     }
-                    // CAST(WeekNumber AS int) on a month_year string such as 3_2024 fails
-                    // conversion whenever any rows exist. The error is caught and the method
-                    // returns null.
-                    sql = sql + @" GROUP BY a.WeekNumber,b.InvCode ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    // A month_year string such as 3_2024 is not a number, so the rows are
+                    // ordered by the first day of each month instead.
+                    sql = sql + @" GROUP BY a.WeekNumber,b.InvCode ORDER BY MIN(a.MonthStart)  ASC
 
                     SELECT DISTINCT  InvCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE InvCode IS NOT NULL
  
@@ -450,7 +449,7 @@ namespace AlviZo.Application.SRM
                     {
                         sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
                     }
-                    sql = sql + @" GROUP BY a.WeekNumber,d.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    sql = sql + @" GROUP BY a.WeekNumber,d.VenCode ORDER BY MIN(a.MonthStart)  ASC
 
                     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL
  
@@ -644,7 +643,7 @@ namespace AlviZo.Application.SRM
                     {
                         sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
                     }
-                    sql = sql + @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    sql = sql + @" GROUP BY a.WeekNumber,b.VenCode ORDER BY MIN(a.MonthStart)  ASC
 
                     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL
  
