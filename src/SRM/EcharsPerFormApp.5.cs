@@ -193,7 +193,8 @@ namespace AlviZo.Application.SRM
                         MONTH(d.StarTime)  
                     ORDER BY  
                         a.SupplierCode,  
-                        BidYear ";
+                        YEAR(d.StarTime),  
+                        MONTH(d.StarTime) ";
                 }
                 else if (radios == "年")
                 {
@@ -284,7 +285,8 @@ namespace AlviZo.Application.SRM
                         MONTH(b.MTIME)  
                     ORDER BY  
                         a.SupplierCode,  
-                        BidYear ";
+                        YEAR(b.MTIME),  
+                        MONTH(b.MTIME) ";
                 }
                 else if (radios == "年")
                 {
