@@ -88,7 +88,7 @@ namespace AlviZo.Application.SRM
                                     CONVERT(NVARCHAR, c.VenCode) AS VenCode, 
 					                   COUNT(*)  as quantity
                                 FROM #AllDates dr    
-                                LEFT JOIN LANTAVIAInspection p ON   CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd
+                                LEFT JOIN LANTAVIAInspection p ON   CONVERT(NVARCHAR(20),p.mtime,23) = dr.WeekNumber
 								inner JOIN dbo.LANTAVIAInventoryLotDetail b ON p.LotNo=b.LotNo AND p.WorkPoint=b.WorkPoint
                                 inner JOIN dbo.LANTAVIAPurchaseOrder c ON b.TransCode=c.POCode AND b.TransSequence=c.Sequence
                                 WHERE p.QualifiedQuantity>0 ";
@@ -117,7 +117,7 @@ namespace AlviZo.Application.SRM
             else if (jObject["radios"].ToString() == "周")
             {
                 // Each step advances one week from @StartDate rather than from a calendar week
-                // boundary. WeekEnd is start + 7 days, and BETWEEN includes both ends. Columns are
+                // boundary. WeekEnd is start + 6 days, and BETWEEN includes both ends. Columns are
                 // named by DATEPART(WEEK) numbers, and that result depends on the server's
                 // DATEFIRST setting.
                 sql = @"DECLARE @StartDate DATE = '{0}'    
@@ -128,12 +128,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
                               SELECT     
                                     WeekStart = @StartDate,    
-                                    WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                    WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                     WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                 UNION ALL    
                                 SELECT     
                                     DATEADD(WEEK, 1, WeekStart),    
-                                    DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                    DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                     DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                 FROM DateRanges    
                                 WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -147,7 +147,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                LEFT JOIN LANTAVIAInspection p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                LEFT JOIN LANTAVIAInspection p ON CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                     inner JOIN dbo.LANTAVIAInventoryLotDetail b ON p.LotNo=b.LotNo AND p.WorkPoint=b.WorkPoint
                                     inner JOIN dbo.LANTAVIAPurchaseOrder c ON b.TransCode=c.POCode AND b.TransSequence=c.Sequence
                                     WHERE p.QualifiedQuantity>0 
@@ -247,7 +247,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jObject["InvName"].ToString()))
                 {
-                    sql += " and detail.InvCode like ''%" + EscapeQueryText(jObject["InvName"].ToString()) + "%''";
+                    sql += " and b.InvCode like ''%" + EscapeQueryText(jObject["InvName"].ToString()) + "%''";
                 }
                 sql += @" group by dr.WeekNumber,c.VenCode) x  
                             PIVOT (    
@@ -329,7 +329,7 @@ namespace AlviZo.Application.SRM
                                     CONVERT(NVARCHAR, p.VenCode) AS VenCode, 
 					                   COUNT(*)  as quantity
                                 FROM #AllDates dr    
-                                LEFT JOIN LANTAVIADeliveryNotice p ON   CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd
+                                LEFT JOIN LANTAVIADeliveryNotice p ON   CONVERT(NVARCHAR(20),p.mtime,23) = dr.WeekNumber
 								WHERE  DNType=''2''";
                 // The supplier filter uses p, the only table alias in this query.
                 if (!string.IsNullOrWhiteSpace(jObject["VenName"].ToString()))
@@ -338,7 +338,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jObject["InvName"].ToString()))
                 {
-                    sql += " and b.InvCode in (" + ToInList(jObject["InvName"].ToString()) + ") ";
+                    sql += " and p.InvCode in (" + ToInList(jObject["InvName"].ToString()) + ") ";
                 }
                 sql += @" group by dr.WeekNumber,p.VenCode) x  
                             PIVOT (    
@@ -362,12 +362,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
                               SELECT     
                                     WeekStart = @StartDate,    
-                                    WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                    WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                     WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                 UNION ALL    
                                 SELECT     
                                     DATEADD(WEEK, 1, WeekStart),    
-                                    DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                    DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                     DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                 FROM DateRanges    
                                 WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -381,7 +381,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                LEFT JOIN LANTAVIADeliveryNotice p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                LEFT JOIN LANTAVIADeliveryNotice p ON CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                     WHERE  DNType='2'
                                         FOR XML PATH(''), TYPE  
                                     ).value('.', 'NVARCHAR(MAX)')   
@@ -469,7 +469,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jObject["InvName"].ToString()))
                 {
-                    sql += " and detail.InvCode like ''%" + EscapeQueryText(jObject["InvName"].ToString()) + "%''";
+                    sql += " and p.InvCode like ''%" + EscapeQueryText(jObject["InvName"].ToString()) + "%''";
                 }
                 sql += @" group by dr.WeekNumber,p.VenCode) x  
                             PIVOT (    
