@@ -130,8 +130,8 @@ namespace AlviZo.Application.SRM
                 //获取指定年份的最后一周
                 int aa = GetMaxWeek(Year);
                 // Only {0} may appear as a brace in this text. string.Format runs after aa has
-                // been joined in, so any other literal brace would make Format throw. ##Days is a
-                // global temp table, and it is dropped first if it exists so a rerun does not fail
+                // been joined in, so any other literal brace would make Format throw. #Days is a
+                // session temp table, and it is dropped first if it exists so a rerun does not fail
                 // on SELECT INTO. The day table is built from spt_values numbers 0 to 52, which
                 // gives 53 seven-day buckets starting at StartDay. Each DayTo is one second before
                 // the next bucket starts. Week 1 is clipped to start on 1 January, and weeks 52
@@ -143,14 +143,14 @@ set @YearStrNext =Convert(decimal(18,0),@YearStr) +1
  if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#TempSS'))
 			 drop table #TempSS 
 
-		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..##Days'))
-			 drop table	 ##Days 
+		 if exists(select * from tempdb..sysobjects where id=object_id('tempdb..#Days'))
+			 drop table	 #Days 
 SELECT    DATEADD(wk,  DATEDIFF(wk,0,dateadd(wk , 1 , @YearStr+'-01-01')),  0) - 7  StartDay into #TempSS
 
 select week,
 case when week=1 and DayFrom<@YearStr+'-01-01' then @YearStr+'-01-01' else DayFrom end DayFrom,
 case when week>=52 and DayTo>=@YearStrNext+'-01-01' then DATEADD(ss,-1,@YearStrNext+'-01-01') else DayTo end DayTo
-into ##Days
+into #Days
 from(
 select vv.NUMBER+1 week, DATEADD(DAY ,vv.NUMBER*7,ss.StartDay)   DayFrom  ,DATEADD(ss ,-1,DATEADD(DAY ,(vv.NUMBER+1)*7,ss.StartDay) )	 DayTo	from master.dbo.spt_values VV
 LEFT JOIN #TempSS SS ON 1=1
@@ -164,19 +164,19 @@ CAST(CAST(ISNULL(SUM(ss.Nums),0) AS DECIMAL(10, 2))/CAST(sum(Num) AS DECIMAL(10,
 CAST(CAST(ISNULL(SUM(hh.Numss),0) AS DECIMAL(10, 2))/CAST(sum(Num) AS DECIMAL(10, 2)) AS DECIMAL(10, 2)) ELSE'0' END  sumdjd
 from (
 select   a.*,dd.[week]  weekStr ,case when a.PreArriveDate is not null then 1 else 0 end Num
- from ##Days  dd  
+ from #Days  dd  
 left join  icspo_pomain a  on  dd.DayFrom<=a.PreArriveDate and dd.DayTo>=a.PreArriveDate 
 ) gg
 left join 
 (
 select   a.*,dd.[week]  weekStr ,case when a.MTime is not null then 1 else 0 end Nums
- from ##Days  dd  
+ from #Days  dd  
 left join  ICSPOArrive a  on  dd.DayFrom<=a.MTime and dd.DayTo>=a.MTime 
 ) ss on gg.POCode=ss.POCode
- and gg.weekStr<=24
+ and gg.weekStr<=" + aa.ToString() + @"
  LEFT JOIN (
  select   a.*,dd.[week]  weekStr ,case when a.MTime is not null then 1 else 0 end Numss
- from ##Days  dd  
+ from #Days  dd  
 left join  ICSPOArrive a  on  dd.DayFrom<=DATEADD( DAY,7,a.MTime) and dd.DayTo>=DATEADD( DAY,7,a.MTime) 
 ) hh on gg.POCode=hh.POCode
  and gg.weekStr<=" + aa.ToString()+ @"
@@ -473,7 +473,7 @@ left join  ICSPOArrive a  on  dd.DayFrom<=DATEADD( DAY,7,a.MTime) and dd.DayTo>=
 
                     // WeekNumber in this mode is text such as 3_2024, which a CAST to int cannot
                     // convert.
-                    strSql += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL   SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL    SELECT kk.VenCode AS Type,kk2.WeekNumber,ISNULL(cc.quantity,0)quantity,  (SELECT  COUNT(1)   FROM   #tEMPDDDD  KK )  TypeCount,(SELECT  COUNT(1)   FROM   #tEMPEEE  KK ) WeekCount FROM #tEMPDDDD kk LEFT JOIN #tEMPEEE kk2 ON 1=1   LEFT JOIN  #tempcccc  cc ON cc.VenCode=kk.VenCode AND cc.WeekNumber=kk2.WeekNumber WHERE kk.VenCode IS NOT null GROUP BY kk.VenCode,cc.quantity,kk2.WeekNumber ORDER BY 1,2 DROP TABLE #tempcccc  drop table #tEMPDDDD drop Table #tEMPEEE DROP TABLE #Months";
+                    strSql += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY a.WeekNumber   ASC     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL   SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL    SELECT kk.VenCode AS Type,kk2.WeekNumber,ISNULL(cc.quantity,0)quantity,  (SELECT  COUNT(1)   FROM   #tEMPDDDD  KK )  TypeCount,(SELECT  COUNT(1)   FROM   #tEMPEEE  KK ) WeekCount FROM #tEMPDDDD kk LEFT JOIN #tEMPEEE kk2 ON 1=1   LEFT JOIN  #tempcccc  cc ON cc.VenCode=kk.VenCode AND cc.WeekNumber=kk2.WeekNumber WHERE kk.VenCode IS NOT null GROUP BY kk.VenCode,cc.quantity,kk2.WeekNumber ORDER BY 1,2 DROP TABLE #tempcccc  drop table #tEMPDDDD drop Table #tEMPEEE DROP TABLE #Months";
                 }
                 #region
                 // Replaces {0} and {1} after the filters have been joined in. Supplier or item
@@ -629,7 +629,7 @@ left join  ICSPOArrive a  on  dd.DayFrom<=DATEADD( DAY,7,a.MTime) and dd.DayTo>=
                         strSql += " and b.InvCode like '%" + SqlEscape(InvName) + "%'";
                     }
 
-                    strSql += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL   SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL    SELECT kk.VenCode AS Type,kk2.WeekNumber,ISNULL(cc.quantity,0)quantity,  (SELECT  COUNT(1)   FROM   #tEMPDDDD  KK )  TypeCount,(SELECT  COUNT(1)   FROM   #tEMPEEE  KK ) WeekCount FROM #tEMPDDDD kk LEFT JOIN #tEMPEEE kk2 ON 1=1   LEFT JOIN  #tempcccc  cc ON cc.VenCode=kk.VenCode AND cc.WeekNumber=kk2.WeekNumber WHERE kk.VenCode IS NOT null GROUP BY kk.VenCode,cc.quantity,kk2.WeekNumber ORDER BY 1,2 DROP TABLE #tempcccc  drop table #tEMPDDDD drop Table #tEMPEEE DROP TABLE #Months";
+                    strSql += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY a.WeekNumber   ASC     SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL   SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL    SELECT kk.VenCode AS Type,kk2.WeekNumber,ISNULL(cc.quantity,0)quantity,  (SELECT  COUNT(1)   FROM   #tEMPDDDD  KK )  TypeCount,(SELECT  COUNT(1)   FROM   #tEMPEEE  KK ) WeekCount FROM #tEMPDDDD kk LEFT JOIN #tEMPEEE kk2 ON 1=1   LEFT JOIN  #tempcccc  cc ON cc.VenCode=kk.VenCode AND cc.WeekNumber=kk2.WeekNumber WHERE kk.VenCode IS NOT null GROUP BY kk.VenCode,cc.quantity,kk2.WeekNumber ORDER BY 1,2 DROP TABLE #tempcccc  drop table #tEMPDDDD drop Table #tEMPEEE DROP TABLE #Months";
                 }
 
                 // The same rule applies as in GetPoSearcs: braces in the appended filter text make
