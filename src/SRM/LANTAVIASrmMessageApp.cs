@@ -78,10 +78,10 @@ namespace AlviZo.Application.SRM
             string UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
             string CreateUser = OperatorProvider.Provider.GetCurrent().UserCode;
             string sqlstr = string.Empty;
-            sqlstr = @" delete FROM ICSSRMMESSAGE where BidCode in ({0})
-                    delete FROM ICSSRMMESSAGEATTACHMENT where BidCode in ({0})
-                    delete FROM ICSSRMMESSAGEREVEIVER where BidCode in ({0})
-                    delete FROM ICSSRMMESSAGETO where BidCode in ({0})";
+            sqlstr = @" delete FROM ICSSRMMESSAGE where MESSAGEID in ({0})
+                    delete FROM ICSSRMMESSAGEATTACHMENT where MESSAGEID in ({0})
+                    delete FROM ICSSRMMESSAGEREVEIVER where MESSAGEID in ({0})
+                    delete FROM ICSSRMMESSAGETO where MESSAGEID in ({0})";
             string[] keys = (keyValue ?? "").Split(',');
             List<SqlParameter> keyParams = new List<SqlParameter>();
             List<string> keyNames = new List<string>();
