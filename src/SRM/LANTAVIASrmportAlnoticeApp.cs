@@ -305,6 +305,16 @@ namespace AlviZo.Application.SRM
         }
 
         /// <summary>
+        /// 服务器可执行的文件类型，不允许作为附件保存
+        /// </summary>
+        private static readonly string[] BlockedExtensions = new string[]
+        {
+            ".aspx", ".asp", ".ascx", ".ashx", ".asmx", ".asax", ".axd", ".svc", ".config",
+            ".cshtml", ".vbhtml", ".master", ".soap", ".rem", ".cer", ".asa", ".cdx", ".idc",
+            ".shtml", ".shtm", ".stm"
+        };
+
+        /// <summary>
         /// 上传公告附件
         /// </summary>
         public  object ImportOrder()
@@ -312,6 +322,11 @@ namespace AlviZo.Application.SRM
             HttpPostedFile file = HttpContext.Current.Request.Files["txt_file"];
             //文件名
             string FileName = Path.GetFileNameWithoutExtension(file.FileName) + Path.GetExtension(file.FileName);
+            string fileExt = Path.GetExtension(FileName.TrimEnd('.', ' ')).ToLowerInvariant();
+            if (BlockedExtensions.Contains(fileExt))
+            {
+                throw new Exception("不支持的文件类型");
+            }
             string filePath = HttpContext.Current.Server.MapPath("~/File/GGFile/");
            
             if (!Directory.Exists(filePath)) {
