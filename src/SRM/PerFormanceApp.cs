@@ -698,6 +698,7 @@ WHERE MITEMCODE=@MITEMCODE and  WorkPoint = @WorkPoint";
             List<DbParameter> parameter = new List<DbParameter>();
             string beginDate = SqlText(jo["BeginDate"].ToString());
             string endDate = SqlText(jo["EndDate"].ToString());
+            string sumTable = "##SUMCount_" + Guid.NewGuid().ToString("N");
             string sql = $@"
 if exists(select * from tempdb..sysobjects where id = object_id('tempdb..#jixiao')) 
 DROP TABLE #jixiao
@@ -726,20 +727,21 @@ a.VenCode,'交期' AS type,c.VenName,a.WorkPoint
 FROM dbo.LANTAVIAPurchaseOrder a
 LEFT JOIN  dbo.LANTAVIADeliveryNotice  b ON a.POID=b.POID AND a.WorkPoint=b.WorkPoint
 LEFT JOIN  dbo.LANTAVIAVendor c ON a.VenCode=c.VenCode AND a.WorkPoint=c.WorkPoint
-WHERE b.MTIME>='{beginDate}' AND  b.MTIME<='{endDate}' GROUP BY a.VenCode,c.VenName,a.WorkPoint "; 
-            sql += $@" SELECT DISTINCT CASE WHEN c.SL>2 THEN 100*((MIN(a.UnitPrice)+MAX(a.UnitPrice)-a.UnitPrice)/MAX(a.UnitPrice)) else 100 End
+WHERE b.MTIME>='{beginDate}' AND  b.MTIME<DATEADD(day,1,'{endDate}') GROUP BY a.VenCode,c.VenName,a.WorkPoint "; 
+            sql += $@" UNION ALL
+SELECT DISTINCT CASE WHEN c.SL>2 THEN 100*((MIN(a.UnitPrice)+MAX(a.UnitPrice)-a.UnitPrice)/MAX(a.UnitPrice)) else 100 End
  AS qty, a.VenCode,'成本'AS type,d.VenName,a.WorkPoint
   FROM dbo.LANTAVIAPurchaseOrder a
 LEFT  JOIN dbo.ICSINVENTORY  b ON  a.InvCode=b.INVCODE AND a.WorkPoint=b.WorkPoint
  LEFT JOIN (select count(b.VenCode)AS SL, b.InvCode FROM(SELECT InvCode,VenCode from LANTAVIAPurchaseOrder group by InvCode,VenCode) b GROUP BY b.InvCode)  c ON a.INVCODE=c.INVCODE
  LEFT JOIN dbo.LANTAVIAVendor d ON a.VenCode=d.VenCode AND a.WorkPoint=d.WorkPoint
- WHERE a.CreateDateTime>='{beginDate}' AND a.CreateDateTime<='{endDate}'GROUP BY a.VenCode,b.INVCODE, c.SL,a.UnitPrice,d.VenName,a.WorkPoint"; 
+ WHERE a.CreateDateTime>='{beginDate}' AND a.CreateDateTime<DATEADD(day,1,'{endDate}')GROUP BY a.VenCode,b.INVCODE, c.SL,a.UnitPrice,d.VenName,a.WorkPoint"; 
                 sql += $@"
  SELECT a.VENDORCODE,SUM(a.Qty*(isnull(b.TARGETSCORE,0)/100))AS Sacor,a.WorkPoint INTO #Scores FROM #jixiao  a LEFT  JOIN  ICSPERFNORMALTARGET b ON  a.type=b.NORMALTARGETCATEGORY WHERE b.EffDate>='{beginDate}' AND b.DisDate<='{endDate}' GROUP BY a.VENDORCODE,a.WorkPoint";
             sql += $@"
  SELECT t.cVenName,t.VENDORCODE, ISNULL(t.服务,0)AS 服务, ISNULL(t.质量,0)AS 质量 ,ISNULL(t.交期,0)AS 交期,ISNULL( t.成本,0)AS 成本
 
-into ##SUMCount FROM #jixiao
+into {sumTable} FROM #jixiao
 
 PIVOT (
 
@@ -747,9 +749,9 @@ PIVOT (
 
 )AS T 
 
-SELECT a.cVenName,a.VENDORCODE,a.服务,a.质量,a.交期,a.成本,isnull(b.Sacor,0)Sacor,b.WorkPoint  INTO ##SUMCounts FROM ##SUMCount a LEFT JOIN  #Scores b ON a.VENDORCODE=b.VENDORCODE WHERE 1=1
+SELECT a.cVenName,a.VENDORCODE,a.服务,a.质量,a.交期,a.成本,isnull(b.Sacor,0)Sacor,b.WorkPoint  INTO {sumTable}s FROM {sumTable} a LEFT JOIN  #Scores b ON a.VENDORCODE=b.VENDORCODE WHERE 1=1
 
-SELECT * from  ##SUMCounts WHERE 1=1
+SELECT * from  {sumTable}s WHERE 1=1
 ";
             if (!string.IsNullOrWhiteSpace(queryJson))
             {
@@ -773,7 +775,7 @@ SELECT * from  ##SUMCounts WHERE 1=1
                 sql += " and WorkPoint in (" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + ")";
             }
             sql = String.Format(sql);
-            return SqlHelper.FindTablePageBySql_OtherTemps(sql.ToString(), " ##SUMCounts ", $"DROP TABLE ##SUMCount;DROP TABLE ##SUMCounts", parameter.ToArray(), ref jqgridparam);
+            return SqlHelper.FindTablePageBySql_OtherTemps(sql.ToString(), " " + sumTable + "s ", $"DROP TABLE {sumTable};DROP TABLE {sumTable}s", parameter.ToArray(), ref jqgridparam);
         }
         public DataTable GetPerFormanceTarget(string queryJson, ref Pagination jqgridparam)
         {
@@ -1523,7 +1525,7 @@ LEFT JOIN
      LEFT JOIN dbo.LANTAVIAInventory g ON a.InvCode=g.InvCode AND a.WorkPoint=g.WorkPoint
 	 LEFT JOIN   ( SELECT MAX(MTIME)AS mtime ,ASNCode,WorkPoint  FROM  LANTAVIADeliveryNotice WHERE  DNType='1'and ASNCode is not null GROUP BY
    ASNCode,WorkPoint ) d ON c.ASNCode = d.ASNCode AND c.WorkPoint = d.WorkPoint 
-     WHERE c.DNQuantity>0  and  d.mtime>=@BeginDate and d.mtime<=@EndDate
+     WHERE c.DNQuantity>0  and  d.mtime>=@BeginDate and d.mtime<DATEADD(day,1,@EndDate)
         GROUP BY   
             a.VenCode,  
             a.WorkPoint,
@@ -1561,7 +1563,7 @@ INNER JOIN
 -- 左连接 ICSPERFTEMPLATEMITEM 表
 LEFT JOIN 
     ICSPERFTEMPLATEMITEM f ON f.MITEMNAME = '交期管理'
- where   a.PlanArriveDate >= @BeginDate and a.PlanArriveDate<=@EndDate
+ where   a.PlanArriveDate >= @BeginDate and a.PlanArriveDate<DATEADD(day,1,@EndDate)
 	group by a.vencode,f.MITEMSCORE
 	) c on a.VenCode=c.vencode Where 1=1";
             parameter.Add(new SqlParameter("@BeginDate", year + "-" + Moth + "-01"));
