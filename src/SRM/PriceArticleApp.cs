@@ -332,11 +332,11 @@ LEFT join ICSSCOMPARECODEInventory b on a.INVCODE=b.ITEMCODE
             }
             if (!string.IsNullOrWhiteSpace(CREATETIME))
             {
-                strSQl += " and PODate >= @CREATETIME";
+                strSQl += " and d.CREATETIME >= CAST(@CREATETIME AS date)";
                 dbParameter.Add(new SqlParameter("@CREATETIME", CREATETIME));
             }
             if (!string.IsNullOrWhiteSpace(CREATETIME))
-                strSQl += " and PODate <= @CREATETIME";
+                strSQl += " and d.CREATETIME < DATEADD(day, 1, CAST(@CREATETIME AS date))";
             if (!string.IsNullOrWhiteSpace(PURCHUGCODE))
             {
                 strSQl += " and a.PURCHUGCODE like @PURCHUGCODE";
