@@ -67,7 +67,7 @@ namespace AlviZo.Application.SRM
                         a.Purchasing
                         from lantaviaSORRFQ2NORMALITEM a
                         left  join ICSINVENTORY b on b.invcode=a.itemcode and b.workpoint=a.workpoint
-                        where RFQCODE='" + rfqno + @"' ";
+                        where RFQCODE='" + EscapeSql(rfqno) + @"' ";
             DataTable dataTable1 = Repository().FindDataSetBySql(str).Tables[0];
             DataTable dataTable2 = dataTable1.Clone();
             foreach (DataColumn column in dataTable2.Columns)
@@ -114,7 +114,7 @@ namespace AlviZo.Application.SRM
                 //报价单编号
                 if (!string.IsNullOrWhiteSpace(jobj["QUOTATIONCODE"].ToString()))
                 {
-                    sqlstr = sqlstr + " and QUOTATIONCODE like '%' + @QUOTATIONCODE + '%' ";
+                    sqlstr = sqlstr + " and g.QUOTATIONCODE like '%' + @QUOTATIONCODE + '%' ";
                     parameter.Add(new SqlParameter("@QUOTATIONCODE", jobj["QUOTATIONCODE"].ToString()));
                 }
                 //询价单编码
@@ -278,7 +278,7 @@ namespace AlviZo.Application.SRM
                     string userName = OperatorProvider.Provider.GetCurrent().UserName;
                     if (details.RFQstatus == "2")
                     {
-                        str = "select * from ICSSORRFQ where RFQCODE ='" + details.RFQCODE + "' and WorkPoint='" + details.WorkPoint + "'";
+                        str = "select * from ICSSORRFQ where RFQCODE ='" + EscapeSql(details.RFQCODE) + "' and WorkPoint='" + EscapeSql(details.WorkPoint) + "'";
                         DataTable dt = SqlCommandHelper.SQlReturnData(str, cmd);
                         if (dt != null && dt.Rows.Count > 0)
                         {
@@ -340,7 +340,7 @@ namespace AlviZo.Application.SRM
                     #region 询价单行号
                     foreach (var item in items)
                     {
-                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2NORMALITEM WHERE ID='" + item.ID + "' and WorkPoint='" + item.WorkPoint + @"')
+                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2NORMALITEM WHERE ID='" + EscapeSql(item.ID) + "' and WorkPoint='" + EscapeSql(item.WorkPoint) + @"')
                                 BEGIN
                                 INSERT INTO dbo.ICSSORRFQ2NORMALITEM( 
                                 COMPANYCODE,COSTANALYSISTEMPLATE,CREATEDATE,CREATETIME,CREATEUSER,
@@ -351,25 +351,25 @@ namespace AlviZo.Application.SRM
                                 Requirements,InvStd,InvDesc,ManuFacturer,ManuFacturerInvCode,YearQty,ProjectInfo
                                 ,MaterialGrade,CustomerSpecified,TechnicalDirector)
                                 VALUES  ( 
-                                '" + details.WorkPoint + "','" + item.COSTANALYSISTEMPLATE + @"',getdate(),getdate(),'" + userName + @"',
-                                '" + item.HASCOSTDETAILS + @"','" + item.ISINCLUDETAX + "','" + item.ITEMCLASSID + "','" + item.ITEMCODE + "','" + item.ITEMNAME + @"',
-                                '" + item.ITEMTYPE + @"',getdate(),getdate(),'" + userName + "','" + item.MEMO + @"',
-                                '" + item.PRINCINGITEMCODE + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + item.CURRENCY + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + details.RFQCODE + "','" + item.RFQITEMREFERCODE + @"','" + item.UNIT + @"',NewID(),'" + details.WorkPoint + @"','" + item.Requirements + "','" + item.InvStd + "','" + item.InvDesc + "','" + item.ManuFacturer + "', '" + item.ManuFacturerInvCode + "', '" + item.YearQty.ToString() + "', '" + item.ProjectInfo + "', '" + item.MaterialGrade + "', '" + item.CustomerSpecified + @"','" + item.TechnicalDirector + @"'
+                                '" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(item.COSTANALYSISTEMPLATE) + @"',getdate(),getdate(),'" + userName + @"',
+                                '" + EscapeSql(item.HASCOSTDETAILS) + @"','" + EscapeSql(item.ISINCLUDETAX) + "','" + EscapeSql(item.ITEMCLASSID) + "','" + EscapeSql(item.ITEMCODE) + "','" + EscapeSql(item.ITEMNAME) + @"',
+                                '" + EscapeSql(item.ITEMTYPE) + @"',getdate(),getdate(),'" + userName + "','" + EscapeSql(item.MEMO) + @"',
+                                '" + EscapeSql(item.PRINCINGITEMCODE) + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + EscapeSql(item.CURRENCY) + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + EscapeSql(details.RFQCODE) + "','" + EscapeSql(item.RFQITEMREFERCODE) + @"','" + EscapeSql(item.UNIT) + @"',NewID(),'" + EscapeSql(details.WorkPoint) + @"','" + EscapeSql(item.Requirements) + "','" + EscapeSql(item.InvStd) + "','" + EscapeSql(item.InvDesc) + "','" + EscapeSql(item.ManuFacturer) + "', '" + EscapeSql(item.ManuFacturerInvCode) + "', '" + item.YearQty.ToString() + "', '" + EscapeSql(item.ProjectInfo) + "', '" + EscapeSql(item.MaterialGrade) + "', '" + EscapeSql(item.CustomerSpecified) + @"','" + EscapeSql(item.TechnicalDirector) + @"'
                                 )
                                 END 
                                 ELSE
                                 BEGIN
                                 	UPDATE dbo.ICSSORRFQ2NORMALITEM SET
-                                    MEMO='" + item.MEMO + @"' ,
-                                    Requirements='" + item.Requirements + @"' ,
+                                    MEMO='" + EscapeSql(item.MEMO) + @"' ,
+                                    Requirements='" + EscapeSql(item.Requirements) + @"' ,
                                     REQUESTQUANTITY=" + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @", 
-                                    HASCOSTDETAILS='" + item.HASCOSTDETAILS + @"' , 
-                                    RFQITEMREFERCODE='" + item.RFQITEMREFERCODE + @"' , 
+                                    HASCOSTDETAILS='" + EscapeSql(item.HASCOSTDETAILS) + @"' , 
+                                    RFQITEMREFERCODE='" + EscapeSql(item.RFQITEMREFERCODE) + @"' , 
                                     LOGDATE=getdate() ,
                                     LOGTIME=getdate(), 
                                     LOGUSER='" + userName + @"',
                                     Status=NULL
-                                    WHERE ID='" + item.ID + "' AND WorkPoint='" + item.WorkPoint + @"'
+                                    WHERE ID='" + EscapeSql(item.ID) + "' AND WorkPoint='" + EscapeSql(item.WorkPoint) + @"'
                                 END
                               ";
                         SqlCommandHelper.CmdExecuteNonQuery(str, cmd);
@@ -521,17 +521,17 @@ namespace AlviZo.Application.SRM
                             emailsArry.Add(item.Purchasing);
                             str = @"
 	UPDATE dbo.ICSSORRFQRequestFrom2NORMALITEM SET
-                                    MEMO='" + item.MEMO + @"' ,
-                                    Requirements='" + item.Requirements + @"' ,
+                                    MEMO='" + EscapeSql(item.MEMO) + @"' ,
+                                    Requirements='" + EscapeSql(item.Requirements) + @"' ,
                                     REQUESTQUANTITY=" + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @", 
-                                    HASCOSTDETAILS='" + item.HASCOSTDETAILS + @"' , 
-                                    RFQITEMREFERCODE='" + item.RFQITEMREFERCODE + @"' , 
+                                    HASCOSTDETAILS='" + EscapeSql(item.HASCOSTDETAILS) + @"' , 
+                                    RFQITEMREFERCODE='" + EscapeSql(item.RFQITEMREFERCODE) + @"' , 
                                     LOGDATE=getdate() ,
                                     LOGTIME=getdate(), 
-                                    LOGUSER='" + userName + @"',
+                                    LOGUSER='" + EscapeSql(userName) + @"',
                                     Status=NULL,
-                                    Purchasing='" + item.Purchasing + @"'
-                                    WHERE ID='" + item.ID + "' AND WorkPoint='" + item.WorkPoint + @"'
+                                    Purchasing='" + EscapeSql(item.Purchasing) + @"'
+                                    WHERE ID='" + EscapeSql(item.ID) + "' AND WorkPoint='" + EscapeSql(item.WorkPoint) + @"'
                          ";
                             SqlCommandHelper.CmdExecuteNonQuery(str, cmd);
                         }
@@ -728,7 +728,7 @@ namespace AlviZo.Application.SRM
                     #region 询价单行号
                     foreach (var item in items)
                     {
-                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2NORMALITEM WHERE ID='" + item.ID + "' and WorkPoint='" + item.WorkPoint + @"')
+                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2NORMALITEM WHERE ID='" + EscapeSql(item.ID) + "' and WorkPoint='" + EscapeSql(item.WorkPoint) + @"')
                                 BEGIN
                                 INSERT INTO dbo.ICSSORRFQ2NORMALITEM( 
                                 COMPANYCODE,COSTANALYSISTEMPLATE,CREATEDATE,CREATETIME,CREATEUSER,
@@ -739,32 +739,32 @@ namespace AlviZo.Application.SRM
                                 Requirements,InvStd,InvDesc,ManuFacturer,ManuFacturerInvCode,YearQty,ProjectInfo
                                 ,MaterialGrade,CustomerSpecified,TechnicalDirector,Vendorsing,ADDITION2,EATTRIBUTE18)
                                 VALUES  ( 
-                                '" + details.WorkPoint + "','" + item.COSTANALYSISTEMPLATE + @"',getdate(),getdate(),'" + userName + @"',
-                                '" + item.HASCOSTDETAILS + @"','" + item.ISINCLUDETAX + "','" + item.ITEMCLASSID + "','" + item.ITEMCODE + "','" + item.ITEMNAME + @"',
-                                '" + item.ITEMTYPE + @"',getdate(),getdate(),'" + userName + "','" + item.MEMO + @"',
-                                '" + item.PRINCINGITEMCODE + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + item.CURRENCY + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + FPRFQCODE + "','" + item.RFQITEMREFERCODE + @"','" + item.UNIT + @"',NewID(),'" + details.WorkPoint + "','" + item.Requirements + "','" + item.InvStd + "','" + item.InvDesc + "','" + item.ManuFacturer + "', '" + item.ManuFacturerInvCode + "', '" + item.YearQty.ToString() + "', '" + item.ProjectInfo + "', '" + item.MaterialGrade + "', '" + item.CustomerSpecified + @"','" + item.TechnicalDirector + @"','" + item.Vendorsing.TrimEnd(',') + @"','" + item.RFQCODE + @"','" + item.EATTRIBUTE18 + @"'
+                                '" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(item.COSTANALYSISTEMPLATE) + @"',getdate(),getdate(),'" + EscapeSql(userName) + @"',
+                                '" + EscapeSql(item.HASCOSTDETAILS) + @"','" + EscapeSql(item.ISINCLUDETAX) + "','" + EscapeSql(item.ITEMCLASSID) + "','" + EscapeSql(item.ITEMCODE) + "','" + EscapeSql(item.ITEMNAME) + @"',
+                                '" + EscapeSql(item.ITEMTYPE) + @"',getdate(),getdate(),'" + EscapeSql(userName) + "','" + EscapeSql(item.MEMO) + @"',
+                                '" + EscapeSql(item.PRINCINGITEMCODE) + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + EscapeSql(item.CURRENCY) + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + FPRFQCODE + "','" + EscapeSql(item.RFQITEMREFERCODE) + @"','" + EscapeSql(item.UNIT) + @"',NewID(),'" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(item.Requirements) + "','" + EscapeSql(item.InvStd) + "','" + EscapeSql(item.InvDesc) + "','" + EscapeSql(item.ManuFacturer) + "', '" + EscapeSql(item.ManuFacturerInvCode) + "', '" + item.YearQty.ToString() + "', '" + EscapeSql(item.ProjectInfo) + "', '" + EscapeSql(item.MaterialGrade) + "', '" + EscapeSql(item.CustomerSpecified) + @"','" + EscapeSql(item.TechnicalDirector) + @"','" + EscapeSql(item.Vendorsing.TrimEnd(',')) + @"','" + EscapeSql(item.RFQCODE) + @"','" + EscapeSql(item.EATTRIBUTE18) + @"'
                                 )
                                 END 
                                 ELSE
                                 BEGIN
                                 	UPDATE dbo.ICSSORRFQ2NORMALITEM SET
-                                    MEMO='" + item.MEMO + @"' ,
-                                    Requirements='" + item.Requirements + @"' ,
+                                    MEMO='" + EscapeSql(item.MEMO) + @"' ,
+                                    Requirements='" + EscapeSql(item.Requirements) + @"' ,
                                     REQUESTQUANTITY=" + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @", 
-                                    HASCOSTDETAILS='" + item.HASCOSTDETAILS + @"' , 
-                                    RFQITEMREFERCODE='" + item.RFQITEMREFERCODE + @"' , 
+                                    HASCOSTDETAILS='" + EscapeSql(item.HASCOSTDETAILS) + @"' , 
+                                    RFQITEMREFERCODE='" + EscapeSql(item.RFQITEMREFERCODE) + @"' , 
                                     LOGDATE=getdate() ,
                                     LOGTIME=getdate(), 
-                                    LOGUSER='" + userName + @"',
-                                    Vendorsing='" + item.Vendorsing.TrimEnd(',') + @"'
-                                    WHERE ID='" + item.ID + "' AND WorkPoint='" + item.WorkPoint + @"'
+                                    LOGUSER='" + EscapeSql(userName) + @"',
+                                    Vendorsing='" + EscapeSql(item.Vendorsing.TrimEnd(',')) + @"'
+                                    WHERE ID='" + EscapeSql(item.ID) + "' AND WorkPoint='" + EscapeSql(item.WorkPoint) + @"'
                                 END
                               ";
                         SqlCommandHelper.CmdExecuteNonQuery(str, cmd);
                         #region 询价单供应商行号
                         foreach (var item1 in ICSSORRFQ2VENDORs)
                         {
-                            str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2VENDOR WHERE ID='" + item1.ID + "' and WorkPoint='" + item1.WorkPoint + @"')
+                            str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQ2VENDOR WHERE ID='" + EscapeSql(item1.ID) + "' and WorkPoint='" + EscapeSql(item1.WorkPoint) + @"')
                                 BEGIN
                                 INSERT INTO dbo.ICSSORRFQ2VENDOR
                                 (COMPANYCODE,CREATEDATE,CREATETIME,CREATEUSER,CURRENCY,
@@ -772,20 +772,20 @@ namespace AlviZo.Application.SRM
                                 LOGUSER,PAYMENTCONDITION,PRINCINGVENDORCODE,RFQCODE,TAXRATE
                                 ,VENDORCODE,VENDORTYPE,ADDITION1,ID,workpoint,addition2)
                                  VALUES 
-                                ('" + details.WorkPoint + @"',getdate(),getdate(),'" + userName + @"','" + item1.CURRENCY + "',"
-                               + "'" + item1.ISCLOSED + "','" + item1.ISSHOWPRICE + "','" + item1.LOCATIONCODE + @"',getdate(),getdate(),"
-                                + "'" + userName + "','" + item1.PAYMENTCONDITION + "','" + item1.PRINCINGVENDORCODE + "','" + FPRFQCODE + "','" + item1.TAXRATE + @"'
-                                ,'" + item1.VENDORCODE + "','" + item1.VENDORTYPE + "','" + item1.ADDITION1 + "','" + item1.ID + "','" + details.WorkPoint + "','" + details.ADDITION2 + @"')
+                                ('" + EscapeSql(details.WorkPoint) + @"',getdate(),getdate(),'" + EscapeSql(userName) + @"','" + EscapeSql(item1.CURRENCY) + "',"
+                               + "'" + EscapeSql(item1.ISCLOSED) + "','" + EscapeSql(item1.ISSHOWPRICE) + "','" + EscapeSql(item1.LOCATIONCODE) + @"',getdate(),getdate(),"
+                                + "'" + EscapeSql(userName) + "','" + EscapeSql(item1.PAYMENTCONDITION) + "','" + EscapeSql(item1.PRINCINGVENDORCODE) + "','" + FPRFQCODE + "','" + EscapeSql(item1.TAXRATE) + @"'
+                                ,'" + EscapeSql(item1.VENDORCODE) + "','" + EscapeSql(item1.VENDORTYPE) + "','" + EscapeSql(item1.ADDITION1) + "','" + EscapeSql(item1.ID) + "','" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(details.ADDITION2) + @"')
                                 END
                                 ELSE
                                 BEGIN
                                 	UPDATE dbo.ICSSORRFQ2VENDOR SET
-                                    PAYMENTCONDITION='" + item1.PAYMENTCONDITION + @"' ,
-                                    ISSHOWPRICE='" + item1.ISSHOWPRICE + @"',
+                                    PAYMENTCONDITION='" + EscapeSql(item1.PAYMENTCONDITION) + @"' ,
+                                    ISSHOWPRICE='" + EscapeSql(item1.ISSHOWPRICE) + @"',
                                     LOGDATE=getdate() ,
                                     LOGTIME=getdate(), 
-                                    LOGUSER='" + userName + @"'
-                                    WHERE ID='" + item1.ID + "' AND WorkPoint='" + item1.WorkPoint + @"'
+                                    LOGUSER='" + EscapeSql(userName) + @"'
+                                    WHERE ID='" + EscapeSql(item1.ID) + "' AND WorkPoint='" + EscapeSql(item1.WorkPoint) + @"'
                                 END
                                 ";
                             SqlCommandHelper.CmdExecuteNonQuery(str, cmd);
@@ -968,12 +968,12 @@ namespace AlviZo.Application.SRM
         {
             JObject jobj = json.ToJObject();
             string UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
-            string updateSql = @"update lantaviaSORRFQ2NORMALITEM set COSTANALYSISTEMPLATE='" + jobj["COSTANALYSISTEMPLATE"].ToString() + @"',
-                HASCOSTDETAILS='" + jobj["HASCOSTDETAILS"].ToString() + "',ISINCLUDETAX='" + jobj["ISINCLUDETAX"].ToString() + @"',itemcode='" + jobj["itemcode"].ToString() + @"',
-         itemname='" + jobj["itemname"].ToString() + @"',ITEMTYPE='" + jobj["invtype"].ToString() + @"',logdate='" + jobj["logdate"].ToString() + "',logtime='" + jobj["logtime"].ToString() + @"',
-         LOGUSER='" + UserCode.ToString() + @"',memo='" + jobj["memo"]?.ToString() + @"',PRINCINGITEMCODE='" + jobj["PRINCINGITEMCODE"].ToString() + @"',REQUESTQUANTITY='" + jobj["REQUESTQUANTITY"].ToString() + @"',
-         RFQCODE='" + jobj["RFQCODE"].ToString() + @"',RFQITEMREFERCODE='" + jobj["RFQITEMREFERCODE"].ToString() + @"',STARTDATE='" + jobj["startdate"].ToString() + "',unit='" + jobj["unit"]?.ToString() + @"',CURRENCY='" + jobj["currency"].ToString() + @"',REFERPRICE='" + jobj["REFERPRICE"].ToString() + @"' 
-         WHERE ID='" + id + @"'
+            string updateSql = @"update lantaviaSORRFQ2NORMALITEM set COSTANALYSISTEMPLATE='" + EscapeSql(jobj["COSTANALYSISTEMPLATE"].ToString()) + @"',
+                HASCOSTDETAILS='" + EscapeSql(jobj["HASCOSTDETAILS"].ToString()) + "',ISINCLUDETAX='" + EscapeSql(jobj["ISINCLUDETAX"].ToString()) + @"',itemcode='" + EscapeSql(jobj["itemcode"].ToString()) + @"',
+         itemname='" + EscapeSql(jobj["itemname"].ToString()) + @"',ITEMTYPE='" + EscapeSql(jobj["invtype"].ToString()) + @"',logdate='" + EscapeSql(jobj["logdate"].ToString()) + "',logtime='" + EscapeSql(jobj["logtime"].ToString()) + @"',
+         LOGUSER='" + EscapeSql(UserCode.ToString()) + @"',memo='" + EscapeSql(jobj["memo"]?.ToString()) + @"',PRINCINGITEMCODE='" + EscapeSql(jobj["PRINCINGITEMCODE"].ToString()) + @"',REQUESTQUANTITY='" + EscapeSql(jobj["REQUESTQUANTITY"].ToString()) + @"',
+         RFQCODE='" + EscapeSql(jobj["RFQCODE"].ToString()) + @"',RFQITEMREFERCODE='" + EscapeSql(jobj["RFQITEMREFERCODE"].ToString()) + @"',STARTDATE='" + EscapeSql(jobj["startdate"].ToString()) + "',unit='" + EscapeSql(jobj["unit"]?.ToString()) + @"',CURRENCY='" + EscapeSql(jobj["currency"].ToString()) + @"',REFERPRICE='" + EscapeSql(jobj["REFERPRICE"].ToString()) + @"' 
+         WHERE ID='" + EscapeSql(id) + @"'
       ";
             int i = DbHelper.ExecuteNonQuery(CommandType.Text, updateSql);
             if (i <= 0)
@@ -1158,47 +1158,47 @@ namespace AlviZo.Application.SRM
             string where = "";
             if (!string.IsNullOrEmpty(jobj["PruOrganize"].ToString()))
             {
-                where += @" and c.PURCHUGNAME like '%" + jobj["PruOrganize"].ToString() + "%' ";
+                where += @" and c.PURCHUGNAME like '%" + EscapeSql(jobj["PruOrganize"].ToString()) + "%' ";
             }
             if (!string.IsNullOrEmpty(jobj["PruTeam"].ToString()))
             {
-                where += @" and h.F_ItemName like '%" + jobj["PruTeam"].ToString() + "%'";
+                where += @" and h.F_ItemName like '%" + EscapeSql(jobj["PruTeam"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["RFQCode"].ToString()))
             {
-                where += @" and a.RFQCode like '%" + jobj["RFQCode"].ToString() + "%'";
+                where += @" and a.RFQCode like '%" + EscapeSql(jobj["RFQCode"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["RFQName"].ToString()))
             {
-                where += @" and a.RFQName like '%" + jobj["RFQName"].ToString() + "%'";
+                where += @" and a.RFQName like '%" + EscapeSql(jobj["RFQName"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["SupplierCode"].ToString()))
             {
-                where += @" and B.SupplierCode like '%" + jobj["SupplierCode"].ToString() + "%'";
+                where += @" and B.SupplierCode like '%" + EscapeSql(jobj["SupplierCode"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["SupplierName"].ToString()))
             {
-                where += @" and b.SupplierName like '%" + jobj["SupplierName"].ToString() + "%'";
+                where += @" and b.SupplierName like '%" + EscapeSql(jobj["SupplierName"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["InvCode"].ToString()))
             {
-                where += @" and e.itemcode like '%" + jobj["InvCode"].ToString() + "%'";
+                where += @" and e.itemcode like '%" + EscapeSql(jobj["InvCode"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["InvName"].ToString()))
             {
-                where += @" and e.itemname like '%" + jobj["InvName"].ToString() + "%'";
+                where += @" and e.itemname like '%" + EscapeSql(jobj["InvName"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["InvStd"].ToString()))
             {
-                where += @" and f.InvStd like '%" + jobj["InvStd"].ToString() + "%'";
+                where += @" and f.InvStd like '%" + EscapeSql(jobj["InvStd"].ToString()) + "%'";
             }
             if (!string.IsNullOrEmpty(jobj["TimeFrom"].ToString()))//开始时间
             {
-                where += @" and a.BEGINDATE>='" + jobj["TimeFrom"].ToString() + "'";
+                where += @" and a.BEGINDATE>='" + EscapeSql(jobj["TimeFrom"].ToString()) + "'";
             }
             if (!string.IsNullOrEmpty(jobj["TimeTo"].ToString()))//结束时间
             {
-                where += @" and a.BEGINDATE<='" + jobj["TimeTo"].ToString() + "'";
+                where += @" and a.BEGINDATE<='" + EscapeSql(jobj["TimeTo"].ToString()) + "'";
             }
             if (!string.IsNullOrEmpty(jobj["ReleaseState"].ToString().Trim(',')))
             {
@@ -1380,6 +1380,7 @@ a.BEGINDATE,a.ENDDATE,a.CREATEUSER,a.CREATETIME,h.F_ItemName as PURTEAM,A.LOGDAT
 ,a.ADDITION1
 ,a.ADDITION2
  from ICSSORRFQRequestFrom A
+left join BASE_SUPPLIER B ON B.SupplierCode = a.COMPANYCODE
 left join ICSSORRFQRequestFrom2NORMALITEM e on e.RFQCODE=a.RFQCODE
 left join ICSINVENTORY f on f.INVCODE=e.ITEMCODE
 left join Sys_SRM_ItemsDetail h on h.F_ItemCode=A.purteam
@@ -1424,7 +1425,7 @@ where 1=1  ");
             string[] array = json.Split(',');
             for (int i = 0; i < array.Length; i++)
             {
-                jstr += "'" + array[i].Replace(']', ' ').Replace('[', ' ').Replace('"', ' ').Trim() + "',";
+                jstr += "'" + array[i].Replace(']', ' ').Replace('[', ' ').Replace('"', ' ').Trim().Replace("'", "''") + "',";
             }
             jstr = jstr.Trim(',') + ")";
             string selectsql = "update ICSSORRFQRequestFrom set STATUS='Unallocated' where RFQCODE in " + jstr;
@@ -1453,7 +1454,7 @@ where 1=1  ");
                 string[] array = json.Split(',');
                 for (int i = 0; i < array.Length; i++)
                 {
-                    jstr += "'" + array[i].Replace(']', ' ').Replace('[', ' ').Replace('"', ' ').Trim() + "',";
+                    jstr += "'" + array[i].Replace(']', ' ').Replace('[', ' ').Replace('"', ' ').Trim().Replace("'", "''") + "',";
                 }
                 jstr = jstr.Trim(',') + ")";
                 string sql = "delete  from  ICSSORRFQRequestFrom where RFQCODE in" + jstr;
@@ -1622,7 +1623,7 @@ where 1=1  ");
                     string userName = OperatorProvider.Provider.GetCurrent().UserName;
                     if (details.RFQstatus == "2")
                     {
-                        str = "select * from ICSSORRFQRequestFrom where RFQCODE ='" + details.RFQCODE + "' and WorkPoint='" + details.WorkPoint + "'";
+                        str = "select * from ICSSORRFQRequestFrom where RFQCODE ='" + EscapeSql(details.RFQCODE) + "' and WorkPoint='" + EscapeSql(details.WorkPoint) + "'";
                         DataTable dt = SqlCommandHelper.SQlReturnData(str, cmd);
                         if (dt != null && dt.Rows.Count > 0)
                         {
@@ -1684,7 +1685,7 @@ where 1=1  ");
                     #region 询价单行号
                     foreach (var item in items)
                     {
-                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQRequestFrom2NORMALITEM WHERE ID='" + item.ID + "' and WorkPoint='" + item.WorkPoint + @"')
+                        str = @"IF NOT EXISTS(SELECT * FROM dbo.ICSSORRFQRequestFrom2NORMALITEM WHERE ID='" + EscapeSql(item.ID) + "' and WorkPoint='" + EscapeSql(item.WorkPoint) + @"')
                                 BEGIN
                                 INSERT INTO dbo.ICSSORRFQRequestFrom2NORMALITEM( 
                                 COMPANYCODE,COSTANALYSISTEMPLATE,CREATEDATE,CREATETIME,CREATEUSER,
@@ -1695,25 +1696,25 @@ where 1=1  ");
                                 Requirements,InvStd,InvDesc,ManuFacturer,ManuFacturerInvCode,YearQty,ProjectInfo
                                 ,MaterialGrade,CustomerSpecified,TechnicalDirector)
                                 VALUES  ( 
-                                '" + details.WorkPoint + "','" + item.COSTANALYSISTEMPLATE + @"',getdate(),getdate(),'" + userName + @"',
-                                '" + item.HASCOSTDETAILS + @"','" + item.ISINCLUDETAX + "','" + item.ITEMCLASSID + "','" + item.ITEMCODE + "','" + item.ITEMNAME + @"',
-                                '" + item.ITEMTYPE + @"',getdate(),getdate(),'" + userName + "','" + item.MEMO + @"',
-                                '" + item.PRINCINGITEMCODE + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + item.CURRENCY + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + details.RFQCODE + "','" + item.RFQITEMREFERCODE + @"','" + item.UNIT + @"',NewID(),'" + details.WorkPoint + "','" + item.Requirements + "','" + item.InvStd + "','" + item.InvDesc + "','" + item.ManuFacturer + "', '" + item.ManuFacturerInvCode + "', '" + item.YearQty.ToString() + "', '" + item.ProjectInfo + "', '" + item.MaterialGrade + "', '" + item.CustomerSpecified + @"','" + item.TechnicalDirector + @"'
+                                '" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(item.COSTANALYSISTEMPLATE) + @"',getdate(),getdate(),'" + userName + @"',
+                                '" + EscapeSql(item.HASCOSTDETAILS) + @"','" + EscapeSql(item.ISINCLUDETAX) + "','" + EscapeSql(item.ITEMCLASSID) + "','" + EscapeSql(item.ITEMCODE) + "','" + EscapeSql(item.ITEMNAME) + @"',
+                                '" + EscapeSql(item.ITEMTYPE) + @"',getdate(),getdate(),'" + userName + "','" + EscapeSql(item.MEMO) + @"',
+                                '" + EscapeSql(item.PRINCINGITEMCODE) + "', " + Convert.ToDecimal(item.REFERPRICE).ToString() + ",'" + EscapeSql(item.CURRENCY) + @"'," + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @",'" + EscapeSql(details.RFQCODE) + "','" + EscapeSql(item.RFQITEMREFERCODE) + @"','" + EscapeSql(item.UNIT) + @"',NewID(),'" + EscapeSql(details.WorkPoint) + "','" + EscapeSql(item.Requirements) + "','" + EscapeSql(item.InvStd) + "','" + EscapeSql(item.InvDesc) + "','" + EscapeSql(item.ManuFacturer) + "', '" + EscapeSql(item.ManuFacturerInvCode) + "', '" + item.YearQty.ToString() + "', '" + EscapeSql(item.ProjectInfo) + "', '" + EscapeSql(item.MaterialGrade) + "', '" + EscapeSql(item.CustomerSpecified) + @"','" + EscapeSql(item.TechnicalDirector) + @"'
                                 )
                                 END 
                                 ELSE
                                 BEGIN
                                 	UPDATE dbo.ICSSORRFQRequestFrom2NORMALITEM SET
-                                    MEMO='" + item.MEMO + @"' ,
-                                    Requirements='" + item.Requirements + @"' ,
+                                    MEMO='" + EscapeSql(item.MEMO) + @"' ,
+                                    Requirements='" + EscapeSql(item.Requirements) + @"' ,
                                     REQUESTQUANTITY=" + Convert.ToDecimal(item.REQUESTQUANTITY).ToString() + @", 
-                                    HASCOSTDETAILS='" + item.HASCOSTDETAILS + @"' , 
-                                    RFQITEMREFERCODE='" + item.RFQITEMREFERCODE + @"' , 
+                                    HASCOSTDETAILS='" + EscapeSql(item.HASCOSTDETAILS) + @"' , 
+                                    RFQITEMREFERCODE='" + EscapeSql(item.RFQITEMREFERCODE) + @"' , 
                                     LOGDATE=getdate() ,
                                     LOGTIME=getdate(), 
                                     LOGUSER='" + userName + @"',
                                     Status=NULL
-                                    WHERE ID='" + item.ID + "' AND WorkPoint='" + item.WorkPoint + @"'
+                                    WHERE ID='" + EscapeSql(item.ID) + "' AND WorkPoint='" + EscapeSql(item.WorkPoint) + @"'
                                 END
                               ";
                         SqlCommandHelper.CmdExecuteNonQuery(str, cmd);
@@ -1846,6 +1847,7 @@ where 1=1  ");
 				left join ICSINVENTORY f on d.ITEMCODE=f.INVCODE AND a.WorkPoint=f.WorkPoint
 				left join LANTAVIAVendor j on c.VENDORCODE=j.venCode AND c.WorkPoint=j.WorkPoint
 				left join lantaviaSORQUODETAILNORMAL e on c.QUOTATIONCODE=e.QUOTATIONCODE AND d.ITEMCODE=e.ITEMCODE
+				left join Sys_SRM_ItemsDetail h on h.F_ItemCode=a.purteam
 				where   e.QUOSTATUS='PricingApprove' and isnull(d.ITEMCODE,'' )<>''
                             ";
             if (!string.IsNullOrWhiteSpace(queryJson))
@@ -1915,7 +1917,7 @@ where 1=1  ");
                     JToken[] ob1 = ja1[i]["ZBVendorCode"].ToArray();
                     for (int f = 0; f < ob1.Length; f++)
                     {
-                        string VenName = ob1[f].ToString();
+                        string VenName = EscapeSql(ob1[f].ToString());
                         //处理询价单物料定价批量修改
                         #region
                         string bre1 = "";
@@ -1924,14 +1926,14 @@ where 1=1  ");
                             ,a.QUOTATIONCODE,b.VENDORCODE FROM lantaviaSORQUODETAILNORMAL a
                             LEFT JOIN lantaviaSORQUOTATION b ON a.QUOTATIONCODE=b.QUOTATIONCODE AND a.WorkPoint=b.WorkPoint
                             LEFT JOIN dbo.LANTAVIAVendor c ON b.VENDORCODE=c.VenCode AND b.WorkPoint=c.WorkPoint
-                            where b.RFQCODE='" + ja1[i]["rfqno"]?.ToString() + "' and ITEMCODE='" + ja1[i]["ITEMCODE"]?.ToString() + "' and c.VenName='" + VenName + "'";
+                            where b.RFQCODE='" + EscapeSql(ja1[i]["rfqno"]?.ToString()) + "' and ITEMCODE='" + EscapeSql(ja1[i]["ITEMCODE"]?.ToString()) + "' and c.VenName='" + VenName + "'";
                         //报价单
                         DataTable pricePointQuant1 = Repository().FindTableBySql(bre1.ToString());
 
                         bre1 = @"SELECT  0 AS  iLowerLimit, REQUESTQUANTITY AS iUpperLimit, QUOPRICE as iTaxUnitPrice ,b.VENDORMEMO AS iTaxRate,ROUND(ROUND( QUOPRICE,2)/(1+(b.VENDORMEMO/CAST(100 AS float))),2)  AS iUnitPrice,a.WorkPoint,a.QUOTATIONCODE,b.VENDORCODE   FROM lantaviaSORQUODETAILNORMAL a
                             LEFT JOIN lantaviaSORQUOTATION b ON a.QUOTATIONCODE=b.QUOTATIONCODE AND a.WorkPoint=b.WorkPoint 
                             LEFT JOIN dbo.LANTAVIAVendor c ON b.VENDORCODE=c.VenCode AND b.WorkPoint=c.WorkPoint
-                            where b.RFQCODE='" + ja1[i]["rfqno"]?.ToString() + "' and ITEMCODE='" + ja1[i]["ITEMCODE"]?.ToString() + "' and c.VenName='" + VenName + "'";
+                            where b.RFQCODE='" + EscapeSql(ja1[i]["rfqno"]?.ToString()) + "' and ITEMCODE='" + EscapeSql(ja1[i]["ITEMCODE"]?.ToString()) + "' and c.VenName='" + VenName + "'";
                         DataTable pricePointPrice1 = Repository().FindTableBySql(bre1.ToString());
 
                         List<ICSSSSROCS> ICSSSSROCS1 = new List<ICSSSSROCS>();
@@ -1944,8 +1946,8 @@ where 1=1  ");
                                 from lantaviaSORQUODETAILNORMAL a 
         left join lantaviaSORQUOTATION b ON a.QUOTATIONCODE=b.QUOTATIONCODE AND a.WorkPoint=b.WorkPoint
                                 LEFT JOIN dbo.LANTAVIAVendor c ON b.VENDORCODE=c.VenCode AND b.WorkPoint=c.WorkPoint
-                               where b.RFQCODE='" + ja1[i]["rfqno"]?.ToString() + "' and ITEMCODE='" + ja1[i]["ITEMCODE"]?.ToString() + "' and c.VenName='" + VenName + "'";
-                            bre1 += @" UPDATE lantaviaSORRFQ SET STATUS='PricingApprove' where RFQCODE='" + ja1[i]["rfqno"]?.ToString() + "' UPDATE lantaviaSORRFQ2NORMALITEM SET Remark='" + ja1[i]["Remark"]?.ToString() + "' where RFQCODE='" + ja1[i]["rfqno"]?.ToString() + "' and ITEMCODE='" + ja1[i]["ITEMCODE"]?.ToString() + "'";
+                               where b.RFQCODE='" + EscapeSql(ja1[i]["rfqno"]?.ToString()) + "' and ITEMCODE='" + EscapeSql(ja1[i]["ITEMCODE"]?.ToString()) + "' and c.VenName='" + VenName + "'";
+                            bre1 += @" UPDATE lantaviaSORRFQ SET STATUS='PricingApprove' where RFQCODE='" + EscapeSql(ja1[i]["rfqno"]?.ToString()) + "' UPDATE lantaviaSORRFQ2NORMALITEM SET Remark='" + EscapeSql(ja1[i]["Remark"]?.ToString()) + "' where RFQCODE='" + EscapeSql(ja1[i]["rfqno"]?.ToString()) + "' and ITEMCODE='" + EscapeSql(ja1[i]["ITEMCODE"]?.ToString()) + "'";
                             int GX = DbHelper.ExecuteNonQuery(CommandType.Text, bre1);
                             if (!(GX > 0)) result = "保存失败" + str;
                             else result = "保存成功";
@@ -2172,6 +2174,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
             foreach (JToken obj in jsonObj)
             {
                 JObject jobj = (JObject)obj;
+                int headStart = sqlStr.Length;
                 sqlStr += @"  
                            IF NOT EXISTS(SELECT * FROM dbo.ICSSORQUOTATION WHERE QUOTATIONCODE='{4}'and WorkPoint = '{8}')
                             BEGIN
@@ -2189,7 +2192,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
                                 SET VENDORMEMO='{7}',LOGDATE=getdate(),LOGTIME=getdate(),LOGUSER='{3}', WorkPoint='{8}',GYSFile='{9}'
                                 WHERE QUOTATIONCODE='{4}' and WorkPoint = '{8}'
                             END   ";
-                sqlStr = string.Format(sqlStr, jobj["MEMO"].ToString(),
+                sqlStr = sqlStr.Substring(0, headStart) + FormatSql(sqlStr.Substring(headStart), jobj["MEMO"].ToString(),
                     jobj["WorkPoint"].ToString(), UserCode, UserCode, jobj["QuotationNo"].ToString(),
                     jobj["RFQCODE"].ToString(), jobj["VENDORCODE"].ToString(), jobj["Description"].ToString(),
                     jobj["WorkPoint"].ToString(), jobj["GYSFile"].ToString());
@@ -2198,6 +2201,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
                 foreach (JToken obj1 in details)
                 {
                     JObject jobj1 = (JObject)obj1;
+                    int detailStart = sqlStr.Length;
                     sqlStr += @"   IF NOT EXISTS(SELECT * FROM dbo.ICSSORQUODETAILNORMAL WHERE  ID='{0}')
                               BEGIN
                                     INSERT INTO dbo.ICSSORQUODETAILNORMAL 
@@ -2232,7 +2236,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
                                 )
                                 VALUES 
                                 (newid(),'{0}','{16}','{9}','{4}',getdate(),'{15}')";
-                    sqlStr = string.Format(sqlStr, jobj1["ID"].ToString(), jobj["MEMO"].ToString(),
+                    sqlStr = sqlStr.Substring(0, detailStart) + FormatSql(sqlStr.Substring(detailStart), jobj1["ID"].ToString(), jobj["MEMO"].ToString(),
                         jobj["WorkPoint"].ToString(), jobj1["COSTDETAILSREFERCODE"].ToString(), UserCode, jobj1["ITEMCODE"].ToString(),
                         jobj1["INVNAME"].ToString(), UserCode, jobj1["QUOBUYERPRICE"].ToString(),
                         jobj1["QUOPRICE"].ToString() == "" ? 0 : Convert.ToDecimal(jobj1["QUOPRICE"].ToString()), jobj["QuotationNo"].ToString(), jobj1["REQUESTQUANTITY"].ToString(),
@@ -2306,6 +2310,16 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
                            where RFQCODE=@RFQCODE";
             DataTable dataTable = SqlHelper.GetDataTableBySql(sql, new SqlParameter[] { new SqlParameter("@RFQCODE", RFQCODE ?? "") });
             return dataTable;
+        }
+
+        private static string EscapeSql(object value)
+        {
+            return value == null ? "" : value.ToString().Replace("'", "''");
+        }
+
+        private static string FormatSql(string template, params object[] args)
+        {
+            return string.Format(template, args.Select(a => (object)EscapeSql(a)).ToArray());
         }
     }
 }
