@@ -69,9 +69,8 @@ namespace AlviZo.Application.SRM
                     {
                        
                         #region
-                        // The existence test is filtered by WorkPoint but the UPDATE branch is
-                        // not, so an edit rewrites every row carrying the old code across all
-                        // WorkPoints.
+                        // The existence test and the UPDATE branch are both filtered by
+                        // WorkPoint, so an edit only rewrites the row in that WorkPoint.
                         sql = @"IF NOT EXISTS(SELECT * FROM dbo.ICSPURCHUG WHERE PURCHUGCODE=@PURCHUGCODEOld and WorkPoint=@WorkPoint)
                                 BEGIN
                                 INSERT INTO dbo.ICSPURCHUG
@@ -93,7 +92,7 @@ namespace AlviZo.Application.SRM
                                  PURCHUGNAME=@PURCHUGNAME,
                                  PURCHUGCONECT=@PURCHUGCONECT,
                                  PURCHUGCODE=@PURCHUGCODE
-                                WHERE PURCHUGCODE=@PURCHUGCODEOld
+                                WHERE PURCHUGCODE=@PURCHUGCODEOld and WorkPoint=@WorkPoint
                                 END";
                         SqlParameter[] paraentity ={
                                                     new SqlParameter("@PURCHUGCODE",dt2.PURCHUGCODE),
