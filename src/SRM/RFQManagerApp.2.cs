@@ -147,7 +147,7 @@ namespace AlviZo.Application.SRM
                                 '" + EscapeSql(items.HASCOSTDETAILS) + @"','" + EscapeSql(items.ISINCLUDETAX) + @"','" + EscapeSql(items.ITEMCLASSID) + @"','" + EscapeSql(items.ITEMCODE) + @"','" + EscapeSql(items.ITEMNAME) + @"',
                                 '" + EscapeSql(items.ITEMTYPE) + @"',getdate(),getdate(),'" + EscapeSql(UserName) + @"','" + EscapeSql(items.MEMO) + @"',
                                 '" + EscapeSql(items.PRINCINGITEMCODE) + @"', " + Convert.ToDecimal(items.REFERPRICE) + @",'" + EscapeSql(items.CURRENCY) + @"'," + Convert.ToDecimal(items.REQUESTQUANTITY) + @",'" + EscapeSql(details.RFQCODE) + @"',
-                                 '" + EscapeSql(items.RFQITEMREFERCODE) + "','" + EscapeSql(items.UNIT) + "',NewID(),'" + EscapeSql(details.WorkPoint) + @"',
+                                 '" + EscapeSql(items.RFQITEMREFERCODE) + "','" + EscapeSql(items.UNIT) + "'," + (string.IsNullOrEmpty(items.ID) ? "NewID()" : "'" + EscapeSql(items.ID) + "'") + ",'" + EscapeSql(details.WorkPoint) + @"',
                                  '" + EscapeSql(items.Requirements) + "','" + EscapeSql(items.ManuFacturer) + "','" + EscapeSql(items.ManuFacturerInvCode) + @"'
                                 )
                                 END 
@@ -437,6 +437,16 @@ namespace AlviZo.Application.SRM
                 string ids = string.Join("','", (keyValue ?? string.Empty).Split(new[] { "','" }, StringSplitOptions.None).Select(EscapeSql));
                 string sqlstr = "delete  from  lantaviaSORRFQ2NORMALITEM where id in ('" + ids + "')";
                 int num = DbHelper.ExecuteNonQuery(CommandType.Text, sqlstr);
+                if (Invmes.Columns.Contains("ID"))
+                {
+                    foreach (string id in (keyValue ?? string.Empty).Split(new[] { "','" }, StringSplitOptions.None))
+                    {
+                        foreach (DataRow tempRow in Invmes.Select("ID='" + EscapeSql(id) + "'"))
+                        {
+                            Invmes.Rows.Remove(tempRow);
+                        }
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -581,6 +591,8 @@ namespace AlviZo.Application.SRM
                 dr["更新用户"] = UserCode;
                 dr["备注"] = jo["memo"];
                 dr["定价物料编码"] = jo["PRINCINGITEMCODE"];
+                dr["参考价格"] = jo["REFERPRICE"];
+                dr["币种"] = jo["currency"];
                 dr["预计需求量"] = jo["REQUESTQUANTITY"];
                 dr["询价单编码"] = jo["RFQCODE"];
                 dr["文件路径"] = jo["RFQITEMREFERCODE"];
