@@ -60,7 +60,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrEmpty(a["id"].ToString()))
                 {
-                    UpdateSupRow(a["id"].ToString(), json);
+                    UpdateSupRow(a["id"].ToString(), a.ToString());
                 }
                 else
                 {
@@ -98,11 +98,11 @@ namespace AlviZo.Application.SRM
         {
             JObject a = Json.ToJObject(json);
             string user = OperatorProvider.Provider.GetCurrent().UserCode;
-            string sql = @"update lantaviaSORRFQ2VENDOR  set COMPANYCODE='" + a["companycode"].ToString() + @"',
-               CURRENCY='" + a["currency"].ToString() + @"',ISCLOSED='" + a["isclosed"].ToString() + @"',ISQUOTED='" + a["isquoted"] + @"',
-            ISSHOWPRICE='" + a["isshowprice"].ToString() + @"',LOCATIONCODE='" + a["locationcode"].ToString() + @"',LOGDATE='" + a["logdate"] + @"',LOGTIME='" + a["logtime"].ToString() + @"',LOGUSER='" + user + @"', 
-             PAYMENTCONDITION='" + a["paymentcondition"].ToString() + @"', PRINCINGVENDORCODE='" + a["PRINCINGVENDORCODE"].ToString() + @"',RFQCODE='" + a["rfqcode"] + @"',TAXRATE='" + a["rate"].ToString() + @"',VENDORCODE='" + a["code"] + @"',VENDORTYPE='" + a["type"].ToString() + @"',ADDITION1='" + a["closereason"].ToString() + @"'
-                where id='" + id + "'";
+            string sql = @"update lantaviaSORRFQ2VENDOR  set COMPANYCODE='" + EscapeSql(a["companycode"].ToString()) + @"',
+               CURRENCY='" + EscapeSql(a["currency"].ToString()) + @"',ISCLOSED='" + EscapeSql(a["isclosed"].ToString()) + @"',ISQUOTED='" + EscapeSql(Convert.ToString(a["isquoted"])) + @"',
+            ISSHOWPRICE='" + EscapeSql(a["isshowprice"].ToString()) + @"',LOCATIONCODE='" + EscapeSql(a["locationcode"].ToString()) + @"',LOGDATE='" + EscapeSql(Convert.ToString(a["logdate"])) + @"',LOGTIME='" + EscapeSql(a["logtime"].ToString()) + @"',LOGUSER='" + EscapeSql(user) + @"', 
+             PAYMENTCONDITION='" + EscapeSql(a["paymentcondition"].ToString()) + @"', PRINCINGVENDORCODE='" + EscapeSql(a["PRINCINGVENDORCODE"].ToString()) + @"',RFQCODE='" + EscapeSql(Convert.ToString(a["rfqcode"])) + @"',TAXRATE='" + EscapeSql(a["rate"].ToString()) + @"',VENDORCODE='" + EscapeSql(Convert.ToString(a["code"])) + @"',VENDORTYPE='" + EscapeSql(a["type"].ToString()) + @"',ADDITION1='" + EscapeSql(a["closereason"].ToString()) + @"'
+                where id='" + EscapeSql(id) + "'";
             int b = DbHelper.ExecuteNonQuery(CommandType.Text, sql);
             if (b <= 0)
             {
@@ -136,7 +136,7 @@ namespace AlviZo.Application.SRM
 VENDORCODE as 供应商代码,VenName as 供应商名称,VENDORTYPE as 供应商类型,VENPERSON AS 联系人,venhand as 联系人电话,ADDITION1 AS 关闭原因,lantaviaSORRFQ2VENDOR.ID,lantaviaSORRFQ2VENDOR.workpoint 
 FROM lantaviaSORRFQ2VENDOR
 left join icsvendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE AND lantaviaSORRFQ2VENDOR.workpoint=icsvendor.workpoint
-where RFQCODE='" + rfqno + @"'
+where RFQCODE='" + EscapeSql(rfqno) + @"'
                 ";
             DataTable menuTable = Repository().FindDataSetBySql(sql).Tables[0];
             DataTable dt = menuTable.Clone();
@@ -166,7 +166,7 @@ where RFQCODE='" + rfqno + @"'
          logtime as 更新时间 ,LOGUSER as 更新用户,paymentcondition as 供应商付款条件,PRINCINGVENDORCODE,RFQCODE as 询价单编码,TAXRATE as 供应商税率,
 VENDORCODE as 供应商代码,cVenName as 供应商名称,VENDORTYPE as 供应商类型,CVENPERSON AS 联系人,cvenhand as 联系人电话,ADDITION1 AS 关闭原因,ID,lantaviaSORRFQ2VENDOR.workpoint FROM lantaviaSORRFQ2VENDOR
 left join icsvendor on LANTAVIAVendor.cvencode=lantaviaSORRFQ2VENDOR.VENDORCODE
-where lantaviaSORRFQ2VENDOR.id='" + id + @"';
+where lantaviaSORRFQ2VENDOR.id='" + EscapeSql(id) + @"';
                 ";
             DataTable dt = Repository().FindDataSetBySql(sql).Tables[0];
             if (dt.Rows.Count > 0)
@@ -183,8 +183,19 @@ where lantaviaSORRFQ2VENDOR.id='" + id + @"';
             string str = string.Empty;
             try
             {
-                string sql = "delete  from  lantaviaSORRFQ2VENDOR where id in ('" + keyValue + "')";
+                string ids = string.Join("','", (keyValue ?? string.Empty).Split(new[] { "','" }, StringSplitOptions.None).Select(EscapeSql));
+                string sql = "delete  from  lantaviaSORRFQ2VENDOR where id in ('" + ids + "')";
                 int i = DbHelper.ExecuteNonQuery(CommandType.Text, sql);
+                if (Supplier.Columns.Contains("ID"))
+                {
+                    foreach (string id in (keyValue ?? string.Empty).Split(new[] { "','" }, StringSplitOptions.None))
+                    {
+                        foreach (DataRow tempRow in Supplier.Select("ID='" + EscapeSql(id) + "'"))
+                        {
+                            Supplier.Rows.Remove(tempRow);
+                        }
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -391,6 +402,7 @@ where lantaviaSORRFQ2VENDOR.id='" + id + @"';
         /// <returns></returns>
         public DataTable GetRfqAndBJ(string rfqno)
         {
+            rfqno = EscapeSql(rfqno);
             string sql = "select VENDORCODE  from lantaviaSORQUOTATION where rfqcode='" + rfqno + "' and STATUS='Publish'";
                 DataTable dt = Repository().FindDataSetBySql(sql).Tables[0];
             string baojiashang = "";
@@ -439,7 +451,7 @@ where lantaviaSORRFQ2VENDOR.id='" + id + @"';
                            lantaviaSORRFQ2VENDOR.VENDORCODE as 供应商代码,VenName as 供应商名称,VENDORTYPE as 供应商类型,VENPERSON AS 联系人,venhand as 联系人电话,lantaviaSORRFQ2VENDOR.CauseOff AS 关闭原因,lantaviaSORRFQ2VENDOR.ID,lantaviaSORRFQ2VENDOR.workpoint,c.QUOTATIONCODE as 最新报价单号 FROM lantaviaSORRFQ2VENDOR
                            left join icsvendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE and LANTAVIAVendor.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
                            left join lantaviaSORQUOTATION c on c.vendorcode=lantaviaSORRFQ2VENDOR.VENDORCODE and c.rfqcode=lantaviaSORRFQ2VENDOR.RFQCODE and c.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
-                           where lantaviaSORRFQ2VENDOR.RFQCODE='" + rfqno + @"' 
+                           where lantaviaSORRFQ2VENDOR.RFQCODE='" + EscapeSql(rfqno) + @"' 
                 ";
             DataTable menuTable = Repository().FindDataSetBySql(sql).Tables[0];
             return menuTable;
@@ -526,7 +538,7 @@ where lantaviaSORRFQ2VENDOR.RFQCODE=@RfqCode AND ISNULL(c.QUOTATIONCODE,'')<>'' 
                 {
                     decimal pri = Convert.ToDecimal(ja[i]["协商价格"]);
 
-                    string sql = @"update lantaviaSORQUODETAILNORMAL set QUOBUYERPRICE=" + pri.ToString() + " where QUOTATIONCODE='" + ja[i]["最新报价单号"] + "' and ITEMCODE='" + ja[i]["Invcode"] + "' ";
+                    string sql = @"update lantaviaSORQUODETAILNORMAL set QUOBUYERPRICE=" + pri.ToString() + " where QUOTATIONCODE='" + EscapeSql(Convert.ToString(ja[i]["最新报价单号"])) + "' and ITEMCODE='" + EscapeSql(Convert.ToString(ja[i]["Invcode"])) + "' ";
                     int k = DbHelper.ExecuteNonQuery(CommandType.Text, sql);
                     if (k <= 0)
                         price = "保存失败";
