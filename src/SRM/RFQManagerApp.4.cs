@@ -44,6 +44,7 @@ namespace AlviZo.Application.SRM
                 string guid = System.Guid.NewGuid().ToString();
                 JArray jArray = JArray.Parse(json);
                 string flag = string.Empty;
+                bool erpFailed = false;
                 for (int i = 0; i < jArray.Count; i++)
                 {
                     // ZBVendorCode is read as an array of vendor names. These are matched against
@@ -111,11 +112,11 @@ namespace AlviZo.Application.SRM
                                     entity.WorkPoint = dr[r]["WorkPoint"].ToString();
                                     SSROCSEntity.list.Add(entity);
                                 }
+                                entitys.Clear();
                                 entitys.Add(SSROCSEntity);
 
-                                // entitys is never cleared inside the loop. Each post sends every
-                                // entity gathered so far for this supplier, not just the newest
-                                // one.
+                                // entitys is cleared before each add, so each post sends only the
+                                // newest entity.
                                 string jsonst= JsonConvert.SerializeObject(entitys);
                                 string XBJURL = System.Configuration.ConfigurationManager.ConnectionStrings["XBJURL"].ConnectionString + "XBJInv_PriceByYL";
                                 string strJson = HttpPost(XBJURL, jsonst);
@@ -123,10 +124,10 @@ namespace AlviZo.Application.SRM
                                 flag = obj["Success"].ToString();
                                 string message = obj["Message"].ToString();
                                 // A failure reply keeps the remote message in _ID. Later rows and
-                                // suppliers still run and can overwrite it, so only the outcome of
-                                // the last step is returned.
+                                // suppliers still run, but a later success does not overwrite it.
                                 if (flag.ToUpper() == "FALSE")
                                 {
+                                    erpFailed = true;
                                     _ID = message;
                                 }
                                 else
@@ -149,10 +150,13 @@ namespace AlviZo.Application.SRM
                                     int ex = DbHelper.ExecuteNonQuery(CommandType.Text, strSqla.ToString());
                                     // ExecuteNonQuery returns a row count summed over all three
                                     // statements, so any single updated row counts as saved.
-                                    if (ex > 0)
-                                        _ID = ("保存成功");
-                                    else
-                                        _ID = ("保存失败" + flag);
+                                    if (!erpFailed)
+                                    {
+                                        if (ex > 0)
+                                            _ID = ("保存成功");
+                                        else
+                                            _ID = ("保存失败" + flag);
+                                    }
                                 }
 
                             }
@@ -303,7 +307,7 @@ namespace AlviZo.Application.SRM
                                             WHERE 
                                                 c.RFQCODE='" + SqlText(jArray[0]["rfqno"]?.ToString()) + @"'
                                         ) AS subquery
-                                        ) h ON g.RFQCODE=h.RFQCODE AND d.VenName=h.SupplierCode and g.ITEMCODE=h.ITEMCODE and h.num='1'
+                                        ) h ON c.RFQCODE=h.RFQCODE AND d.VenName=h.SupplierCode and c.ITEMCODE=h.ITEMCODE and h.num='1'
 			                        WHERE c.RFQCODE='" + SqlText(jArray[0]["rfqno"]?.ToString()) + "'";
                         // One detail row is built per quotation line of the request, whichever
                         // vendor it belongs to, not only the chosen ones.
