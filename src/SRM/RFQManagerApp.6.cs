@@ -67,6 +67,7 @@ namespace AlviZo.Application.SRM
                 // The minimum starts at decimal.MaxValue so the first positive price always
                 // replaces it.
                 decimal i = decimal.MaxValue;
+                ZBVen = "";
                 foreach (DataColumn dc in dt.Columns)
                 {
                     // This list must match the fixed columns selected into #TempSORRFQ plus IsTou.
@@ -430,6 +431,7 @@ namespace AlviZo.Application.SRM
                     new SqlParameter("@VenCode", Vendor ?? string.Empty),
                     new SqlParameter("@WorkPoint", workpoint ?? string.Empty));
 
+                bool mailSent = false;
                 foreach (DataRow supplist in Supplierdependent.Rows)
                 {
                     string Wencode = supplist["VenCode"].ToString();
@@ -469,6 +471,7 @@ namespace AlviZo.Application.SRM
                                     // sends, so it repeats once per address. When mailing is on,
                                     // it only runs if at least one address exists.
                                     i = Repository().ExecuteBySql(strSql);
+                                    mailSent = true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -484,6 +487,10 @@ namespace AlviZo.Application.SRM
                             }
                         }
                     }
+                }
+                if (!mailSent && Supplierdependent.Rows.Count > 0)
+                {
+                    throw new Exception("请先维护供应商：" + Supplierdependent.Rows[0]["VenName"].ToString() + "邮箱！");
                 }
             }
             else
