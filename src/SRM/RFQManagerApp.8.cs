@@ -50,8 +50,14 @@ namespace AlviZo.Application.SRM
             {
                 if (!string.IsNullOrWhiteSpace(queryParam["rfqno"].ToString()))
                 {
-                    tsql += " and RFQCODE in(@rfqno) ";
-                    sqlParameters.Add(new SqlParameter("@rfqno", queryParam["rfqno"].ToString().TrimEnd(',')));
+                    string[] rfqCodes = queryParam["rfqno"].ToString().TrimEnd(',').Split(',');
+                    List<string> rfqParamNames = new List<string>();
+                    for (int i = 0; i < rfqCodes.Length; i++)
+                    {
+                        rfqParamNames.Add("@rfqno" + i);
+                        sqlParameters.Add(new SqlParameter("@rfqno" + i, rfqCodes[i].Trim()));
+                    }
+                    tsql += " and RFQCODE in(" + string.Join(",", rfqParamNames) + ") ";
                 }
             }
 
