@@ -34,7 +34,7 @@ namespace AlviZo.Application.SRM
 
             if (!string.IsNullOrEmpty(o["PruTeam"].ToString()))
             {
-                sqlFilter += " and h.F_ItemName like @PruTeam";
+                sqlFilter += " and h.F_RealName like @PruTeam";
                 parameters.Add(new SqlParameter("@PruTeam", "%" + o["PruTeam"].ToString() + "%"));
             }
             if (!string.IsNullOrEmpty(o["RFQCode"].ToString()))
