@@ -108,7 +108,7 @@ WHERE 1=1
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["PurOper"].ToString()))
                 {
-                    sql3 += " and po.PurOper like '%" + queryParam["PurOper"].ToString().Replace("'", "''") + "%' ";
+                    sql3 += " and (A7.Name like '%" + queryParam["PurOper"].ToString().Replace("'", "''") + "%' or po.PurOper like '%" + queryParam["PurOper"].ToString().Replace("'", "''") + "%') ";
                 }
                 if (!string.IsNullOrWhiteSpace(queryParam["Code"].ToString()))
                 {
@@ -250,7 +250,7 @@ WHERE 1=1";
             if (!string.IsNullOrWhiteSpace(cCode))
                 sql = sql + " and RCV.DOCNO like '%" + cCode.Replace("'", "''") + "%'";
             if (!string.IsNullOrWhiteSpace(PurOper))
-                sql = sql + " and po.PurOper like '%" + PurOper.Replace("'", "''") + "%'";
+                sql = sql + " and (A7.Name like '%" + PurOper.Replace("'", "''") + "%' or po.PurOper like '%" + PurOper.Replace("'", "''") + "%')";
             if (!string.IsNullOrWhiteSpace(Code))
                 sql = sql + " and Item.Code like '%" + Code.Replace("'", "''") + "%'";
             if (!string.IsNullOrWhiteSpace(BeginDate))
