@@ -85,10 +85,10 @@ SELECT DISTINCT a.F_VenCode,isnull(b.cVenName,'') as cVenName FROM dbo.Sys_SRM_U
                             WHERE a.F_VenCode IS NOT NULL AND a.F_VenCode <>''";
             if (code != "admin")
             {
-                ssql += " and b.WorkPoint=" + workpont.TrimEnd(',') + "";
+                ssql += " and ',' + @WorkPoint + ',' LIKE '%,' + b.WorkPoint + ',%'";
             }
 
-            DataTable dt = SqlHelper.GetDataTableBySql(ssql);
+            DataTable dt = SqlHelper.GetDataTableBySql(ssql, new SqlParameter("@WorkPoint", (workpont ?? "").Replace("'", "").TrimEnd(',')));
             return dt;
         }
 
