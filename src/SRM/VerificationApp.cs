@@ -38,7 +38,7 @@ namespace AlviZo.Application.SRM
                             left join  LANTAVIAVendor c on a.VENDORCODE=c.VenCode and b.WorkPoint=c.WorkPoint
 							left join  Sys_SRM_User d on c.VenCode=d.F_VenCode and c.WorkPoint=d.F_Location
 							left join ICSPREVENDOR e on d.F_Account=e.TEMPVENDORCODE and a.WorkPoint=e.WorkPoint
-							left join ICSPREVENDOR f on c.VenCode=f.VenCode and a.WorkPoint=c.WorkPoint
+							left join ICSPREVENDOR f on c.VenCode=f.VenCode and a.WorkPoint=f.WorkPoint
 							where a.AUDITRESULT<>'New'
                           ";
 
@@ -95,7 +95,7 @@ namespace AlviZo.Application.SRM
 
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                tsql += " and c.cVenCode in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName)";
+                tsql += " and c.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName =@UserName)";
                 dbParameter.Add(new SqlParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName ?? ""));
             }
             return this.Repository().FindTablePageBySql(tsql.ToString(), dbParameter.ToArray(), ref jqgridparam);
@@ -191,7 +191,8 @@ namespace AlviZo.Application.SRM
 
                 if (Type == "1")
                 {
-                    sql += string.Format(@"update b set b.STATUS='失效',b.MODIFIEDDATE=getdate(),b.MODIFIEDTIME=getdate(),b.MODIFIEDUSER='{0}',b.AUDITRESULT='REJECT' from (select top 1 * from  ICSCERTIFICATEITEMDETAIL a where a.gguid={1} order by a.CREATETIME desc )  b", (CREATEUSER ?? "").Replace("'", "''"), QuoteList(keyValue));
+                    foreach (string id in SplitList(keyValue))
+                        sql += string.Format(@"update b set b.STATUS='失效',b.MODIFIEDDATE=getdate(),b.MODIFIEDTIME=getdate(),b.MODIFIEDUSER='{0}',b.AUDITRESULT='REJECT' from (select top 1 * from  ICSCERTIFICATEITEMDETAIL a where a.gguid={1} order by a.CREATETIME desc )  b ", (CREATEUSER ?? "").Replace("'", "''"), QuoteList(id));
                 }
 
                 SqlHelper.CmdExecuteNonQueryLi(sql);
@@ -245,7 +246,7 @@ namespace AlviZo.Application.SRM
                             left join  LANTAVIAVendor c on a.VENDORCODE=c.VenCode and b.WorkPoint=c.WorkPoint
 							left join  Sys_SRM_User d on c.VenCode=d.F_VenCode and c.WorkPoint=d.F_Location
 							left join ICSPREVENDOR e on d.F_Account=e.TEMPVENDORCODE and a.WorkPoint=e.WorkPoint
-							left join ICSPREVENDOR f on c.VenCode=f.VenCode and a.WorkPoint=c.WorkPoint
+							left join ICSPREVENDOR f on c.VenCode=f.VenCode and a.WorkPoint=f.WorkPoint
 							where a.AUDITRESULT<>'New'
                           ";
 
@@ -297,7 +298,7 @@ namespace AlviZo.Application.SRM
             }
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {
-                tsqls += " and c.cVenCode in (SELECT cVenCode FROM LANTAVIAVendor where cVenName =@UserName)";
+                tsqls += " and c.VenCode in (SELECT VenCode FROM LANTAVIAVendor where VenName =@UserName)";
                 dbParameter.Add(new SqlParameter("@UserName", OperatorProvider.Provider.GetCurrent().UserName ?? ""));
             }
             DataTable QUOTATIONCODE = SqlHelper.GetDataTableBySql(tsqls, dbParameter.ToArray());
