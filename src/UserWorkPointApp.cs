@@ -27,9 +27,9 @@ namespace AlviZo.Application
             var strSql = new StringBuilder("SELECT WorkPointCode,WorkPointName FROM dbo.Sys_WorkPoint where 1=1 ");
             if (!string.IsNullOrWhiteSpace(queryJson))
             {
-                // A JSON payload without a WorkPointCode property fails here, because the indexer
-                // yields null before ToString is called.
-                if (!string.IsNullOrWhiteSpace(strWhere["WorkPointCode"].ToString()))
+                // A JSON payload without a WorkPointCode property leaves the list unfiltered,
+                // because the indexer yields null for it.
+                if (strWhere["WorkPointCode"] != null && !string.IsNullOrWhiteSpace(strWhere["WorkPointCode"].ToString()))
                 {
                     // Single quotes are doubled so the filter stays a string literal; any text
                     // matches by substring, while % and _ still act as LIKE wildcards.
