@@ -251,7 +251,7 @@ namespace AlviZo.Application.WMS
                             throw new Exception("第 " + rowindex + " 行，" + "物料编码:" + InvCode + " 不存在！");
                         }
 
-                        DataRow[] dr4 = result.Tables[3].Select(string.Format("LotNo='{0}'", OldLot));
+                        DataRow[] dr4 = Data.Extensions.SqlHelper.GetDataSetBySql("SELECT LotNo FROM LANTAVIAInventoryLot WHERE LotNo=@LotNo AND WorkPoint=@WorkPoint", new SqlParameter[] { new SqlParameter("@LotNo", OldLot ?? string.Empty), new SqlParameter("@WorkPoint", WorkPoint ?? string.Empty) }).Tables[0].Select();
                         if (dr4 != null && dr4.Length > 0)
                         {
                             throw new Exception("第 " + rowindex + " 行，" + "旧条码:" + OldLot + " 已存在！");
