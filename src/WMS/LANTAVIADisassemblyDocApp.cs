@@ -153,10 +153,11 @@ namespace AlviZo.Application.WMS
             Strsql = @"select a.LotNo,a.InvCode,a.WarehouseCode,a.LocationCode,c.BatchCode,a.Quantity from dbo.LANTAVIAWareHouseLotInfo a
 								  left join dbo.LANTAVIAInventoryLot b on a.LotNo=b.LotNo and a.WorkPoint=b.WorkPoint
 								  left join LANTAVIAExtension c on b.ExtensionID=c.ID and b.WorkPoint=c.WorkPoint
-								  where a.InvCode=@InvCode and a.WarehouseCode=@WHCode and b.ExtensionID=@ExtensionID";
+								  where a.InvCode=@InvCode and a.WarehouseCode=@WHCode and b.ExtensionID=@ExtensionID and a.WorkPoint=@WorkPoint";
             parameter.Add(new SqlParameter("@InvCode", InvCode ?? string.Empty));
             parameter.Add(new SqlParameter("@WHCode", WHCode ?? string.Empty));
             parameter.Add(new SqlParameter("@ExtensionID", ExtensionID ?? string.Empty));
+            parameter.Add(new SqlParameter("@WorkPoint", WorkPoint ?? string.Empty));
 
             dt = this.Repository().FindTablePageBySql(Strsql.ToString(), parameter.ToArray(), ref jqgridparam);
 
@@ -288,7 +289,7 @@ namespace AlviZo.Application.WMS
 
 
                 //获取最大数
-                DataRow[] dr = dtmax.Select("LOTNO","LOTNO DESC");
+                DataRow[] dr = dtmax.Select(string.Empty, "LOTNO DESC");
                 if (dr.Length == 0)
                 {
 
