@@ -418,9 +418,9 @@ namespace AlviZo.Application.WMS
             string code = "";
             var sql = String.Empty;
             JObject obj = keyValue.ToJObject();
-            // The lot regains the logged quantity, and the SDN line's SDNQuantity drops by the
+            // The lot loses the logged quantity, and the SDN line's SDNQuantity drops by the
             // same amount. Both rows are stamped with the operator and the time.
-            sql += "update LANTAVIAWareHouseLotInfo set Quantity=Quantity+@Quantity,MTIME=getdate(),MUSER=@UserCode,MUSERName=@UserName where LotNo=@LotNo and WorkPoint=@WorkPoint ";
+            sql += "update LANTAVIAWareHouseLotInfo set Quantity=Quantity-@Quantity,MTIME=getdate(),MUSER=@UserCode,MUSERName=@UserName where LotNo=@LotNo and WorkPoint=@WorkPoint ";
             // Customer-return undo and sales undo run identical SQL against ICSSDN. The only thing
             // that tells them apart is which method the caller chose.
             sql += "update ICSSDN set SDNQuantity =SDNQuantity-@Quantity , MTIME=getdate(),MUSER=@UserCode,MUSERName=@UserName where SDNCode=@TransCode and Sequence=@TransSequence  and WorkPoint=@WorkPoint ";
