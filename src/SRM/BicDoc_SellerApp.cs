@@ -80,13 +80,14 @@ namespace AlviZo.Application.SRM
                                 JObject idss2 = (JObject)item2;
                                 fileUrl = idss2["fileUrl"].ToString();
                             }
+                            thirdAttachments = new LANTAVIABicDocSellerOA.thirdAttachments();
                             thirdAttachments.subReference = s;
                             thirdAttachments.fileUrl = fileUrl;
                             thirdAttachments.sort = filti;
                             atts.Add(thirdAttachments);
                             filti += 1;   //排序累加
                         }
-                        _datass.thirdAttachments.Add(thirdAttachments);
+                        foreach (LANTAVIABicDocSellerOA.thirdAttachments att in atts) _datass.thirdAttachments.Add(att);
                     }
                     //Form
                     LANTAVIABicDocSellerOA _LANTAVIABicDocSellerOA = new LANTAVIABicDocSellerOA();
@@ -484,6 +485,7 @@ exec(@sql)
             foreach (DataRow rww in dts.Rows)
             {
                 decimal min = decimal.MaxValue;
+                codeZS = "";
                 foreach (DataColumn rccl in dts.Columns)
                 {
                     if (rccl.Caption == "InvCode" || rccl.Caption == "ZBVendor" || rccl.Caption == "INVNAME" || rccl.Caption == "BDID" || rccl.Caption == "VendorFileName" || rccl.Caption == "BidCode" || rccl.Caption == "isCast")
