@@ -11,6 +11,8 @@ namespace AlviZo.Tests
         [InlineData("ASNManageApp/GetSTNO", "WorkPoint=1001")]
         [InlineData("ASNManageApp/GetInfoBySelectItemCode", "queryJson={\"InvCode\":\"\",\"InvName\":\"\",\"OrderNo\":\"\",\"TransNo\":\"\",\"TransLine\":\"\",\"VenCode\":\"\"}&WorkPoint=1001&rows=20&page=1&sidx=LotNO&sord=asc")]
         [InlineData("ASNManageApp/SaveICSASNAndDetail", "ICSASN=[{\"ASNCode\":\"DN001\",\"VenCode\":\"V001\",\"WorkPoint\":\"1001\",\"EATTRIBUTE1\":\"\",\"Detail\":\"[{\\\"POCode\\\":\\\"PO1\\\",\\\"Sequence\\\":\\\"1\\\",\\\"LotNo\\\":\\\"L1\\\",\\\"Quantity\\\":\\\"1\\\",\\\"Amount\\\":\\\"1\\\"}]\"}]&WorkPoint=1001")]
+        // every detail line removed: the notice's lines are all deleted
+        [InlineData("ASNManageApp/UpdateICSASNAndDetail", "ICSASN=[{\"ASNCode\":\"DN001\",\"WorkPoint\":\"1001\",\"Detail\":\"[]\"}]")]
         [InlineData("ASNManageApp/UpDateBySTNODH", "keyValue=[{\"EATTRIBUTE1\":\"1\",\"objArr\":\"DN001\",\"WorkPoint\":\"1001\"}]")]
         [InlineData("ASNManageApp/DeleteSTNO", "keyValue='DN001'&WorkPoint=1001&EATTRIBUTE1=")]
         [InlineData("ASNManageApp/UpDateBySTNO", "keyValue='DN001'&Status=1&WorkPoint='1001'")]

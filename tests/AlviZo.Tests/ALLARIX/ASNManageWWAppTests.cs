@@ -11,6 +11,8 @@ namespace AlviZo.Tests.ALLARIX
         [InlineData("ALLARIX/ASNManageWWApp/GetSerialCode", "workPointCode=1001&tbName=ICSASN&colName=STNO&Pre=DNV001&numLen=5")]
         [InlineData("ALLARIX/ASNManageWWApp/GetInfoBySelectItemCode", "queryJson={\"InvCode\":\"A001\",\"InvName\":\"\",\"OrderNo\":\"\",\"TransNo\":\"\",\"TransLine\":\"\",\"VenCode\":\"V001\",\"WorkPoint\":\"1001\"}&rows=20&page=1&sidx=POCode&sord=asc")]
         [InlineData("ALLARIX/ASNManageWWApp/SaveICSASNAndDetail", "ICSASN=[{\"ASNCode\":\"DN1\",\"VenCode\":\"V001\",\"WorkPoint\":\"1001\",\"EATTRIBUTE1\":\"\",\"Detail\":[{\"Sequences\":\"1\",\"Code\":\"PO1\",\"Sequence\":\"1\",\"InvCode\":\"A001\",\"Quantity\":\"1\",\"Amount\":\"1\"}]}]&WorkPoint=1001")]
+        // every detail line removed: the notice's lines are all deleted
+        [InlineData("ALLARIX/ASNManageWWApp/UpdateICSASNAndDetail", "ICSASN=[{\"ASNCode\":\"DN1\",\"WorkPoint\":\"1001\",\"Detail\":\"[]\"}]")]
         [InlineData("ALLARIX/ASNManageWWApp/UpDateBySTNODH", "keyValue=[{\"EATTRIBUTE1\":\"R1\",\"objArr\":\"DN1\",\"WorkPoint\":\"1001\"}]")]
         [InlineData("ALLARIX/ASNManageWWApp/DeleteSTNO", "keyValue=['DN1','DN2']&WorkPoint=1001&EATTRIBUTE1=R1")]
         [InlineData("ALLARIX/ASNManageWWApp/UpDateBySTNO", "keyValue=['DN1','DN2']&Status=1&WorkPoint=['1001']")]
