@@ -465,7 +465,7 @@ namespace AlviZo.Application.SRM
                     {
                         sqlStr = sqlStr + " and b.InvCode in (" + BuildSqlInList(InvName) + ") ";
                     }
-                    sqlStr = sqlStr + @" GROUP BY a.WeekNumber,b.InvCode ORDER BY CAST(a.WeekNumber AS int)  ASC 
+                    sqlStr = sqlStr + @" GROUP BY a.WeekNumber,b.InvCode ORDER BY MIN(a.MonthStart)  ASC 
                                     SELECT DISTINCT  InvCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE InvCode IS NOT NULL 
                                     SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL 
                                     SELECT kk.InvCode AS Type,kk2.WeekNumber,ISNULL(cc.UnitPrice,0)UnitPrice,
