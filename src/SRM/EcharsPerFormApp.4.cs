@@ -56,7 +56,7 @@ namespace AlviZo.Application.SRM
                                 THEN NULL
                                 ELSE SUM(CASE WHEN DNType = '2' THEN Quantity ELSE 0 END) * 1.0 / SUM(CASE WHEN DNType = '1'THEN Quantity ELSE 0 END)
                                 END AS quantity,b.VenCode,a.WeekNumber INTO #tempcccc  FROM #AllDates  a
-                                LEFT JOIN  LANTAVIADeliveryNotice b ON  a.WeekStart<=b.mtime and a.WeekEnd>=b.mtime 
+                                LEFT JOIN  LANTAVIADeliveryNotice b ON  a.WeekNumber=CONVERT(NVARCHAR(20),b.mtime,23) 
 								WHERE  1=1";
                     if (!string.IsNullOrWhiteSpace(VenName))
                     {
@@ -195,7 +195,7 @@ namespace AlviZo.Application.SRM
                         str += " and b.InvCode like '%" + SqlText(InvName) + "%'";
                     }
 
-                    str += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    str += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY MIN(a.MonthStart)  ASC
                               
                                          SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL
                                           SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL
@@ -278,7 +278,7 @@ namespace AlviZo.Application.SRM
 
 
                                 SELECT CAST((1.0 * (SELECT COUNT(*) FROM LANTAVIAPurchaseOrder WHERE mtime <= ArriveDate)) / (SELECT COUNT(*) FROM LANTAVIADeliveryNotice) AS DECIMAL(11, 4)) AS quantity,b.VenCode,a.WeekNumber INTO #tempcccc  FROM #AllDates  a
-                                LEFT JOIN  LANTAVIADeliveryNotice b ON  a.WeekStart<=b.mtime and a.WeekEnd>=b.mtime 
+                                LEFT JOIN  LANTAVIADeliveryNotice b ON  a.WeekNumber=CONVERT(NVARCHAR(20),b.mtime,23) 
 								WHERE  1=1";
                     if (!string.IsNullOrWhiteSpace(VenName))
                     {
@@ -399,7 +399,7 @@ namespace AlviZo.Application.SRM
                         str += " and b.InvCode like '%" + SqlText(InvName) + "%'";
                     }
 
-                    str += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    str += @" GROUP BY a.WeekNumber,b.VenCode ORDER BY MIN(a.MonthStart)  ASC
                               
                                          SELECT DISTINCT  VenCode   INTO #tEMPDDDD  FROM  #tempcccc WHERE VenCode IS NOT NULL
                                           SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL
@@ -474,7 +474,7 @@ namespace AlviZo.Application.SRM
 
 
                                 SELECT COUNT(*)  as quantity,b.VENDORCODE,a.WeekNumber INTO #tempcccc  FROM #AllDates  a
-                                LEFT JOIN  ICSSORQUOTATION b ON  a.WeekStart<=b.CREATETIME and a.WeekEnd>=b.CREATETIME 
+                                LEFT JOIN  ICSSORQUOTATION b ON  a.WeekNumber=CONVERT(NVARCHAR(20),b.CREATETIME,23) 
 								WHERE  1=1";
                     if (!string.IsNullOrWhiteSpace(VenName))
                     {
@@ -591,7 +591,7 @@ namespace AlviZo.Application.SRM
                         str += " and b.InvCode like '%" + SqlText(InvName) + "%'";
                     }
 
-                    str += @" GROUP BY a.WeekNumber,b.VENDORCODE ORDER BY CAST(a.WeekNumber AS int)  ASC
+                    str += @" GROUP BY a.WeekNumber,b.VENDORCODE ORDER BY MIN(a.MonthStart)  ASC
                               
                                          SELECT DISTINCT  VENDORCODE   INTO #tEMPDDDD  FROM  #tempcccc WHERE VENDORCODE IS NOT NULL
                                           SELECT DISTINCT  WeekNumber INTO #tEMPEEE FROM  #tempcccc WHERE WeekNumber IS NOT NULL
