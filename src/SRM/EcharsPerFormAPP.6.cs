@@ -378,12 +378,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
                               SELECT     
                                     WeekStart = @StartDate,    
-                                    WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                    WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                     WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                 UNION ALL    
                                 SELECT     
                                     DATEADD(WEEK, 1, WeekStart),    
-                                    DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                    DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                     DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                 FROM DateRanges    
                                 WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -397,7 +397,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                LEFT JOIN LANTAVIAInvoiceNew p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                LEFT JOIN LANTAVIAInvoiceNew p ON CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                         FOR XML PATH(''), TYPE  
                                     ).value('.', 'NVARCHAR(MAX)')   
                                     ,1,1,'')  
