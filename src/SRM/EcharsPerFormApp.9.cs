@@ -90,7 +90,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jsonData["InvName"].ToString()))
                 {
-                    sqlStr = sqlStr + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), b.InvCode) + '','', '','' + @InvName + '','') > 0 ";
+                    sqlStr = sqlStr + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), p.InvCode) + '','', '','' + @InvName + '','') > 0 ";
                 }
                 // PIVOT needs its column list as literal identifiers, so @cols is spliced into the
                 // dynamic text. Every date key becomes a column even when no notice exists for
@@ -109,8 +109,7 @@ namespace AlviZo.Application.SRM
             else if (jsonData["radios"].ToString() == "周")
             {
                 // Each row is one week: it starts at @StartDate and steps by 7 days. WeekEnd is
-                // seven days after WeekStart, and BETWEEN includes both ends, so a notice dated
-                // exactly on a boundary falls into two adjacent weeks. The column key is
+                // six days after WeekStart, and BETWEEN includes both ends. The column key is
                 // DATEPART(WEEK), which restarts every January. For example, a range that crosses
                 // a year end can give two different weeks the same key, and PIVOT then sums them
                 // into one column.
@@ -122,12 +121,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
       							  SELECT     
                                         WeekStart = @StartDate,    
-                                        WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                        WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                         WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                     UNION ALL    
                                     SELECT     
                                         DATEADD(WEEK, 1, WeekStart),    
-                                        DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                        DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                         DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                     FROM DateRanges    
                                     WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -141,7 +140,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                LEFT JOIN LANTAVIADeliveryNotice p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                LEFT JOIN LANTAVIADeliveryNotice p ON CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                         FOR XML PATH(''), TYPE  
                                     ).value('.', 'NVARCHAR(MAX)')   
                                     ,1,1,'')  
@@ -240,7 +239,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jsonData["InvName"].ToString()))
                 {
-                    sqlStr = sqlStr + " and detail.InvCode like ''%'' + @InvName + ''%''";
+                    sqlStr = sqlStr + " and p.InvCode like ''%'' + @InvName + ''%''";
                 }
                 sqlStr = sqlStr + @" group by dr.WeekNumber,p.VenCode) x  
                             PIVOT (    
@@ -336,7 +335,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jsonData["InvName"].ToString()))
                 {
-                    sqlStr = sqlStr + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), b.InvCode) + '','', '','' + @InvName + '','') > 0 ";
+                    sqlStr = sqlStr + " and CHARINDEX('','' + CONVERT(NVARCHAR(MAX), p.InvCode) + '','', '','' + @InvName + '','') > 0 ";
                 }
                 sqlStr = sqlStr + @" group by dr.WeekNumber,p.VenCode) x  
                             PIVOT (    
@@ -357,12 +356,12 @@ namespace AlviZo.Application.SRM
                             ;WITH DateRanges AS (    
       							  SELECT     
                                         WeekStart = @StartDate,    
-                                        WeekEnd = DATEADD(DAY, 7, @StartDate), -- 假设周六是每周的最后一天  
+                                        WeekEnd = DATEADD(DAY, 6, @StartDate), -- 假设周六是每周的最后一天  
                                         WeekNumber = DATEPART(WEEK, @StartDate) -- 假设周一是每周的第一天  
                                     UNION ALL    
                                     SELECT     
                                         DATEADD(WEEK, 1, WeekStart),    
-                                        DATEADD(DAY, 7, DATEADD(WEEK, 1, WeekStart)),  
+                                        DATEADD(DAY, 6, DATEADD(WEEK, 1, WeekStart)),  
                                         DATEPART(WEEK, DATEADD(WEEK, 1, WeekStart))  
                                     FROM DateRanges    
                                     WHERE DATEADD(WEEK, 1, WeekStart) <= @EndDate    
@@ -376,7 +375,7 @@ namespace AlviZo.Application.SRM
                             SELECT @cols =   
 					                  STUFF((SELECT DISTINCT ',' + QUOTENAME(CONVERT(NVARCHAR, dr.WeekNumber))  
                                     FROM #Days  dr
-					                LEFT JOIN LANTAVIADeliveryNotice p ON p.mtime BETWEEN dr.WeekStart AND dr.WeekEnd  
+					                LEFT JOIN LANTAVIADeliveryNotice p ON CONVERT(NVARCHAR(20),p.mtime,23) BETWEEN dr.WeekStart AND dr.WeekEnd  
                                         FOR XML PATH(''), TYPE  
                                     ).value('.', 'NVARCHAR(MAX)')   
                                     ,1,1,'')  
@@ -460,7 +459,7 @@ namespace AlviZo.Application.SRM
                 }
                 if (!string.IsNullOrWhiteSpace(jsonData["InvName"].ToString()))
                 {
-                    sqlStr = sqlStr + " and detail.InvCode like ''%'' + @InvName + ''%''";
+                    sqlStr = sqlStr + " and p.InvCode like ''%'' + @InvName + ''%''";
                 }
                 sqlStr = sqlStr + @" group by dr.WeekNumber,p.VenCode) x  
                             PIVOT (    
