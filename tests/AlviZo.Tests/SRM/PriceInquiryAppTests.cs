@@ -11,6 +11,8 @@ namespace AlviZo.Tests.SRM
         [InlineData("SRM/PriceInquiryApp/GetPriceInquiryItem", "invcode=A001&workpoint=1001&InvName=&sfqcode=SQD001&rows=20&page=1&sidx=物料代码&sord=asc")]
         [InlineData("SRM/PriceInquiryApp/AddRFQByPN", "details={\"arrayBidDocBD\":\"[]\",\"RFQstatus\":\"1\",\"RFQCODE\":\"XJD001\",\"RFQNAME\":\"N\",\"WorkPoint\":\"1001\",\"BEGINDATE\":\"2024-01-01\"}")]
         [InlineData("SRM/PriceInquiryApp/AddRFQByPNPurchasing", "details={\"arrayBidDocBD\":\"[]\",\"RFQCODE\":\"SQD001\",\"RFQNAME\":\"N\",\"WorkPoint\":\"1001\",\"BEGINDATE\":\"2024-01-01\"}")]
+        // two quotations, the first memo holding a brace
+        [InlineData("SRM/PriceInquiryApp/SaveQuotationByPN", "keyValue=[{\"MEMO\":\"a{b\",\"WorkPoint\":\"1001\",\"QuotationNo\":\"Q1\",\"RFQCODE\":\"R1\",\"VENDORCODE\":\"V001\",\"Description\":\"d\",\"GYSFile\":\"\",\"Details\":\"[]\"},{\"MEMO\":\"m\",\"WorkPoint\":\"1001\",\"QuotationNo\":\"Q2\",\"RFQCODE\":\"R1\",\"VENDORCODE\":\"V001\",\"Description\":\"d\",\"GYSFile\":\"\",\"Details\":\"[]\"}]")]
         [InlineData("SRM/PriceInquiryApp/JSPublish", "json=SQD001,SQD002")]
         [InlineData("SRM/PriceInquiryApp/SelectOfferByPN", "RFQCODE=XJD001&WorkPoint=1001&rows=20&page=1&sidx=ITEMCODE&sord=asc")]
         [InlineData("SRM/PriceInquiryApp/GetGridMaterialByPN", "ITEMCODE=A001&VenCode=V001&FPRFQCODE=XJD001&rows=20&page=1&sidx=ITEMCODE&sord=asc")]

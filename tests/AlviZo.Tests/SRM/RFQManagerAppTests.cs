@@ -9,6 +9,8 @@ namespace AlviZo.Tests.SRM
         [InlineData("SRM/RFQManagerApp/Getinv", "invcode=A001&workpoint=1001&InvName=&rows=20&page=1&sidx=invcode&sord=asc")]
         [InlineData("SRM/RFQManagerApp/GetSup", "queryJson={\"supcode\":\"V001\",\"suppliername\":\"\",\"WorkPoint\":\"1001\"}&rows=20&page=1&sidx=cvencode&sord=asc")]
         [InlineData("SRM/RFQManagerApp/AddRFQ", "details={\"arrayBidDocBD\":\"[]\",\"arrayBidDocGYS\":\"[]\",\"RFQstatus\":\"1\",\"RFQCODE\":\"XJD001\",\"RFQNAME\":\"N\",\"WorkPoint\":\"1001\",\"BEGINDATE\":\"2024-01-01\"}")]
+        // a supplier row that already has an id is updated in place
+        [InlineData("SRM/RFQManagerApp/AddSuptoTemp", "json=[{\"id\":\"X1\",\"companycode\":\"C1\",\"currency\":\"RMB\",\"isclosed\":\"0\",\"isquoted\":\"0\",\"isshowprice\":\"0\",\"locationcode\":\"L1\",\"logdate\":\"2024-01-01\",\"logtime\":\"2024-01-01\",\"paymentcondition\":\"P1\",\"PRINCINGVENDORCODE\":\"V001\",\"rfqcode\":\"XJD001\",\"rate\":\"13\",\"code\":\"V001\",\"type\":\"T\",\"closereason\":\"\"}]")]
         [InlineData("SRM/RFQManagerApp/Publish", "json=XJD001,XJD002")]
         [InlineData("SRM/RFQManagerApp/Close", "json=XJD001")]
         [InlineData("SRM/RFQManagerApp/GetRfqSup", "rfqno=XJD001&invcode=&workpoint=1001&queryJson={\"InvCode\":\"\",\"InvName\":\"\",\"ItemCode\":\"A001\",\"ItemName\":\"\"}&rows=20&page=1&sidx=ITEMCODE&sord=asc")]
