@@ -28,7 +28,7 @@ namespace AlviZo.Application
             {
                 if (!string.IsNullOrWhiteSpace(jObject["QUOTATIONCODE"].ToString()))
                 {
-                    builder22.Append(" and QUOTATIONCODE like @QUOTATIONCODE ");
+                    builder22.Append(" and g.QUOTATIONCODE like @QUOTATIONCODE ");
                     list.Add(new SqlParameter("@QUOTATIONCODE", "%" + jObject["QUOTATIONCODE"].ToString() + "%"));
                 }
                 if (!string.IsNullOrWhiteSpace(jObject["RFQCODE"].ToString()))
