@@ -1223,10 +1223,7 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                             thirdAttachment.Add(Attachments);
                             i++;
                         }
-                        foreach (LANTAVIABidDocOA.thirdAttachments att in thirdAttachment)
-                        {
-                            datass.thirdAttachments.Add(att);
-                        }
+                        datass.thirdAttachments.AddRange(thirdAttachment);
                     }
                     #endregion
                     #region 招标单表头

@@ -92,10 +92,7 @@ namespace AlviZo.Application.ALLARIX
                             thirdList.Add(third);
                             sorting++;
                         }
-                        foreach (LANTAVIABicDocSellerOA.thirdAttachments thirdItem in thirdList)
-                        {
-                            datas.thirdAttachments.Add(thirdItem);
-                        }
+                        datas.thirdAttachments.AddRange(thirdList);
                     }
                     //实例化入参实体对象the instance parameter 
                     LANTAVIABicDocSellerOA Parameter = new LANTAVIABicDocSellerOA();

@@ -1209,7 +1209,7 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
                             thirdAttachmel.Add(thirdAttachme);
                             i++;
                         }
-                        foreach (LANTAVIABidDocOA.thirdAttachments att in thirdAttachmel) datass.thirdAttachments.Add(att);
+                        datass.thirdAttachments.AddRange(thirdAttachmel);
                     }
 
                     //采购信息

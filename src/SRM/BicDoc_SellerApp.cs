@@ -87,7 +87,7 @@ namespace AlviZo.Application.SRM
                             atts.Add(thirdAttachments);
                             filti += 1;   //排序累加
                         }
-                        foreach (LANTAVIABicDocSellerOA.thirdAttachments att in atts) _datass.thirdAttachments.Add(att);
+                        _datass.thirdAttachments.AddRange(atts);
                     }
                     //Form
                     LANTAVIABicDocSellerOA _LANTAVIABicDocSellerOA = new LANTAVIABicDocSellerOA();
