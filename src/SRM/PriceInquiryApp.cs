@@ -853,8 +853,9 @@ namespace AlviZo.Application.SRM
             string sqlStr = string.Empty;
             try
             {
-                string sql = "Update  ICSSORRFQRequestFrom2NORMALITEM set Status='2' where id in ('" + keyValue + @"')         UPDATE ICSSORRFQRequestFrom SET STATUS='Back' where RFQCODE in ('" + RFQNO + @"')  ";
-                int i = DbHelper.ExecuteNonQuery(CommandType.Text, sql);
+                List<SqlParameter> parameters = new List<SqlParameter>();
+                string sql = "Update  ICSSORRFQRequestFrom2NORMALITEM set Status='2' where id in (" + InParameters(keyValue, "id", parameters) + @")         UPDATE ICSSORRFQRequestFrom SET STATUS='Back' where RFQCODE in (" + InParameters(RFQNO, "RFQNO", parameters) + @")  ";
+                int i = SqlHelper.ExecuteNonQuery(sql, parameters.ToArray());
                 if (i <= 0)
                 {
                     sqlStr = @"  删除失败！";
@@ -1591,8 +1592,9 @@ where 1=1  ");
             string str = string.Empty;
             try
             {
-                string sql = "delete  from  ICSSORRFQRequestFrom2NORMALITEM where id in ('" + keyValue + @"')";
-                int i = DbHelper.ExecuteNonQuery(CommandType.Text, sql);
+                List<SqlParameter> parameters = new List<SqlParameter>();
+                string sql = "delete  from  ICSSORRFQRequestFrom2NORMALITEM where id in (" + InParameters(keyValue, "id", parameters) + @")";
+                int i = SqlHelper.ExecuteNonQuery(sql, parameters.ToArray());
             }
             catch (Exception ex)
             {
@@ -2315,6 +2317,18 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
         private static string EscapeSql(object value)
         {
             return value == null ? "" : value.ToString().Replace("'", "''");
+        }
+
+        // The caller sends a list as the values joined by ',' (the text between the quotes of an IN list).
+        private static string InParameters(string list, string prefix, List<SqlParameter> parameters)
+        {
+            List<string> names = new List<string>();
+            foreach (string value in (list ?? "").Split(new[] { "','" }, StringSplitOptions.None))
+            {
+                names.Add("@" + prefix + names.Count);
+                parameters.Add(new SqlParameter(names[names.Count - 1], value));
+            }
+            return string.Join(",", names);
         }
 
         private static string FormatSql(string template, params object[] args)
