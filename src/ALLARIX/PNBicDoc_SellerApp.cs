@@ -116,7 +116,7 @@ namespace AlviZo.Application.ALLARIX
                         formson_0033.邀标供应商税号 = QaoOtherDetail.Rows[i]["cVenRegCode"].ToString();
                         formson_0033.邀标供应商名称 = QaoOtherDetail.Rows[i]["cVenName"].ToString();
                         formson_0033.邀标供应商备注 = "";
-                        formson_0033.是否中标 =Convert.ToInt32(QaoOtherDetail.Rows[i]["ISDID"].ToString());
+                        formson_0033.是否中标 =(QaoOtherDetail.Rows[i]["ISDID"].ToString()=="")? 0: Convert.ToInt32(QaoOtherDetail.Rows[i]["ISDID"].ToString());
                         formson_0033.中标报价 = Convert.ToDecimal(QaoOtherDetail.Rows[i]["CastPrice"].ToString());
                         datas.formson_0033.Add(formson_0033);
                     }
@@ -457,7 +457,7 @@ into #Temp
                            LEFT JOIN LANTAVIAVendor e ON e.VenCode = c.SupplierCode and a.WorkPoint=e.WorkPoint
                            LEFT JOIN Sys_SRM_User f ON f.F_Account = e.VenCode
 						where a.BidCode=@BidCode
-						select @sql=isnull(@sql+',','')+' ['+SupplierCode+']'
+						select @sql=isnull(@sql+',','')+' '+QUOTENAME(SupplierCode)
 from(select distinct SupplierCode from #Temp)as a      
 
 set @sql='SELECT *,'''' as ZBVendor FROM #Temp PIVOT(MAX(CastPrice) FOR SupplierCode IN ('+@sql+'))a Where a.BDID<>'''' and a.iscast<>0'
@@ -513,7 +513,7 @@ into #Temp
                            LEFT JOIN LANTAVIAVendor e ON e.VenCode = c.SupplierCode and a.WorkPoint=e.WorkPoint
                            LEFT JOIN Sys_SRM_User f ON f.F_Account = e.VenCode
 						where a.BidCode=@BidCode
-						select @sql=isnull(@sql+',','')+' ['+SupplierCode+']'
+						select @sql=isnull(@sql+',','')+' '+QUOTENAME(SupplierCode)
 from(select distinct SupplierCode from #Temp)as a      
 
 set @sql='SELECT STUFF((select'','' + SupplierCode from  (SELECT DISTINCT SupplierCode FROM   #Temp where isCast=0 ) DD for xml path('''')),1,1,'''') as IsTou,*  FROM #Temp PIVOT(MAX(CastPrice) FOR SupplierCode IN ('+@sql+'))a Where a.BDID<>'''' and a.iscast<>0 '
@@ -1568,7 +1568,7 @@ drop table #TempOO drop table #TempZZ
                                  WHERE ID=@ID and BidCode=@BidCode
                                 END ";
                         SqlParameter[] Toparameter = new SqlParameter[] {
-                            new SqlParameter("@ID",list0[0].InfoID),
+                            new SqlParameter("@ID",list0.Count > 0 ? list0[0].InfoID : ""),
                             new SqlParameter("@BidCode",list[0].BidCode),
                             new SqlParameter("@IsLock",true),
                        };
@@ -1590,8 +1590,8 @@ drop table #TempOO drop table #TempZZ
                                 END";
                         SqlParameter[] parameterDetail = new SqlParameter[] {
                                                new SqlParameter("@ID",list[i].ID),
-                                               new SqlParameter("@InfoID",list0[i].InfoID),
-                                               new SqlParameter("@BDID",list0[i].BDID),
+                                               new SqlParameter("@InfoID",dt != null && dt.Rows.Count > 0 ? dt.Rows[0]["InfoID"].ToString() : ""),
+                                               new SqlParameter("@BDID",list[i].ID),
                                                new SqlParameter("@ZBVendorCode",list[i].ZBVendorCode),
                                                new SqlParameter("@ENTTRIBUTE1",list[i].ENTTRIBUTE1),
                                                new SqlParameter("@WorkPoint",list[i].WorkPoint),

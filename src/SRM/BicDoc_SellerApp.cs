@@ -125,7 +125,7 @@ namespace AlviZo.Application.SRM
                         _formson_0033.邀标供应商税号 = dataTable.Rows[i]["cVenRegCode"].ToString();
                         _formson_0033.邀标供应商名称 = dataTable.Rows[i]["cVenName"].ToString();
                         _formson_0033.邀标供应商备注 = "";
-                        _formson_0033.是否中标 = Convert.ToInt32(dataTable.Rows[i]["ISDID"].ToString());
+                        _formson_0033.是否中标 = (dataTable.Rows[i]["ISDID"].ToString()=="")? 0: Convert.ToInt32(dataTable.Rows[i]["ISDID"].ToString());
                         _formson_0033.中标报价 = Convert.ToDecimal(dataTable.Rows[i]["CastPrice"].ToString());
                         _datass.formson_0033.Add(_formson_0033);
                     }
@@ -469,7 +469,7 @@ into #Temp
                            LEFT JOIN LANTAVIAVendor e ON e.VenCode = c.SupplierCode and a.WorkPoint=e.WorkPoint
                            LEFT JOIN Sys_SRM_User f ON f.F_Account = e.VenCode
 						where a.BidCode=@BidCode
-						select @sql=isnull(@sql+',','')+' ['+SupplierCode+']'
+						select @sql=isnull(@sql+',','')+' '+QUOTENAME(SupplierCode)
 from(select distinct SupplierCode from #Temp)as a      
 
 set @sql='SELECT *,'''' as ZBVendor FROM #Temp PIVOT(MAX(CastPrice) FOR SupplierCode IN ('+@sql+'))a Where a.BDID<>'''' and a.iscast<>0'
@@ -525,7 +525,7 @@ into #Temp
                            LEFT JOIN LANTAVIAVendor e ON e.VenCode = c.SupplierCode and a.WorkPoint=e.WorkPoint
                            LEFT JOIN Sys_SRM_User f ON f.F_Account = e.VenCode
 						where a.BidCode=@BidCode
-						select @sql=isnull(@sql+',','')+' ['+SupplierCode+']'
+						select @sql=isnull(@sql+',','')+' '+QUOTENAME(SupplierCode)
 from(select distinct SupplierCode from #Temp)as a      
 
 set @sql='SELECT STUFF((select'','' + SupplierCode from  (SELECT DISTINCT SupplierCode FROM   #Temp where isCast=0 ) DD for xml path('''')),1,1,'''') as IsTou,*  FROM #Temp PIVOT(MAX(CastPrice) FOR SupplierCode IN ('+@sql+'))a Where a.BDID<>'''' and a.iscast<>0 '
@@ -1420,7 +1420,7 @@ drop table #TempOO drop table #TempZZ
                                  WHERE ID=@ID and BidCode=@BidCode
                                 END ";
                         SqlParameter[] parameters = new SqlParameter[]{
-                            new SqlParameter("@ID",LANTAVIABidInfoDetails[0].InfoID),
+                            new SqlParameter("@ID",LANTAVIABidInfoDetails.Count > 0 ? LANTAVIABidInfoDetails[0].InfoID : ""),
                             new SqlParameter("@BidCode",LANTAVIABidInfoDetailsALL[0].BidCode),
                             new SqlParameter("@IsLock",true)
                         };
@@ -1443,8 +1443,8 @@ drop table #TempOO drop table #TempZZ
                                 END";
                         SqlParameter[] parameters2 = new SqlParameter[]{
                             new SqlParameter("@ID",LANTAVIABidInfoDetailsALL[n].ID),
-                            new SqlParameter("@InfoID",LANTAVIABidInfoDetails[n].InfoID),
-                            new SqlParameter("@BDID",LANTAVIABidInfoDetails[n].BDID),
+                            new SqlParameter("@InfoID",dt1 != null && dt1.Rows.Count > 0 ? dt1.Rows[0]["InfoID"].ToString() : ""),
+                            new SqlParameter("@BDID",LANTAVIABidInfoDetailsALL[n].ID),
                             new SqlParameter("@ZBVendorCode",LANTAVIABidInfoDetailsALL[n].ZBVendorCode),
                             new SqlParameter("@ENTTRIBUTE1",LANTAVIABidInfoDetailsALL[n].ENTTRIBUTE1),
                             new SqlParameter("@WorkPoint",LANTAVIABidInfoDetailsALL[n].WorkPoint),

@@ -294,7 +294,7 @@ into #Temp
                            LEFT JOIN LANTAVIAVendor e ON e.VenCode = c.SupplierCode and a.WorkPoint=e.WorkPoint
                            LEFT JOIN Sys_SRM_User f ON f.F_Account = e.cVenCode
 							where a.BidCode='{0}'
-							select @sql=isnull(@sql+',','')+' ['+SupplierCode+']'
+							select @sql=isnull(@sql+',','')+' '+QUOTENAME(SupplierCode)
 from(select distinct SupplierCode from #Temp)as a      
 
 set @sql='SELECT *,'''' as ZBVendor FROM #Temp PIVOT(MAX(CastPrice) FOR SupplierCode IN ('+@sql+'))a Where a.BDID<>'''' and a.iscast<>0'

@@ -319,22 +319,20 @@ namespace AlviZo.Application.SRM
                             formson_0137.field0004 = Dt0204.Rows[h]["VENDORCODE"].ToString();
                             formson_0137.field0005 = Dt0204.Rows[h]["InvName"].ToString();
                             formson_0137.field0006 = Dt0204.Rows[h]["InvStd"].ToString();
-                            formson_0137.field0007 = Convert.ToDecimal(Dt0204.Rows[h]["QUOPRICE"].ToString());//本次供应商报价
-                            formson_0137.field0008 = Convert.ToDecimal(Dt0204.Rows[h]["iUnitPrice"].ToString());//不含税单价
+                            formson_0137.field0007 = (Dt0204.Rows[h]["QUOPRICE"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["QUOPRICE"].ToString());//本次供应商报价
+                            formson_0137.field0008 = (Dt0204.Rows[h]["iUnitPrice"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["iUnitPrice"].ToString());//不含税单价
                             formson_0137.field0009 = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd"));
                             formson_0137.field0012 = Convert.ToDecimal(Dt0204.Rows[h]["rowNum"].ToString());
                             formson_0137.field0013 = Dt0204.Rows[h]["ITEMCODE"].ToString();
                             formson_0137.field0014 = Dt0204.Rows[h]["InvUnit"].ToString();
                             formson_0137.field0015 = Convert.ToDecimal(Dt0204.Rows[h]["REQUESTQUANTITY"].ToString());
-                            // These columns go through Convert.ToDecimal, so an empty or
-                            // non-numeric value throws and the statuses are rolled back to
-                            // Publish.
-                            formson_0137.field0016 = Convert.ToDecimal(Dt0204.Rows[h]["Material"].ToString());
-                            formson_0137.field0017 = Convert.ToDecimal(Dt0204.Rows[h]["PROCESS"].ToString());
-                            formson_0137.field0018 = Convert.ToDecimal(Dt0204.Rows[h]["SurfaceTreatment"].ToString());
-                            formson_0137.field0019 = Convert.ToDecimal(Dt0204.Rows[h]["Other"].ToString());
-                            formson_0137.field0020 = Convert.ToDecimal(Dt0204.Rows[h]["QUOPRICE"].ToString());
-                            formson_0137.field0021 = Convert.ToDecimal(Dt0204.Rows[h]["field0021"].ToString());
+                            // An empty price or cost column gives 0, as for field0026 below.
+                            formson_0137.field0016 = (Dt0204.Rows[h]["Material"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["Material"].ToString());
+                            formson_0137.field0017 = (Dt0204.Rows[h]["PROCESS"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["PROCESS"].ToString());
+                            formson_0137.field0018 = (Dt0204.Rows[h]["SurfaceTreatment"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["SurfaceTreatment"].ToString());
+                            formson_0137.field0019 = (Dt0204.Rows[h]["Other"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["Other"].ToString());
+                            formson_0137.field0020 = (Dt0204.Rows[h]["QUOPRICE"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["QUOPRICE"].ToString());
+                            formson_0137.field0021 = (Dt0204.Rows[h]["field0021"].ToString()=="")? 0: Convert.ToDecimal(Dt0204.Rows[h]["field0021"].ToString());
                             formson_0137.field0022 = Dt0204.Rows[h]["ADDITION1"].ToString();
                             formson_0137.field0024 = Dt0204.Rows[h]["djvencode"].ToString();
                             // A vendor with no quote history gets 0 instead of a failed

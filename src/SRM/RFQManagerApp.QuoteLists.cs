@@ -48,7 +48,7 @@ namespace AlviZo.Application.SRM
 				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.VenCode AND b.WorkPoint=d.WorkPoint
                             LEFT JOIN dbo.LANTAVIAInventory f ON e.ITEMCODE=f.InvCode AND e.WorkPoint=f.WorkPoint
 			                WHERE c.RFQCODE=@RFQCODE and c.WorkPoint=@WorkPoint
-                            select @sql=isnull(@sql+',','')+' ['+cVenName+']'
+                            select @sql=isnull(@sql+',','')+' '+QUOTENAME(cVenName)
                             from(select distinct cVenName from #TempSORRFQ)as a      
                             set @sql='SELECT STUFF((select'','' + cVenName from  (SELECT DISTINCT cVenName FROM   #TempSORRFQ  ) DD for xml path('''')),1,1,'''') as IsTou,*  
                             FROM #TempSORRFQ PIVOT(MAX(QUOPRICE) FOR cVenName IN ('+@sql+'))a '
@@ -132,7 +132,7 @@ namespace AlviZo.Application.SRM
                              LEFT JOIN lantaviaSORRFQ2NORMALITEM e ON c.RFQCODE=e.RFQCODE AND c.WorkPoint=e.WorkPoint AND c.ITEMCODE=e.ITEMCODE
 				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.VenCode AND b.WorkPoint=d.WorkPoint
 			                WHERE c.RFQCODE=@RFQCODE and c.WorkPoint=@WorkPoint
-                            select @sql=isnull(@sql+',','')+' ['+cVenName+']'
+                            select @sql=isnull(@sql+',','')+' '+QUOTENAME(cVenName)
                             from(select distinct cVenName from #TempSORRFQ)as a      
                             set @sql='SELECT STUFF((select'','' + cVenName from  (SELECT DISTINCT cVenName FROM   #TempSORRFQ  ) DD for xml path('''')),1,1,'''') as IsTou,*  
                             FROM #TempSORRFQ PIVOT(MAX(QUOPRICE) FOR cVenName IN ('+@sql+'))a '

@@ -87,7 +87,7 @@ namespace AlviZo.Application.SRM
                         log.Info("输出参数" + responseCancel);
                         // The local status is reset only when OA replies with the literal text
                         // "true". Any other reply leaves both tables unchanged and returns an
-                        // empty message.
+                        // error message.
                         if (responseCancel == "true")
                         {
                             for (int i = 0; i < obj.Count; i++)
@@ -109,6 +109,10 @@ namespace AlviZo.Application.SRM
                                 sqlupdate = sqlupdate + " UPDATE lantaviaSORRFQ SET STATUS='Publish' where RFQCODE=" + rfqParam;
                             }
                             SqlHelper.CmdExecuteNonQueryLi(sqlupdate, updateParams.ToArray());
+                        }
+                        else
+                        {
+                            errMsgAll = "OA撤销失败！" + responseCancel;
                         }
                     }
                 }
@@ -344,16 +348,16 @@ namespace AlviZo.Application.SRM
             // The supplier list is built as dynamic SQL because PIVOT needs its IN list fixed in
             // the statement text. The temp table must be created in this batch so that exec(@sql)
             // and the paging helper can read it, and the helper drops it afterwards. Supplier
-            // names are wrapped in [ ], so a name containing ']' breaks the statement. With no
-            // matching rows, @sql stays null and exec runs nothing.
+            // names are quoted with QUOTENAME. With no matching rows, @sql stays null and exec
+            // runs nothing.
             string sql = @" declare @sql varchar(8000)
- 			                SELECT c.ITEMCODE,c.ITEMNAME,c.QUOPRICE,d.cVenName,c.REQUESTQUANTITY
+ 			                SELECT c.ITEMCODE,c.ITEMNAME,c.QUOPRICE,d.VenName cVenName,c.REQUESTQUANTITY
 			                into #TempSORRFQ
 			                FROM lantaviaSORQUODETAILNORMAL c
 			  	            LEFT JOIN lantaviaSORQUOTATION b ON c.QUOTATIONCODE=b.QUOTATIONCODE AND b.WorkPoint=c.WorkPoint
-				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.cVenCode AND b.WorkPoint=d.WorkPoint
+				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.VenCode AND b.WorkPoint=d.WorkPoint
 			                WHERE c.RFQCODE=@rfqcode and c.WorkPoint=@workpoint
-                            select @sql=isnull(@sql+',','')+' ['+cVenName+']'
+                            select @sql=isnull(@sql+',','')+' '+QUOTENAME(cVenName)
                             from(select distinct cVenName from #TempSORRFQ)as a      
                             set @sql='SELECT STUFF((select'','' + cVenName from  (SELECT DISTINCT cVenName FROM   #TempSORRFQ  ) DD for xml path('''')),1,1,'''') as IsTou,*  
                             FROM #TempSORRFQ PIVOT(MAX(QUOPRICE) FOR cVenName IN ('+@sql+'))a '
@@ -454,13 +458,13 @@ namespace AlviZo.Application.SRM
             // This has the same pivot as the comparison grid, but the columns are aliased for
             // export, with prices cast to 4 decimals and quantities to 2. It has no IsTou column.
             string sql = @" declare @sql varchar(8000)
- 			                  SELECT c.ITEMCODE AS 物料编码,c.ITEMNAME AS 物料名称,CAST(c.QUOPRICE AS DECIMAL(18,4)) as QUOPRICE,d.cVenName,CAST(c.REQUESTQUANTITY AS DECIMAL(18,2))  AS 需求数量
+ 			                  SELECT c.ITEMCODE AS 物料编码,c.ITEMNAME AS 物料名称,CAST(c.QUOPRICE AS DECIMAL(18,4)) as QUOPRICE,d.VenName cVenName,CAST(c.REQUESTQUANTITY AS DECIMAL(18,2))  AS 需求数量
 			                into #TempSORRFQ
 			                FROM lantaviaSORQUODETAILNORMAL c
 			  	            LEFT JOIN lantaviaSORQUOTATION b ON c.QUOTATIONCODE=b.QUOTATIONCODE AND b.WorkPoint=c.WorkPoint
-				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.cVenCode AND b.WorkPoint=d.WorkPoint
+				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.VenCode AND b.WorkPoint=d.WorkPoint
 			                WHERE c.RFQCODE=@rfqcode and c.WorkPoint=@workpoint
-                            select @sql=isnull(@sql+',','')+' ['+cVenName+']'
+                            select @sql=isnull(@sql+',','')+' '+QUOTENAME(cVenName)
                             from(select distinct cVenName from #TempSORRFQ)as a      
                             set @sql='SELECT *  
                             FROM #TempSORRFQ PIVOT(MAX(QUOPRICE) FOR cVenName IN ('+@sql+'))a '
@@ -493,7 +497,7 @@ namespace AlviZo.Application.SRM
                             d.SurfaceTreatment as 表面处理,
                             d.Other as 其他
                             FROM lantaviaSORRFQ2VENDOR
-                            left join icsvendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE
+                            left join LANTAVIAVendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE and LANTAVIAVendor.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
                             left join lantaviaSORQUOTATION c on c.vendorcode=lantaviaSORRFQ2VENDOR.VENDORCODE and c.rfqcode=lantaviaSORRFQ2VENDOR.RFQCODE
                             left join lantaviaSORQUODETAILNORMAL d on d.QUOTATIONCODE=c.QUOTATIONCODE 
                             left join lantaviaSORRFQ2NORMALITEM e  on e.RFQCODE=lantaviaSORRFQ2VENDOR.RFQCODE and d.itemcode=e.itemcode
@@ -536,7 +540,7 @@ namespace AlviZo.Application.SRM
                              LEFT JOIN lantaviaSORRFQ2NORMALITEM e ON c.RFQCODE=e.RFQCODE AND c.WorkPoint=e.WorkPoint AND c.ITEMCODE=e.ITEMCODE
 				            LEFT JOIN dbo.LANTAVIAVendor d ON b.VENDORCODE=d.VenCode AND b.WorkPoint=d.WorkPoint
 			                WHERE c.RFQCODE=@rfqno and c.WorkPoint=@workpoint
-                            select @sql=isnull(@sql+',','')+' ['+cVenName+']'
+                            select @sql=isnull(@sql+',','')+' '+QUOTENAME(cVenName)
                             from(select distinct cVenName from #TempSORRFQ)as a      
                             set @sql='SELECT STUFF((select'','' + cVenName from  (SELECT DISTINCT cVenName FROM   #TempSORRFQ  ) DD for xml path('''')),1,1,'''') as IsTou,*  
                             FROM #TempSORRFQ PIVOT(MAX(QUOPRICE) FOR cVenName IN ('+@sql+'))a '
