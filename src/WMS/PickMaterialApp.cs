@@ -989,12 +989,14 @@ where  a.WorkPoint='{0}' and a.Status='2'";
 	                        FLOOR(f.QTYTotal) QTYTotal  INTO #temp 
                         FROM
                         ({0}) c
-                        LEFT JOIN LANTAVIAWareHouseLotInfo d ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0
-                        left join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint and c.ExtensionID=m.ExtensionID
+                        LEFT JOIN (LANTAVIAWareHouseLotInfo d
+                        inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and c.ExtensionID=m.ExtensionID
                         LEFT JOIN (SELECT INVCode,WarehouseCode,SUM(Quantity) AS QTYTotal FROM LANTAVIAWareHouseLotInfo  WHERE WorkPoint='{1}' GROUP BY INVCode,WarehouseCode) f ON c.InvCode=f.INVCode AND c.WhCode=f.WarehouseCode
                         
 
 DECLARE @ItemCode VARCHAR(50),
+	@Code VARCHAR(50),
+	@CodeCurrent VARCHAR(50),
 	@QTY DECIMAL(18,3), 
 	@ItemCodeCurrent VARCHAR(50),
 	@QTYCurrent DECIMAL(18,3),
@@ -1006,15 +1008,17 @@ SET @Row = @@rowcount
 SET @rowCurrent=1
 SET @CanDelete=0
 SET @ItemCode=''
+SET @Code=''
 
 WHILE @rowCurrent<=@Row
 	BEGIN
-		SELECT @ItemCodeCurrent=InvCode,@QTYCurrent=QTY,@iQuantityCurrent=iQuantity FROM #temp WHERE rowNo=@rowCurrent
+		SELECT @CodeCurrent=Code,@ItemCodeCurrent=InvCode,@QTYCurrent=QTY,@iQuantityCurrent=iQuantity FROM #temp WHERE rowNo=@rowCurrent
 
 PRINT(@rowCurrent)
-		IF @ItemCode<>@ItemCodeCurrent
+		IF @ItemCode<>@ItemCodeCurrent OR @Code<>@CodeCurrent
 		BEGIN
 			SET @ItemCode=@ItemCodeCurrent
+			SET @Code=@CodeCurrent
 			SET @QTY=0
 			SET @CanDelete=0
 		END
@@ -1286,11 +1290,13 @@ a.ExtensionID
 	                        FLOOR(f.QTYTotal) QTYTotal  INTO #temp 
                         FROM
                         ({0}) c
-                        LEFT JOIN LANTAVIAWareHouseLotInfo d ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0
-  left join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint and c.ExtensionID=m.ExtensionID
+                        LEFT JOIN (LANTAVIAWareHouseLotInfo d
+  inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and c.ExtensionID=m.ExtensionID
                         LEFT JOIN (SELECT INVCode,WarehouseCode,SUM(Quantity) AS QTYTotal FROM LANTAVIAWareHouseLotInfo WHERE WorkPoint='{1}' GROUP BY INVCode,WarehouseCode) f ON c.InvCode=f.INVCode AND c.WhCode=f.WarehouseCode
 
 DECLARE @ItemCode VARCHAR(50),
+	@Code VARCHAR(50),
+	@CodeCurrent VARCHAR(50),
 	@QTY DECIMAL(18,3), 
 	@ItemCodeCurrent VARCHAR(50),
 	@QTYCurrent DECIMAL(18,3),
@@ -1302,15 +1308,17 @@ SET @Row = @@rowcount
 SET @rowCurrent=1
 SET @CanDelete=0
 SET @ItemCode=''
+SET @Code=''
 
 WHILE @rowCurrent<=@Row
 	BEGIN
-		SELECT @ItemCodeCurrent=InvCode,@QTYCurrent=QTY,@iQuantityCurrent=iQuantity FROM #temp WHERE rowNo=@rowCurrent
+		SELECT @CodeCurrent=Code,@ItemCodeCurrent=InvCode,@QTYCurrent=QTY,@iQuantityCurrent=iQuantity FROM #temp WHERE rowNo=@rowCurrent
 
 PRINT(@rowCurrent)
-		IF @ItemCode<>@ItemCodeCurrent
+		IF @ItemCode<>@ItemCodeCurrent OR @Code<>@CodeCurrent
 		BEGIN
 			SET @ItemCode=@ItemCodeCurrent
+			SET @Code=@CodeCurrent
 			SET @QTY=0
 			SET @CanDelete=0
 		END
@@ -1667,17 +1675,9 @@ WHERE  a.OutCode in ({0}) AND a.WorkPoint = '{1}'
                             ( ID ,MergeID ,SourceID ,Type,MUSER, MUSERName,MTIME,WorkPoint) 
 										select NEWID(),'{0}',a.ID ,'{1}','{2}','{3}',GETDATE(),'{4}'
 										from  ICSOIssue a
-										where   a.IssueCode in ('{5}')";
-            }
-            if (Type == "7")
-            {
-                strSQL += @"INSERT INTO dbo.ICSMOPickMerge
-                            ( ID ,MergeID ,SourceID ,Type,MUSER, MUSERName,MTIME,WorkPoint) 
-										select NEWID(),'{0}',a.ID ,'{1}','{2}','{3}',GETDATE(),'{4}'
-										from  ICSOIssue a
 										where   a.IssueCode in ({5})";
             }
-            if (Type == "8")
+            if (Type == "7")
             {
                 strSQL += @"INSERT INTO dbo.ICSMOPickMerge
                             ( ID ,MergeID ,SourceID ,Type,MUSER, MUSERName,MTIME,WorkPoint) 
@@ -1685,13 +1685,21 @@ WHERE  a.OutCode in ({0}) AND a.WorkPoint = '{1}'
 										from  ICSSDN a
 										where   a.SDNCode in ({5})";
             }
-            if (Type == "9")
+            if (Type == "8")
             {
                 strSQL += @"INSERT INTO dbo.ICSMOPickMerge
                             ( ID ,MergeID ,SourceID ,Type,MUSER, MUSERName,MTIME,WorkPoint) 
 										select NEWID(),'{0}',a.ID ,'{1}','{2}','{3}',GETDATE(),'{4}'
 										from  LANTAVIAOtherOut a
 										where   a.OutCode in ({5})";
+            }
+            if (Type == "9")
+            {
+                strSQL += @"INSERT INTO dbo.ICSMOPickMerge
+                            ( ID ,MergeID ,SourceID ,Type,MUSER, MUSERName,MTIME,WorkPoint) 
+										select NEWID(),'{0}',a.ID ,'{1}','{2}','{3}',GETDATE(),'{4}'
+										from  LANTAVIABrrow a
+										where   a.BrrowCode in ({5})";
             }
             if (Type == "10")
             {
@@ -1713,9 +1721,7 @@ WHERE  a.OutCode in ({0}) AND a.WorkPoint = '{1}'
 ";
             }
 
-            // Type 6 places the raw list inside one quoted literal instead of an IN list, so its
-            // keyValue is matched as one single code.
-            string keyList = Type == "6" ? keyValue.Replace("'", "''") : ToInList(keyValue);
+            string keyList = ToInList(keyValue);
             // Placeholders: {0} batch number, {1} Type, {2}/{3} operator code and name, {4} work
             // point, {5} key list.
             strSQL = string.Format(strSQL, NewSourceID, Type, UserCode, UserName, WorkPoint, keyList);
