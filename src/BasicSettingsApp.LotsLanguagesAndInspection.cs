@@ -673,7 +673,7 @@ SELECT distinct ID,GroupName FROM LANTAVIAInspectionGroup  where WorkPoint=@Work
 
                     sqlVerify += @"    select a.ID from LANTAVIAInventoryBadGroup a 
                               inner join LANTAVIABadCodeGroup b on a.BCGroupID=b.ID and a.WorkPoint=b.WorkPoint
-                              inner join LANTAVIABadReasonGroup c on a.BRGroupID=c.ID and a.WorkPoint=b.WorkPoint
+                              inner join LANTAVIABadReasonGroup c on a.BRGroupID=c.ID and a.WorkPoint=c.WorkPoint
 			                  where a.InvCode=@InvCode and b.BCGCode=@BadCodeGroup and c.BRGCode=@BadReason and a.WorkPoint=@WorkPoint";
                     SqlParameter[] verifyParameters = new SqlParameter[]
                     {

@@ -468,7 +468,7 @@ namespace AlviZo.Application
                             LEFT JOIN ICSINVENTORY d on b.ITEMCODE=d.INVCODE and b.WorkPoint=d.WorkPoint
                             LEFT JOIN dbo.LANTAVIAVendor e ON c.VENDORCODE=e.VenCode and a.workpoint=e.WorkPoint
                             LEFT JOIN ICSSORQUOTATION g on a.RFQCODE=g.RFQCODE and a.workpoint=g.WorkPoint and e.VenCode=g.VENDORCODE
-                            LEFT JOIN ICSSORQUODETAILNORMAL h on g.QUOTATIONCODE=h.QUOTATIONCODE and g.WorkPoint=h.WorkPoint
+                            LEFT JOIN ICSSORQUODETAILNORMAL h on g.QUOTATIONCODE=h.QUOTATIONCODE and g.WorkPoint=h.WorkPoint and b.ITEMCODE=h.ITEMCODE
                             where a.RFQCODE=@RFQCODE";
             if (OperatorProvider.Provider.GetCurrent().RoleEnCode.Contains("Vendor"))
             {

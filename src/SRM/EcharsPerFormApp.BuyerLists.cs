@@ -367,9 +367,8 @@ namespace AlviZo.Application.SRM
             }
             else if (queryParam["radios"].ToString() == "周")
             {
-                // Week mode: the column header join compares the raw mtime, while the data join
-                // compares mtime converted to a yyyy-MM-dd string against the week bounds. Week
-                // numbers carry no year and depend on DATEFIRST.
+                // Week mode: both joins compare mtime converted to a yyyy-MM-dd string against
+                // the week bounds. Week numbers carry no year and depend on DATEFIRST.
                 strSql = @"DECLARE @StartDate DATE = '{0}'    
                             DECLARE @EndDate DATE = '{1}'    
                             DECLARE @cols AS NVARCHAR(MAX),  
@@ -415,15 +414,12 @@ namespace AlviZo.Application.SRM
 								LEFT JOIN LANTAVIAInvoiceNewDetail detail ON p.DocNo=detail.DocNo  WHERE 1=1";
                 if (!string.IsNullOrWhiteSpace(queryParam["VenName"].ToString()))
                 {
-                    // These filters use unqualified VenCode/InvCode, unlike the p.-qualified
-                    // columns in the day and month branches, so they resolve to whichever joined
-                    // table has that column.
-                    strSql += " and VenCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
+                    strSql += " and p.SupplierCode in (" + SqlQueryInList(queryParam["VenName"].ToString()) + ") ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(queryParam["InvName"].ToString()))
                 {
-                    strSql += " and InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
+                    strSql += " and detail.InvCode like ''%" + SqlQueryText(queryParam["InvName"].ToString()) + "%''";
                 }
                 strSql += @"  group by dr.WeekNumber,p.SupplierCode) x  
                             PIVOT (    
