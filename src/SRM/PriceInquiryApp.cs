@@ -2319,7 +2319,7 @@ where a.ITEMCODE=@ITEMCODE and cc.VENDORCODE=@VenCode and c.RFQCODE=@FPRFQCODE a
             return value == null ? "" : value.ToString().Replace("'", "''");
         }
 
-        // The caller sends a list as the values joined by ',' (the text between the quotes of an IN list).
+        // A list arrives as its values joined by the three characters ',' (the text between the outer quotes of an IN list).
         private static string InParameters(string list, string prefix, List<SqlParameter> parameters)
         {
             List<string> names = new List<string>();

@@ -135,7 +135,7 @@ namespace AlviZo.Application.SRM
          logtime as 更新时间 ,LOGUSER as 更新用户,paymentcondition as 供应商付款条件,PRINCINGVENDORCODE,RFQCODE as 询价单编码,TAXRATE as 供应商税率,
 VENDORCODE as 供应商代码,VenName as 供应商名称,VENDORTYPE as 供应商类型,VENPERSON AS 联系人,venhand as 联系人电话,ADDITION1 AS 关闭原因,lantaviaSORRFQ2VENDOR.ID,lantaviaSORRFQ2VENDOR.workpoint 
 FROM lantaviaSORRFQ2VENDOR
-left join LANTAVIAVendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE AND lantaviaSORRFQ2VENDOR.workpoint=LANTAVIAVendor.workpoint
+left join icsvendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE AND lantaviaSORRFQ2VENDOR.workpoint=icsvendor.workpoint
 where RFQCODE='" + EscapeSql(rfqno) + @"'
                 ";
             DataTable menuTable = Repository().FindDataSetBySql(sql).Tables[0];
@@ -449,7 +449,7 @@ where lantaviaSORRFQ2VENDOR.id='" + EscapeSql(id) + @"';
                            ISCLOSED as 是否关闭,ISQUOTED as 是否所有物料已报价,ISSHOWPRICE as 是否显示参考价,locationcode as 供应商地点代码,lantaviaSORRFQ2VENDOR.logdate as 更新日期,
                            lantaviaSORRFQ2VENDOR.logtime as 更新时间 ,lantaviaSORRFQ2VENDOR.LOGUSER as 更新用户,paymentcondition as 供应商付款条件,PRINCINGVENDORCODE,lantaviaSORRFQ2VENDOR.RFQCODE as 询价单编码,TAXRATE as 供应商税率,
                            lantaviaSORRFQ2VENDOR.VENDORCODE as 供应商代码,VenName as 供应商名称,VENDORTYPE as 供应商类型,VENPERSON AS 联系人,venhand as 联系人电话,lantaviaSORRFQ2VENDOR.CauseOff AS 关闭原因,lantaviaSORRFQ2VENDOR.ID,lantaviaSORRFQ2VENDOR.workpoint,c.QUOTATIONCODE as 最新报价单号 FROM lantaviaSORRFQ2VENDOR
-                           left join LANTAVIAVendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE and LANTAVIAVendor.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
+                           left join icsvendor on LANTAVIAVendor.vencode=lantaviaSORRFQ2VENDOR.VENDORCODE and LANTAVIAVendor.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
                            left join lantaviaSORQUOTATION c on c.vendorcode=lantaviaSORRFQ2VENDOR.VENDORCODE and c.rfqcode=lantaviaSORRFQ2VENDOR.RFQCODE and c.WorkPoint=lantaviaSORRFQ2VENDOR.WorkPoint
                            where lantaviaSORRFQ2VENDOR.RFQCODE='" + EscapeSql(rfqno) + @"' 
                 ";

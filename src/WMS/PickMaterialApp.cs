@@ -990,7 +990,7 @@ where  a.WorkPoint='{0}' and a.Status='2'";
                         FROM
                         ({0}) c
                         LEFT JOIN (LANTAVIAWareHouseLotInfo d
-                        inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and c.ExtensionID=m.ExtensionID
+                        inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and (c.ExtensionID=m.ExtensionID or ISNULL(c.ExtensionID,'')='')
                         LEFT JOIN (SELECT INVCode,WarehouseCode,SUM(Quantity) AS QTYTotal FROM LANTAVIAWareHouseLotInfo  WHERE WorkPoint='{1}' GROUP BY INVCode,WarehouseCode) f ON c.InvCode=f.INVCode AND c.WhCode=f.WarehouseCode
                         
 
@@ -1291,7 +1291,7 @@ a.ExtensionID
                         FROM
                         ({0}) c
                         LEFT JOIN (LANTAVIAWareHouseLotInfo d
-  inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and c.ExtensionID=m.ExtensionID
+  inner join LANTAVIAInventoryLot m on d.LotNo=m.LotNo and d.WorkPoint=m.WorkPoint) ON c.InvCode=d.INVCode AND c.WhCode=d.WarehouseCode  AND d.WorkPoint='{1}' AND d.Quantity>0 and (c.ExtensionID=m.ExtensionID or ISNULL(c.ExtensionID,'')='')
                         LEFT JOIN (SELECT INVCode,WarehouseCode,SUM(Quantity) AS QTYTotal FROM LANTAVIAWareHouseLotInfo WHERE WorkPoint='{1}' GROUP BY INVCode,WarehouseCode) f ON c.InvCode=f.INVCode AND c.WhCode=f.WarehouseCode
 
 DECLARE @ItemCode VARCHAR(50),
