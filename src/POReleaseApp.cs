@@ -1070,7 +1070,7 @@ WHERE
                         strSql = strSql.Append(" and ReleaseState = '0'");
                 }
                 var Location = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
-                strSql = strSql.Append(" AND a.WorkPoint=" + Location + "");
+                strSql = strSql.Append(" AND a.WorkPoint in (" + Location + ")");
                 if (OperatorProvider.Provider.GetCurrent().RoleEnCode == "Vendor")
                 {
                     strSql = strSql.Append(" and a.VenCode='" + OperatorProvider.Provider.GetCurrent().UserCode + "'");
@@ -1198,7 +1198,7 @@ WHERE
                 if (OperatorProvider.Provider.GetCurrent().RoleEnCode == "Vendor")
                 {
                     var Location = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
-                    strSql = strSql.Append(" AND a.WorkPoint=" + Location + "");
+                    strSql = strSql.Append(" AND a.WorkPoint in (" + Location + ")");
                     strSql = strSql.Append(" and a.VenCode='" + OperatorProvider.Provider.GetCurrent().UserCode + "'");
                 }
                 strSql = new StringBuilder(string.Format(strSql.ToString(), dt.Rows[0]["F_Description"].ToString()));

@@ -243,7 +243,7 @@ namespace AlviZo.Application
             string str3 = OperatorProvider.Provider.GetCurrent().RoleEnCode;
             if (str3 != "admin")
             {
-                queryString = queryString + " and b.WorkPoint=" + location.TrimEnd(new char[] { ',' });
+                queryString = queryString + " and b.WorkPoint in (" + location.TrimEnd(new char[] { ',' }) + ")";
             }
 
             DataTable table = SqlHelper.GetDataTableBySql(queryString, new SqlParameter[] { new SqlParameter("@RFQCODE", RFQCODE ?? string.Empty) });
@@ -363,7 +363,7 @@ namespace AlviZo.Application
                             left join ICSSORRFQ2NORMALITEM b on a.RFQCODE=b.RFQCODE and a.workpoint=b.WorkPoint
 							left join ICSSORQUOTATION g on a.RFQCODE=g.RFQCODE and a.workpoint=g.WorkPoint
                             left join dbo.ICSPURCHUG c on a.PURCHUGCODE=c.PURCHUGCODE and a.workpoint=c.WorkPoint
-                            left join dbo.ICSSORRFQ2VENDOR d on a.RFQCODE=d.RFQCODE and a.workpoint=d.WorkPoint
+                            left join dbo.ICSSORRFQ2VENDOR d on a.RFQCODE=d.RFQCODE and a.workpoint=d.WorkPoint and g.VENDORCODE=d.VENDORCODE
                             left join LANTAVIAVendor e on d.VENDORCODE=e.VenCode  and a.workpoint=e.WorkPoint
                             left join ICSSORQUOTATION f on a.RFQCODE=f.RFQCODE and a.workpoint=f.WorkPoint
                             where a.RFQCODE=@RFQCODE and g.QUOTATIONCODE=@QUOTATIONCODE  ";

@@ -1239,8 +1239,8 @@ FROM LANTAVIABidLog WHERE BidCode in ({1}) and LogDes='招标书-新增'";
                     datadetail.subject = "";
                     #endregion
                     #region 表头供应商
-                    strSql = @"SELECT a.SupplierCode,b.cVenName,b.cVenRegCode,b.Free1 FROM dbo.LANTAVIABidDocGYS a
-                                LEFT JOIN dbo.LANTAVIAVendor b ON a.SupplierCode=b.cVenCode AND a.WorkPoint=b.WorkPoint 
+                    strSql = @"SELECT a.SupplierCode,b.VenName cVenName,b.cVenRegCode,b.Free1 FROM dbo.LANTAVIABidDocGYS a
+                                LEFT JOIN dbo.LANTAVIAVendor b ON a.SupplierCode=b.VenCode AND a.WorkPoint=b.WorkPoint 
                                 WHERE BidCode=@BidCode and a.WorkPoint=@WorkPoint";
                     DataTable dtGY = SqlHelper.GetDataTableBySql(strSql, new SqlParameter[] { new SqlParameter("@BidCode", (object)BidCode ?? DBNull.Value), new SqlParameter("@WorkPoint", (object)WorkPoint ?? DBNull.Value) });
                     for (int i1 = 0; i1 < dtGY.Rows.Count; i1++)

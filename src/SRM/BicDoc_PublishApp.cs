@@ -1224,8 +1224,8 @@ WHERE a.BidCode is null and isnull(a.Free5,'')!='是'   ";
                     data.relateDoc = "";
                     data.subject = "";
                     //供应商明细表
-                    sqld = @"SELECT a.SupplierCode,b.cVenName,b.cVenRegCode,b.Free1 FROM dbo.LANTAVIABidDocGYS a
-                                LEFT JOIN dbo.LANTAVIAVendor b ON a.SupplierCode=b.cVenCode AND a.WorkPoint=b.WorkPoint 
+                    sqld = @"SELECT a.SupplierCode,b.VenName cVenName,b.cVenRegCode,b.Free1 FROM dbo.LANTAVIABidDocGYS a
+                                LEFT JOIN dbo.LANTAVIAVendor b ON a.SupplierCode=b.VenCode AND a.WorkPoint=b.WorkPoint 
                                 WHERE BidCode=@BidCode and a.WorkPoint=@WorkPoint";
                     DataTable dtGYS = SqlHelper.GetDataTableBySql(sqld, new SqlParameter[] { new SqlParameter("@BidCode", BidCode ?? ""), new SqlParameter("@WorkPoint", WorkPoint ?? "") });
                     for (int il = 0; il < dtGYS.Rows.Count; il++)

@@ -386,10 +386,7 @@ namespace AlviZo.Application.SRM
                     }
                     if (!string.IsNullOrWhiteSpace(InvName))
                     {
-                        // In the week and month branches the item filter is a substring LIKE match
-                        // on one value, while the day branch uses an exact IN list. A
-                        // comma-separated list here therefore matches nothing sensible.
-                        sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
+                        sql = sql + " and b.InvCode in (" + SqlInList(InvName) + ") ";
                     }
                     sql = sql + @" GROUP BY a.WeekNumber,d.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
 
@@ -447,7 +444,7 @@ namespace AlviZo.Application.SRM
                     }
                     if (!string.IsNullOrWhiteSpace(InvName))
                     {
-                        sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
+                        sql = sql + " and b.InvCode in (" + SqlInList(InvName) + ") ";
                     }
                     sql = sql + @" GROUP BY a.WeekNumber,d.VenCode ORDER BY MIN(a.MonthStart)  ASC
 
@@ -585,7 +582,7 @@ namespace AlviZo.Application.SRM
                     }
                     if (!string.IsNullOrWhiteSpace(InvName))
                     {
-                        sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
+                        sql = sql + " and b.InvCode in (" + SqlInList(InvName) + ") ";
                     }
                     sql = sql + @" GROUP BY a.WeekNumber,b.VenCode ORDER BY CAST(a.WeekNumber AS int)  ASC
 
@@ -641,7 +638,7 @@ namespace AlviZo.Application.SRM
                     }
                     if (!string.IsNullOrWhiteSpace(InvName))
                     {
-                        sql = sql + " and b.InvCode like '%" + SqlSafe(InvName) + "%'";
+                        sql = sql + " and b.InvCode in (" + SqlInList(InvName) + ") ";
                     }
                     sql = sql + @" GROUP BY a.WeekNumber,b.VenCode ORDER BY MIN(a.MonthStart)  ASC
 

@@ -18,7 +18,7 @@ namespace AlviZo.Application.SRM
 {
     public class PriceInquiryApp : RepositoryFactory<ICSPO_PoMain>
     {
-        public static DataTable Invmes = new DataTable();
+        public static DataTable Invmes { get { return SessionTable.Get("PriceInquiryApp.Invmes"); } }
         /// <summary>
         /// 根据询价单号获取存货信息
         /// </summary>
@@ -1108,7 +1108,7 @@ namespace AlviZo.Application.SRM
                             left join ICSSORRFQ2NORMALITEM b on a.RFQCODE=b.RFQCODE and a.workpoint=b.WorkPoint
 							left join ICSSORQUOTATION g on a.RFQCODE=g.RFQCODE and a.workpoint=g.WorkPoint
                             left join dbo.ICSPURCHUG c on a.PURCHUGCODE=c.PURCHUGCODE and a.workpoint=c.WorkPoint
-                            left join dbo.ICSSORRFQ2VENDOR d on a.RFQCODE=d.RFQCODE and a.workpoint=d.WorkPoint
+                            left join dbo.ICSSORRFQ2VENDOR d on a.RFQCODE=d.RFQCODE and a.workpoint=d.WorkPoint and g.VENDORCODE=d.VENDORCODE
                             left join LANTAVIAVendor e on d.VENDORCODE=e.VenCode  and a.workpoint=e.WorkPoint
                             left join ICSSORQUOTATION f on a.RFQCODE=f.RFQCODE and a.workpoint=f.WorkPoint
                             where a.RFQCODE=@RFQCODE and g.QUOTATIONCODE=@QUOTATIONCODE  ";

@@ -30,9 +30,9 @@ namespace AlviZo.Application.SRM
     {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public static DataTable Invmes = new DataTable();
+        public static DataTable Invmes { get { return SessionTable.Get("RFQManagerApp.Invmes"); } }
 
-        public static DataTable Supplier = new DataTable();
+        public static DataTable Supplier { get { return SessionTable.Get("RFQManagerApp.Supplier"); } }
 
 
         public DataTable GetVersionList(string queryJson, ref Pagination jqgridparam)

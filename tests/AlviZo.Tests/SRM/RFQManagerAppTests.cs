@@ -1,3 +1,5 @@
+using System.Net;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace AlviZo.Tests.SRM
@@ -24,6 +26,16 @@ namespace AlviZo.Tests.SRM
         public void Job_reaches_its_database_call(string path, string fields)
         {
             Web.ReachesDatabase(path, fields);
+        }
+
+        [Fact]
+        public void Temporary_supplier_table_is_each_users_own()
+        {
+            // one buyer's AddSuptoTemp lays out its temporary table before its database call
+            Web.ReachesDatabase("SRM/RFQManagerApp/AddSuptoTemp", "json=[{\"id\":\"\",\"companycode\":\"C1\",\"workpoint\":\"1001\"}]");
+            // another buyer, who has added no rows, has no such table to update
+            JToken reply = Web.Post(Web.SignedIn("UserCode=buyer2"), "SRM/RFQManagerApp/updateS", "ID=X1&paymentcondition=P2", HttpStatusCode.InternalServerError);
+            Assert.Equal("Cannot find column [ID].", (string)reply["message"]);
         }
     }
 }
